@@ -1,0 +1,8 @@
+namespace TelviMex.Mail
+{
+    public class mPublic
+    {
+        public bool SchnellBeenden;
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace OneSignal
+{
+    public enum NotificationReason
+    {
+        TicketAllocationChange,
+        ContentAdd,
+        StateChange,
+        AppointmentChange,
+        Desktop
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelviMex.Core
+{
+    public class Class1
+    {
+
+    }
+}
