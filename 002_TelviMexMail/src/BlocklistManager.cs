@@ -1,5 +1,5 @@
 using TelviMex.Basic.Daten;
-using TelviMex.Core.db;
+using static TelviMex.Core.db;
 using Limilabs.Mail.Headers;
 using Microsoft.VisualBasic.CompilerServices;
 

@@ -149,7 +149,7 @@ namespace TelviMex.Mail
                     MimeData x = builder.AddVisual(visual);
                     // The content ID is the file name after the last backslash. For example,
                     // "C:\img\logo.png" gives "logo.png", which HTML cid references must match.
-                    string filename = visual.Remove(0, visual.LastIndexOf(@"\") + 1);
+                    string filename = Path.GetFileName(visual);
                     x.ContentId = filename;
                 }
 

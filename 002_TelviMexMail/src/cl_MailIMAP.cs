@@ -117,7 +117,7 @@ namespace TelviMex.Mail
                     clOAUTH_Microsoft oAUTH = new clOAUTH_Microsoft();
                     // The OAuth login returns a mailbox whose password field holds the access
                     // token used by LoginOAUTH2.
-                    anmeldung = oAUTH.Login(anmeldung, loginUser: true);
+                    anmeldung = oAUTH.Login(anmeldung, onlyRefresh: true);
 
                     imap.ConnectSSL(anmeldung.Posteingang.Server);
                     imap.LoginOAUTH2(anmeldung.Posteingang.Benutzer, anmeldung.Posteingang.Passwort);

@@ -195,7 +195,7 @@ namespace TelviMex.Mail
 
                 clOAUTH_Microsoft oAUTH = new clOAUTH_Microsoft();
               
-                anmeldung = oAUTH.Login(anmeldung, loginUser: true);
+                anmeldung = oAUTH.Login(anmeldung, onlyRefresh: true);
                 
                 var oauth2 = new SaslMechanismOAuth2(anmeldung.Emailadresse, anmeldung.Posteingang.Passwort);
                 imap.Connect("outlook.office365.com", 993, SecureSocketOptions.SslOnConnect);

@@ -2,8 +2,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Models;
 using Models.Address;
-using Models.Api;
-using Models.Enums;
 using Models.Response;
 using Models.User;
 using System.Collections.Generic;
@@ -12,17 +10,11 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text.Json;
-using Models.Logs;
 using System.Transactions;
-using Models.Company;
-using Models.ArticleModel;
 using System.Net.Http.Headers;
 using Models.Extentions;
 using Models.Interfaces;
 using MailKit.Search;
-using Models.Calendar;
-using Models.Links;
-using Modells.Database;
 
 namespace Services
 {
@@ -67,7 +59,7 @@ namespace Services
 
             hasManagerConnection = true;
 
-            string connString = appSettingsHelper.ReadAppSetting("ConnectionStrings:manager");
+            string connString = appSettingsHelper.ReadAppSetting<string>("ConnectionStrings:manager");
 
             if (appSettingsHelper.ReadAppSetting<bool>("Encrypted", false))
                 connString = AppSettingsHelper.GetDecryptedAppSetting(connString);

@@ -1,8 +1,6 @@
 using MailKit;
 using Microsoft.Extensions.Configuration;
 using Models;
-using Models.Licensing;
-using Models.Tickets.Print;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Text;

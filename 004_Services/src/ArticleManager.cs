@@ -9,12 +9,8 @@ using Models.Interfaces;
 using Models.Extentions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Services.FileTypeHandler;
 using System.Text.Json.Nodes;
-using Models.Templates;
 using System.Linq;
-using Models.Ticket;
-using Models.Ticket.Print;
 
 namespace Services
 {

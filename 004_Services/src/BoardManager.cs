@@ -6,7 +6,6 @@ using Models.Extentions;
 using Models.Interfaces;
 using Models.Response;
 using static System.Linq.Enumerable;
-using Helper = Services.Email.Helper;
 
 namespace Services;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Configuration;
 using Models;
-using Models.Enums;
 using Models.Extentions;
 using Models.Interfaces;
 using Models.Response;
@@ -268,10 +267,10 @@ namespace Services
                 case BoardTemplateUpdateFilter.Employees:
                     tableName = "App_Boards_Employees";
                     break;
-                case BoardTemplateUpdateFilter.StatusView:
+                case BoardTemplateUpdateFilter.StatusViewSelect:
                     tableName = "App_Boards_Status_View";
                     break;
-                case BoardTemplateUpdateFilter.ViewFilter:
+                case BoardTemplateUpdateFilter.CardView:
                     tableName = "App_Boards_Views";
                     break;
                 default:
@@ -313,7 +312,7 @@ namespace Services
                             break;
                     }
                     break;
-                case BoardTemplateUpdateFilter.StatusView:
+                case BoardTemplateUpdateFilter.StatusViewSelect:
                     switch (data) {
                         case List<BoardStatusViewSelect>:
                             foreach(var item in (data as List<BoardStatusViewSelect>)!) {
@@ -326,7 +325,7 @@ namespace Services
                             break;
                     }
                     break;
-                case BoardTemplateUpdateFilter.ViewFilter:
+                case BoardTemplateUpdateFilter.CardView:
                     switch (data) {
                         case List<BoardCardView>:
                             var cardView = (data as List<BoardCardView>)!;

@@ -2,14 +2,10 @@ using System.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Models;
 using Models.Article;
-using Models.Ticket;
 using Models.User;
 using Models.Interfaces;
 using Models.Response;
-using Models.Security;
 using Models.Extentions;
-using Models.Ticket.Print;
-using Models.Tickets.Print;
 using MailKit;
 
 namespace Services
@@ -28,9 +24,9 @@ namespace Services
             var settings = this.configuration.GetSection("CustomerLogin").Get<CustomerLogin>();
             // An uninitialised mail state is treated as not sent so the rest of the code never
             // sees notInitialized.
-            if (settings.SendMail == CustomerLoginMailSendState.notInitialized)
+            if (settings.SendMail == 0)
             {
-                settings.SendMail = CustomerLoginMailSendState.notSend;
+                settings.SendMail = CustomerLoginMailSendState.OFF;
             }
             this.CustomerLoginSettings = settings;
         }

@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using TelviMex.Mail;
 using System;
 using TelviMex.Basic;
-using TelviMex.Basic.DTO.DataAccess;
 using Microsoft.Extensions.Logging;
 
 namespace Services
@@ -275,7 +274,7 @@ namespace Services
                 }
             }
 
-            var overview = new cl_AFSMail_Inhalt();
+            var overview = new cl_SYRINEXMail_Inhalt();
             // Recipient lists are joined with ';', the separator the mail content object expects.
             overview.Empfaenger = string.Join(";", email.To);
             overview.CC = string.Join(";", email.Cc);
@@ -287,7 +286,7 @@ namespace Services
             overview.Anhaenge = filePaths.ToArray();
             overview.HatAnhaenge = true;
 
-            clAFSMail clMail = new clAFSMail();
+            clSYRINEXMail clMail = new clSYRINEXMail();
             try
             {
                 var response = clMail.SendMail(postfach, overview);

@@ -15,7 +15,6 @@ using Models.Extentions;
 using Microsoft.AspNetCore.Http.Features;
 using PuppeteerSharp;
 using PuppeteerSharp.Media;
-using TelviMex.Basic.DTO.DataAccess;
 using TelviMex.Basic;
 using Models.Article;
 using TelviMex.Basic.DTO.Settings;
@@ -269,7 +268,7 @@ namespace Services
                 return new QueryResponse<int>(false, ResponseType.Conflict, "Die hochgeladene Datei existiert bereits ");
             }
 
-            using var browserFetcher = new BrowserFetcher();
+            var browserFetcher = new BrowserFetcher();
             // Makes sure a browser build is present before launching; this can download on first
             // use.
             await browserFetcher.DownloadAsync();

@@ -11,7 +11,6 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Cryptography;
 using ServerAlias = Models.Settings.ServerAlias;
 using Microsoft.IdentityModel.Tokens;
-using Services.Mail;
 using Models.Interfaces;
 
 namespace Services

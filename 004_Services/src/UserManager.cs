@@ -8,7 +8,6 @@ using Models.Licence;
 using Models.Response;
 using Models.Super;
 using Models.User;
-using Services.LiveTimer;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,9 +6,9 @@ namespace Models
     /// </summary>
     public enum BoardTemplateUpdateFilter
     {
-        TAGS,
-        EMPLOYEES,
-        STATUS_VIEW_SELECT,
-        CARD_VIEW_SELECT
+        Tags,
+        Employees,
+        StatusViewSelect,
+        CardView
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Net;
 
-using TelviMex.Basic.Logic.Log;
 
 namespace TelviMex.Core
 {

@@ -8,7 +8,6 @@ using System.Linq;
 
 
 using TelviMex.Basic;
-using TelviMex.Basic.Logic.Log;
 
 namespace TelviMex.Core
 {

@@ -1,8 +1,5 @@
 using TelviMex.Basic;
 using TelviMex.Basic.DTO.Settings;
-using TelviMex.Basic.DTO.Ticket;
-using TelviMex.Basic.Logic.DynamicSql;
-using TelviMex.Basic.Logic.Log;
 using TelviMex.Basic.Logic.Ticket;
 
 using System.Data.SqlClient;

@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;
-using TicketsystemAPI.Models.Swagger;
+using Models.Swagger;
 
 namespace TicketsystemAPI.Controllers
 {

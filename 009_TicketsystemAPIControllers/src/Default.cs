@@ -100,7 +100,7 @@ namespace TicketsystemAPI.Controllers
             config.CustomerMailSend = AppSettingsHelper.ReadAppSetting<CustomerLoginMailSendState>("CustomerLogin:SendMail", (CustomerLoginMailSendState)1);
             // Standalone installs need only the licensed feature; other installs also need
             // CustomerLogin:withLogin, which reads as false when missing.
-            config.hasCustomerLogin = config.isStandalone ? License.isFeatureActive(Features.CUSTOMER_LOGIN) : (Configuration.GetValue<bool>("CustomerLogin:withLogin") && License.isFeatureActive(Features.CUSTOMER_LOGIN));
+            config.hasCustomerLogin = config.isStandalone ? License.isFeatureActive(Features.CustomerLogin) : (Configuration.GetValue<bool>("CustomerLogin:withLogin") && License.isFeatureActive(Features.CustomerLogin));
 
             return Ok(config);
         }

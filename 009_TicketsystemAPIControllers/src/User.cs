@@ -9,7 +9,6 @@ using Models.Response;
 using Models.Swagger;
 using Models.User;
 using Services;
-using Services.EmailService;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace TicketsystemAPI.Controllers;

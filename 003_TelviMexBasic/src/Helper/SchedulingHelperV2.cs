@@ -2,7 +2,6 @@ using System.Data;
 using TelviMex.Basic.DTO.Scheduling;
 using TelviMex.Basic.Daten;
 using OpenAI.Chat;
-using ChatRole = TelviMex.Basic.DTO.Scheduling.ChatRole;
 using Microsoft.Win32;
 
 namespace TelviMex.Basic.Helper

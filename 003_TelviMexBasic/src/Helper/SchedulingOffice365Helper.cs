@@ -1,9 +1,6 @@
 using TelviMex.Basic;
-using TelviMex.Basic.DTO.Office365;
 using TelviMex.Basic.DTO.Scheduling;
 using TelviMex.Basic.Daten;
-using TelviMex.Basic.Exceptions;
-using TelviMex.Basic.Helper.logging;
 using Azure.Identity;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Graph.Models;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Models.Interfaces;
-using Models.Logs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

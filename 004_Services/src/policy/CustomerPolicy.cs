@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Runtime.ConstrainedExecution;
 using System.Reflection.Metadata;
 using System.Data;
-using Models.License;
 namespace Services.policy
 {
     public class CustomerPolicy : AuthorizationHandler<CustomerRequirements>

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 namespace Models.Response
 {
 	/// <summary>
-	/// Members have implicit values 0 to 7 in declaration order, so inserting or reordering changes
+	/// Members have implicit values from 0 in declaration order, so inserting or reordering changes
 	/// the numbers of later members. OK and Created carry no Display description, unlike the error
 	/// kinds.
 	/// </summary>
@@ -54,5 +54,31 @@ namespace Models.Response
 		/// </summary>
 		[Display(Description = "サーバーエラー")]
 		ServerError,
+		InternalServerError,
+		Ok,
+		success,
+		Success,
+		error,
+		Error,
+		databaseError,
+		Warning,
+		ServerSQLError,
+		NoContent,
+		loginError,
+		licenseLimit,
+		Exception,
+		notAuthorized,
+		parmeterError,
+		info,
+		misc,
+		viewError,
+		runtimeError,
+		ConnectionString,
+		ModelStateError,
+		notEnoughData,
+		insertedId,
+		notFound,
+		ValidationError,
+		NoManagerConnection,
 	}
 }

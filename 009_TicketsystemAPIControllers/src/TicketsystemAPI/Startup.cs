@@ -18,7 +18,6 @@ using Microsoft.AspNetCore.Http;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Primitives;
 using WebSocketApiController;
-using AOApps.Dns;
 using Makaretu.Dns;
 using Services;
 using Services.policy;
@@ -72,7 +71,7 @@ namespace TicketsystemAPI
             Directory.GetCurrentDirectory() : Path.Combine(appSettingsHelper.ReadAppSetting("TicketsystemDesktopPath",""),"Einstellungen"),true);
 
             // Any value other than "MSSQL", including a missing one, falls back to MySQL.
-            TelviMex.Basic.Daten.db.Ticket.ConnectionType = appSettingsHelper.ReadAppSetting("TicketsystemDBTypes","MYSQL") switch { "MSSQL" => Database.ConnectionTypes.MSSQL, "MYSQL" => Database.ConnectionTypes.MySQL, _ => Database.ConnectionTypes.MySQL };
+            TelviMex.Basic.Daten.db.Ticket.ConnectionType = appSettingsHelper.ReadAppSetting("TicketsystemDBTypes","MYSQL") switch { "MSSQL" => Database.ConnectionTypes.MsSQL, "MYSQL" => Database.ConnectionTypes.MySQL, _ => Database.ConnectionTypes.MySQL };
             
             TelviMex.Basic.Daten.db.Ticket.ConnectionString = ticketConnString;
             

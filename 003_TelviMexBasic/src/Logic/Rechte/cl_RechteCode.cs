@@ -107,7 +107,7 @@ namespace TelviMex.Basic.Logic.Rechte
 
             string Rechte;
             Rechte = dt_rechte.Rows[0]["Rechte"].ToString();
-            Rechte = AESEingabe.Entschlüsseln(Rechte, Passwort: "<RIGHTS_PASSWORD>");
+            Rechte = AESEingabe.Entschlüsseln(Rechte, passwort: "<RIGHTS_PASSWORD>");
 
             // Removes NUL bytes, which GetBuffer padding in SerializeRechte can leave after the
             // XML and which would stop deserialization.

@@ -83,14 +83,14 @@ namespace TelviMex.Basic.Logic.Ticket
                 Daten.db.Ticket.CreateParameter("@TicketNr", DbType.String,neueTicketNummer),
                 Daten.db.Ticket.CreateParameter("@GUID", DbType.String, guid)
                 };
-                _ = Daten.db.Ticket.Update($"Update Ticket Set TicketNr=@TicketNr, GUID=@GUID where ID={TicketID}", pars);
+                Daten.db.Ticket.Update($"Update Ticket Set TicketNr=@TicketNr, GUID=@GUID where ID={TicketID}", pars);
             }
             else
             {
                 DbParameter[] pars = {
                 Daten.db.Ticket.CreateParameter("@TicketNr", DbType.String,neueTicketNummer)
                 };
-                _ = Daten.db.Ticket.Update($"Update Ticket Set TicketNr=@TicketNr where ID={TicketID}", pars);
+                Daten.db.Ticket.Update($"Update Ticket Set TicketNr=@TicketNr where ID={TicketID}", pars);
             }
 
             return neueTicketNummer;
@@ -160,14 +160,14 @@ namespace TelviMex.Basic.Logic.Ticket
                 Daten.db.Ticket.CreateParameter("@TicketNr", DbType.String,neueTicketNummer),
                 Daten.db.Ticket.CreateParameter("@GUID", DbType.String, guid)
                 };
-                _ = await Daten.db.Ticket.UpdateAsync($"Update Ticket Set TicketNr=@TicketNr, GUID=@GUID where ID={TicketID}", pars);
+                await Daten.db.Ticket.UpdateAsync($"Update Ticket Set TicketNr=@TicketNr, GUID=@GUID where ID={TicketID}", pars);
             }
             else
             {
                 DbParameter[] pars = {
                 Daten.db.Ticket.CreateParameter("@TicketNr", DbType.String,neueTicketNummer)
                 };
-                _ = await Daten.db.Ticket.UpdateAsync($"Update Ticket Set TicketNr=@TicketNr where ID={TicketID}", pars);
+                await Daten.db.Ticket.UpdateAsync($"Update Ticket Set TicketNr=@TicketNr where ID={TicketID}", pars);
             }
 
 

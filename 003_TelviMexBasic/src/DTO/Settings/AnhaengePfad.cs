@@ -1,0 +1,7 @@
+namespace TelviMex.Basic.DTO.Settings
+{
+    public class AnhaengePfad
+    {
+        public string Pfad { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelviMex.Basic.DTO.Settings
+{
+    public class OpenAI
+    {
+        public bool Aktiviert { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Models.User
+{
+    /// <summary>
+    /// A failed login attempt.
+    /// </summary>
+    public class LoginSpam
+    {
+    }
+}

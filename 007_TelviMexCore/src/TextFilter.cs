@@ -1,0 +1,11 @@
+namespace TelviMex.Core
+{
+    public enum TextFilter
+    {
+        Keiner,
+        EigeneEinträge,
+        Emails,
+        Notizen,
+        VonAdresse
+    }
+}

@@ -1,0 +1,68 @@
+using System.Net;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Services.SQL;
+
+namespace TicketsystemAPI.Tests;
+
+/// <summary>
+/// The server in process with a complete setup (the licence key only marks setup as done: the
+/// licence library is missing, so booking a licence always fails) plus the given settings; the
+/// column migration runs first, as Program.Main runs it.
+/// </summary>
+public class ApiFactory : WebApplicationFactory<Program>
+{
+    public const string JwtSecret = "0123456789abcdef0123456789abcdef-tests";
+
+    private readonly Dictionary<string, string> settings = new()
+    {
+        ["LicenseKey"] = "unlicensed-test-install",
+        ["TicketsystemDBTypes"] = "MYSQL",
+        ["ConnectionStrings:ticketsystem"] = TestDatabase.ConnectionString,
+        ["JwtConfig:Issuer"] = "Tests",
+        ["JwtConfig:Secret"] = JwtSecret,
+    };
+
+    public ApiFactory(params (string Key, string Value)[] overrides)
+    {
+        foreach (var (key, value) in overrides)
+        {
+            settings[key] = value;
+        }
+    }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseContentRoot(AppContext.BaseDirectory);
+        builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
+        builder.ConfigureServices(services => services.AddTransient<IStartupFilter, LoopbackClient>());
+    }
+
+    /// <summary>
+    /// The test server's requests come from no address; a real client has one.
+    /// </summary>
+    private class LoopbackClient : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextMiddleware) =>
+            {
+                context.Connection.RemoteIpAddress = IPAddress.Loopback;
+                return nextMiddleware();
+            });
+            next(app);
+        };
+    }
+
+    protected override IHost CreateHost(IHostBuilder builder)
+    {
+        var host = base.CreateHost(builder);
+        using var scope = host.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<SQLColumnManager>().CreateNewColumns().GetAwaiter().GetResult();
+        return host;
+    }
+}
