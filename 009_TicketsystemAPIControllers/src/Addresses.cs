@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;
-using TicketsystemAPI.Models.Address;
-using TicketsystemAPI.Models.Response;
-using TicketsystemAPI.Models.Swagger;
-using TicketsystemAPI.Services;
+using Models.Address;
+using Models.Response;
+using Models.Swagger;
+using Services;
 
 namespace TicketsystemAPI.Controllers
 {

@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;
-using TicketsystemAPI.Models.Article;
-using TicketsystemAPI.Models.Response;
-using TicketsystemAPI.Models.Swagger;
-using TicketsystemAPI.Services;
+using Models.Article;
+using Models.Response;
+using Models.Swagger;
+using Services;
 
 namespace TicketsystemAPI.Controllers
 {

@@ -1,4 +1,3 @@
-using TelviMex.Basic.Historylogger;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
@@ -8,7 +7,6 @@ using Models.Swagger;
 using Services;
 using Swashbuckle.AspNetCore.Annotations;
 using System.Collections.Generic;
-using TicketsystemAPI.Services;
 using static Microsoft.AspNetCore.Http.StatusCodes;
 
 namespace TicketsystemAPI.Controllers

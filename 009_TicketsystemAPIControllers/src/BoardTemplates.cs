@@ -1,4 +1,3 @@
-using TelviMex.Basic.Historylogger;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
@@ -7,10 +6,8 @@ using Models;
 using Models.Response;
 using Models.Swagger;
 using Services;
-using Services.Decoding;
 using Swashbuckle.AspNetCore.Annotations;
 using System.Collections.Generic;
-using TicketsystemAPI.Services;
 using static Microsoft.AspNetCore.Http.StatusCodes;
 
 namespace TicketsystemAPI.Controllers

@@ -1,4 +1,3 @@
-using TelviMex.Basic.Historylogger;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.HttpResults;
@@ -8,9 +7,7 @@ using Models.Address;
 using Models.Super;
 using Models.Swagger;
 using Services;
-using Services.Decoding;
 using Swashbuckle.AspNetCore.Annotations;
-using TicketsystemAPI.Services;
 using static Microsoft.AspNetCore.Http.StatusCodes;
 
 namespace TicketsystemAPI.Controllers

@@ -1,10 +1,10 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using TicketsystemAPI.Models.Dashboard;
-using TicketsystemAPI.Models.Response;
-using TicketsystemAPI.Services;
+using Models.Dashboard;
+using Models.Response;
+using Services;
 using Swashbuckle.AspNetCore.Annotations;
-using TicketsystemAPI.Models.Swagger;
+using Models.Swagger;
 
 namespace TicketsystemAPI.Controllers;
 /// <summary>

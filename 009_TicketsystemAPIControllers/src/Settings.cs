@@ -1,4 +1,3 @@
-using TelviMex.Basic.Daos.Ticket;
 using TelviMex.Basic.DTO.Settings;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -14,7 +13,6 @@ using System.Net.Mail;
 using System.Security.Authentication;
 using System.Security.Claims;
 using System.Web;
-using TicketsystemAPI.Filters;
 
 namespace TicketsystemAPI.Controllers
 {
@@ -344,7 +342,7 @@ namespace TicketsystemAPI.Controllers
         [SwaggerOperation(Summary = "Updatet die daten für OpenAI", Tags = ["OpenAI"])]
         [SwaggerResponse(StatusCodes.Status200OK, "Erfolgreich geupdatet", Type = typeof(SwaggerDataResponse<Object>))]
         [HttpPut("openai")]
-        public IActionResult updateTicketTag([FromBody] OpenAI data)
+        public IActionResult updateTicketTag([FromBody] TelviMex.Basic.DTO.Settings.OpenAI data)
         {
             // The update runs synchronously, and the manager's QueryResponse alone decides the
             // status code.

@@ -11,11 +11,11 @@ using System.Globalization;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text.Json;
-using TicketsystemAPI.Models;
-using TicketsystemAPI.Models.Article;
-using TicketsystemAPI.Models.Response;
-using TicketsystemAPI.Models.Swagger;
-using TicketsystemAPI.Services;
+using Models;
+using Models.Article;
+using Models.Response;
+using Models.Swagger;
+using Services;
 
 namespace TicketsystemAPI.Controllers
 {

@@ -6,7 +6,6 @@ using Models;
 using Models.Email;
 using Models.Response;
 using Services;
-using Services.EmailService;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace TicketsystemAPI.Controllers.TicketsystemAPI.Controllers;
