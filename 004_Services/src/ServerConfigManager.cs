@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using System.Data.Common;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Cryptography;
-using ServerAlias = Models.Settings.ServerAlias;
 using Microsoft.IdentityModel.Tokens;
 using Models.Interfaces;
 
