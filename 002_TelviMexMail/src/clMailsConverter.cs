@@ -147,8 +147,8 @@ namespace TelviMex.Mail
                 foreach (var visual in Mail.Visuals)
                 {
                     MimeData x = builder.AddVisual(visual);
-                    // The content ID is the file name after the last backslash. For example,
-                    // "C:\img\logo.png" gives "logo.png", which HTML cid references must match.
+                    // The content ID is the file name of the path. For example,
+                    // "/tmp/img/logo.png" gives "logo.png", which HTML cid references must match.
                     string filename = Path.GetFileName(visual);
                     x.ContentId = filename;
                 }
