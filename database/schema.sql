@@ -12,41 +12,267 @@ CREATE TABLE IF NOT EXISTS mitarbeiter (
     Name VARCHAR(100),
     Anmeldename VARCHAR(255),
     E_Mail VARCHAR(255),
+    Telefon VARCHAR(50),
+    Telefax VARCHAR(50),
+    Handy VARCHAR(50),
     Passwort VARCHAR(64),
     Art INT,
     Rechte TEXT
 );
 
-CREATE TABLE IF NOT EXISTS ticket (
+CREATE TABLE IF NOT EXISTS gruppen (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Bezeichnung VARCHAR(255)
 );
 
+CREATE TABLE IF NOT EXISTS gruppen_mitarbeiter (
+    Gruppe INT,
+    Mitarbeiter INT
+);
+
+CREATE TABLE IF NOT EXISTS adressen (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Fremd_ID INT,
+    Nummer VARCHAR(50),
+    Suchbegriff VARCHAR(255),
+    Anrede VARCHAR(50),
+    Firma1 VARCHAR(255),
+    Firma2 VARCHAR(255),
+    Titel VARCHAR(50),
+    Vorname VARCHAR(100),
+    Name VARCHAR(100),
+    Strasse VARCHAR(255),
+    Land VARCHAR(100),
+    Plz VARCHAR(20),
+    Ort VARCHAR(100),
+    Telefon VARCHAR(50),
+    Telefon2 VARCHAR(50),
+    Telefax VARCHAR(50),
+    Handy VARCHAR(50),
+    EMail VARCHAR(255),
+    Internet VARCHAR(255),
+    Art INT,
+    Mandant INT,
+    Rechnungsanschrift INT,
+    Vertreter INT,
+    Mitarbeiter INT,
+    Plz_Postfach VARCHAR(20),
+    Postfach VARCHAR(50),
+    Notiz TEXT,
+    Warnung TEXT,
+    Lieferstop SMALLINT
+);
+
+CREATE TABLE IF NOT EXISTS ansprechpartner (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Fremd_ID INT,
+    adresse INT,
+    Anrede VARCHAR(50),
+    Vorname VARCHAR(100),
+    Name VARCHAR(100),
+    Abteilung VARCHAR(100),
+    Telefon VARCHAR(50),
+    Handy VARCHAR(50),
+    Titel VARCHAR(50),
+    Funktion VARCHAR(100),
+    EMail VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS OnlineAccounts (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    AdresseID INT,
+    AnsprechpartnerID INT,
+    Anmeldename VARCHAR(255),
+    Passwort VARCHAR(255),
+    Aktiv SMALLINT
+);
+
+CREATE TABLE IF NOT EXISTS ticket (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketNr VARCHAR(50),
+    GUID VARCHAR(50),
+    Bezeichnung VARCHAR(255),
+    Datum DATETIME,
+    LDatum DATETIME,
+    LastUpdate DATETIME,
+    Adresse INT,
+    Mitarbeiter INT,
+    Ersteller INT,
+    Art INT,
+    Status INT,
+    Status_ID INT,
+    Prioritaet VARCHAR(20),
+    Abgeschlossen SMALLINT DEFAULT 0,
+    OnlineFreigabe SMALLINT DEFAULT 0,
+    Sichtbar SMALLINT DEFAULT 1,
+    sort INT
+);
+
+-- worksteps
 CREATE TABLE IF NOT EXISTS tickets (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     TICKETID INT,
+    Nr INT,
+    Bezeichnung VARCHAR(255),
+    Datum DATETIME,
+    LastUpdate DATETIME,
+    Adresse INT,
+    Ansprechpartner INT,
+    Bearbeiter INT,
+    Typ INT,
+    Kontaktart INT,
+    Berechnen SMALLINT DEFAULT 0,
+    Berechnen_prozent INT DEFAULT 0,
+    Status INT DEFAULT 0,
+    SollZeit INT,
     Erinnerung DATETIME,
-    AutoErinnerung SMALLINT
+    Termin_Ort VARCHAR(255),
+    AutoErinnerung SMALLINT,
+    Email_empfaenger VARCHAR(255),
+    Email_CC VARCHAR(255)
 );
 
 CREATE TABLE IF NOT EXISTS ticket_bearbeiter (
     ID INT AUTO_INCREMENT PRIMARY KEY,
+    Ticket INT,
     Tickets INT,
     Mitarbeiter INT,
-    Gruppe INT
+    Gruppe INT,
+    Beobachter SMALLINT DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS TicketTexteHTML (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketID INT,
+    TicketsID INT,
+    Mitarbeiter INT,
+    Datum DATETIME,
+    Von VARCHAR(255),
+    VonAdresse INT,
+    Art INT,
+    HTMLText LONGTEXT,
+    PlainText LONGTEXT,
+    Uebernommen SMALLINT,
+    Anhang SMALLINT,
+    Mail SMALLINT DEFAULT 0,
+    MailID INT,
+    Taetigkeit INT,
+    Geloescht SMALLINT
+);
+
+CREATE TABLE IF NOT EXISTS Ticket_Anhaenge (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Ticket_ID INT,
+    Tickets_ID INT,
+    Bezeichnung VARCHAR(50),
+    Identifikation VARCHAR(1000),
+    Beschreibung VARCHAR(1000),
+    Datum DATETIME,
+    Anzahl DOUBLE,
+    Berechnen SMALLINT,
+    Mail INT
+);
+
+CREATE TABLE IF NOT EXISTS ticket_zeiten (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Ticket_ID INT,
+    Tickets_ID INT,
+    Mitarbeiter INT,
+    Datum_von DATETIME,
+    Datum_bis DATETIME,
+    Dauer INT,
+    Notiz TEXT,
+    CustomInterval INT,
+    Berechnet SMALLINT DEFAULT 0,
+    Taetigkeit_ID INT,
+    TicketArt INT,
+    Adresse INT,
+    Telefon_log INT
+);
+
+-- Art 0: ticket category, 255: deleted
+CREATE TABLE IF NOT EXISTS Ticket_Art (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Art INT DEFAULT 0,
+    Bezeichnung VARCHAR(255),
+    Intervall INT,
+    OberArt INT,
+    Berechnen SMALLINT DEFAULT 0,
+    Icon_index INT
+);
+
+CREATE TABLE IF NOT EXISTS ticket_status (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255),
+    Abgeschlossen SMALLINT DEFAULT 0,
+    Rueckmeldung SMALLINT DEFAULT 0,
+    Geloescht SMALLINT,
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS stichworte (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Art INT DEFAULT 0,
+    Bezeichnung VARCHAR(255),
+    color VARCHAR(20),
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS nm_stichworte (
+    Stichwort INT,
+    TicketsID INT
+);
+
+CREATE TABLE IF NOT EXISTS taetigkeiten (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketsID INT,
+    Bezeichnung VARCHAR(255),
+    Abgeschlossen SMALLINT DEFAULT 0,
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS Taetigkeiten_Vorlagen (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS Taetigkeiten_Vorlage (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    VorlageID INT,
+    Bezeichnung VARCHAR(255),
+    Sort INT
 );
 
 CREATE TABLE IF NOT EXISTS log (
     ID INT AUTO_INCREMENT PRIMARY KEY,
+    Art INT,
     TicketID INT,
     TicketsID INT,
     Beschreibung VARCHAR(255),
     Angemeldet VARCHAR(255),
+    Mitarbeiter INT,
     Datum DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS Log_Mitarbeiter (
     Log_ID INT,
     Mitarbeiter INT,
-    Gesehen SMALLINT
+    Gruppe INT,
+    Gesehen SMALLINT,
+    Geoeffnet SMALLINT
 );
+
+-- counters behind SYRINEX_GetNextNumber: Jahr 0 is the overall counter
+CREATE TABLE IF NOT EXISTS Ticketnummern (
+    Jahr INT PRIMARY KEY,
+    Nummer INT NOT NULL
+);
+
+DELIMITER //
+CREATE PROCEDURE IF NOT EXISTS SYRINEX_GetNextNumber(IN p_Jahr INT)
+BEGIN
+    INSERT INTO Ticketnummern (Jahr, Nummer) VALUES (COALESCE(p_Jahr, 0), 1)
+        ON DUPLICATE KEY UPDATE Nummer = Nummer + 1;
+    SELECT Nummer FROM Ticketnummern WHERE Jahr = COALESCE(p_Jahr, 0);
+END //
+DELIMITER ;
