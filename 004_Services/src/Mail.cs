@@ -8,7 +8,7 @@ using Models.Response;
 namespace Services
 {
     /// <summary>
-    /// Sends the server's own mails (password links, ticket releases, test mail) over SMTP with
+    /// Sends the server's own mails (password links, ticket releases, new ticket entries, test mail) over SMTP with
     /// the settings of the "Mail" section, which the mail settings endpoint rewrites.
     /// </summary>
     public class Mail
@@ -33,6 +33,11 @@ namespace Services
         public Task<QueryResponse<object>> sendContactpersonTicketReleaseMail(string url, string ticketDescription, string mail)
         {
             return send(MailSettings, mail, $"Ticket \"{ticketDescription}\" freigegeben", $"<p>Das Ticket \"{ticketDescription}\" wurde für Sie freigegeben:</p><p><a href=\"{url}\">{url}</a></p>");
+        }
+
+        public Task<QueryResponse<object>> sendContactpersonNewContentMail(string url, string ticketDescription, string mail)
+        {
+            return send(MailSettings, mail, $"Neuer Eintrag im Ticket \"{ticketDescription}\"", $"<p>Im Ticket \"{ticketDescription}\" gibt es einen neuen Eintrag für Sie:</p><p><a href=\"{url}\">{url}</a></p>");
         }
 
         public Task<QueryResponse<object>> sendTestMail(EmailSettings settings)

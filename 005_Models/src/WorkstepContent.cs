@@ -1,3 +1,5 @@
+using System;
+
 namespace Models
 {
     /// <summary>
@@ -6,6 +8,9 @@ namespace Models
     /// </summary>
     public class WorkstepContent
     {
+        public int id { get; set; }
+        public DateTime date { get; set; }
+        public int taskId { get; set; }
         public string HtmlText { get; set; }
         public string plainText { get; set; }
         public int ticketId { get; set; }

@@ -1,10 +1,13 @@
 using System.Net;
+using System.Net.Http.Headers;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Services;
 using Services.SQL;
 
 namespace TicketsystemAPI.Tests;
@@ -56,6 +59,32 @@ public class ApiFactory : WebApplicationFactory<Program>
             });
             next(app);
         };
+    }
+
+    /// <summary>
+    /// A client with an employee token from the program's own Helper.generateToken; with an app
+    /// version the token carries the roles of the employee's rights.
+    /// </summary>
+    public async Task<HttpClient> EmployeeClient(int id, string appVersion = null)
+    {
+        var accessor = Services.GetRequiredService<IHttpContextAccessor>();
+        accessor.HttpContext = new DefaultHttpContext();
+        if (appVersion != null)
+        {
+            accessor.HttpContext.Request.Headers["App-Version"] = appVersion;
+        }
+        var token = await Services.GetRequiredService<Helper>().generateToken(id, "Erika", "Muster", "erika", "Tests", "tests-1");
+        accessor.HttpContext = null;
+        return Client(token);
+    }
+
+    public HttpClient CustomerClient(int contactPersonId) => Client(Services.GetRequiredService<Helper>().generateCustomerToken(contactPersonId, "kunde", "Karl", "Kunde"));
+
+    private HttpClient Client(string token)
+    {
+        var client = CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
     }
 
     protected override IHost CreateHost(IHostBuilder builder)

@@ -23,4 +23,7 @@ public static class TestDatabase
         }
         return await command.ExecuteScalarAsync();
     }
+
+    public static async Task<int> Insert(string sql, params (string Name, object Value)[] parameters) =>
+        Convert.ToInt32(await Scalar(sql + "; select last_insert_id()", parameters));
 }
