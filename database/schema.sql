@@ -276,3 +276,28 @@ BEGIN
     SELECT Nummer FROM Ticketnummern WHERE Jahr = COALESCE(p_Jahr, 0);
 END //
 DELIMITER ;
+
+-- dashboard layout: a schema per employee (UserId NULL: for everyone with see_dashboard), its rows
+-- and their items, addressed by the position in the row
+CREATE TABLE IF NOT EXISTS App_Dashboard (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    UserId INT
+);
+
+CREATE TABLE IF NOT EXISTS App_Dashboard_Rows (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    DashboardId INT,
+    Bezeichnung VARCHAR(255),
+    Type INT,
+    Position INT
+);
+
+CREATE TABLE IF NOT EXISTS App_Dashboard_Items (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    RowId INT,
+    Position INT,
+    ItemType INT,
+    FunctionType INT,
+    GraphType INT,
+    AssignedEmployee INT
+);
