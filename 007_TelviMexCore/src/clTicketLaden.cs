@@ -1,6 +1,5 @@
 using TelviMex.Basic;
 using TelviMex.Core.Models;
-using DevExpress.Office.Utils;
 using DevExpress.XtraRichEdit;
 using Microsoft.VisualBasic.CompilerServices;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using TelviMex.Core.Models;
-using DevExpress.DataAccess.Sql;
 using System;
 using System.Collections.Generic;
 using System.Data;

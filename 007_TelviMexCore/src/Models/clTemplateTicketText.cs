@@ -12,6 +12,7 @@ namespace TelviMex.Core.Models
         public string HTMLText { get; set; }
         public string PlainText { get; set; }
         public int Mitarbeiter { get; set; }
+        public clTemplateMitarbeiter MitarbeiterOb { get; set; }
         public int MailID { get; set; }
     }
 }
