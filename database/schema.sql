@@ -60,7 +60,9 @@ CREATE TABLE IF NOT EXISTS adressen (
     Postfach VARCHAR(50),
     Notiz TEXT,
     Warnung TEXT,
-    Lieferstop SMALLINT
+    Lieferstop SMALLINT,
+    Bild1 VARCHAR(255),
+    WavMinuten INT
 );
 
 CREATE TABLE IF NOT EXISTS ansprechpartner (
@@ -84,6 +86,7 @@ CREATE TABLE IF NOT EXISTS OnlineAccounts (
     AnsprechpartnerID INT,
     Anmeldename VARCHAR(255),
     Passwort VARCHAR(255),
+    NeuEingeben SMALLINT,
     Aktiv SMALLINT
 );
 
@@ -129,7 +132,11 @@ CREATE TABLE IF NOT EXISTS tickets (
     Termin_Ort VARCHAR(255),
     AutoErinnerung SMALLINT,
     Email_empfaenger VARCHAR(255),
-    Email_CC VARCHAR(255)
+    Email_CC VARCHAR(255),
+    Ticket LONGTEXT,
+    Ticket_text LONGTEXT,
+    Bemerkung LONGTEXT,
+    Bemerkung_text LONGTEXT
 );
 
 CREATE TABLE IF NOT EXISTS ticket_bearbeiter (
@@ -207,7 +214,10 @@ CREATE TABLE IF NOT EXISTS ticket_status (
     Abgeschlossen SMALLINT DEFAULT 0,
     Rueckmeldung SMALLINT DEFAULT 0,
     Geloescht SMALLINT,
-    Sort INT
+    Sort INT,
+    Status INT,
+    AutomatischAbschliessen INT,
+    Reaktionszeit INT
 );
 
 CREATE TABLE IF NOT EXISTS stichworte (
@@ -276,3 +286,121 @@ BEGIN
     SELECT Nummer FROM Ticketnummern WHERE Jahr = COALESCE(p_Jahr, 0);
 END //
 DELIMITER ;
+
+-- Desktop core (007 TelviMex.Core) only: states' definitions, opened-ticket locks, company data,
+-- connections, phone calls, chat; TicketTexte is the old name its text list and the mail relay
+-- still read (RtfText: the entry's HTML).
+CREATE TABLE IF NOT EXISTS Ticket_StatusDefinition (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS GeoeffneteTickets (
+    MitarbeiterID INT,
+    TicketID INT,
+    Datum DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Mandant (
+    Firma VARCHAR(255),
+    Strasse VARCHAR(255),
+    PLZ VARCHAR(20),
+    Ort VARCHAR(100),
+    Land VARCHAR(100),
+    Bild TEXT,
+    Telefon VARCHAR(50),
+    Email VARCHAR(255),
+    URL VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS VerbindungenNeu (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    AdresseID INT,
+    ParentID INT,
+    Art INT,
+    Bezeichnung VARCHAR(255),
+    Inhalt TEXT,
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS Telefon_log (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Adresse INT,
+    Ticket_ID INT,
+    Tickets_ID INT,
+    Mitarbeiter INT,
+    TicketArt INT,
+    Datum_von DATETIME,
+    Datum_bis DATETIME,
+    Bemerkung_Ueberschrift VARCHAR(255),
+    Bemerkung TEXT
+);
+
+CREATE TABLE IF NOT EXISTS Chat (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketsID INT,
+    von_Mitarbeiter INT,
+    Datum DATETIME,
+    nachricht_rtf LONGTEXT,
+    nachricht_txt LONGTEXT,
+    Uebernommen SMALLINT
+);
+
+CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM TicketTexteHTML tt;
+
+-- Manager database (the desktop's SQLAnbindung, db.Fremd): what the address sync reads.
+CREATE DATABASE IF NOT EXISTS manager CHARACTER SET utf8mb4;
+GRANT ALL PRIVILEGES ON manager.* TO 'ticketsystem'@'127.0.0.1';
+USE manager;
+
+CREATE TABLE IF NOT EXISTS adressen (
+    Adresse INT AUTO_INCREMENT PRIMARY KEY,
+    Mandant INT,
+    Art INT,
+    Nummer VARCHAR(50),
+    Suchbegriff VARCHAR(255),
+    Anrede VARCHAR(50),
+    Firma1 VARCHAR(255),
+    Firma2 VARCHAR(255),
+    Name VARCHAR(100),
+    Vorname VARCHAR(100),
+    Titel VARCHAR(50),
+    Strasse VARCHAR(255),
+    Land VARCHAR(100),
+    Plz VARCHAR(20),
+    Ort VARCHAR(100),
+    `Plz-Postfach` VARCHAR(20),
+    Postfach VARCHAR(50),
+    Telefon VARCHAR(50),
+    Telefon2 VARCHAR(50),
+    Telefax VARCHAR(50),
+    Handy VARCHAR(50),
+    Bild1 VARCHAR(255),
+    `E-Mail` VARCHAR(255),
+    Internet VARCHAR(255),
+    Lieferstop SMALLINT
+);
+
+CREATE TABLE IF NOT EXISTS Ansprechpartner (
+    Zaehler INT AUTO_INCREMENT PRIMARY KEY,
+    Adresse INT,
+    Anrede VARCHAR(50),
+    Vorname VARCHAR(100),
+    Name VARCHAR(100),
+    Abteilung VARCHAR(100),
+    Telefon VARCHAR(50),
+    Handy VARCHAR(50),
+    EMail VARCHAR(255)
+);
+
+-- the sync sums inc_Min of the Art 12 rows up as WavMinuten
+CREATE TABLE IF NOT EXISTS Auftrag (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Adresse1 INT,
+    Art INT,
+    inc_Min INT,
+    Start DATETIME,
+    ende DATETIME,
+    storniert SMALLINT DEFAULT 0,
+    Deaktiviert SMALLINT
+);
