@@ -59,6 +59,7 @@ namespace TelviMex.Core
         public void Save()
         {
             var x = new XmlSerializer(typeof(clEinstellungenTicketbericht));
+            Directory.CreateDirectory(Path.GetDirectoryName(Einstellungen));
             TextWriter tw = new StreamWriter(Einstellungen);
             x.Serialize(tw, this);
             tw.Close();
