@@ -60,7 +60,9 @@ CREATE TABLE IF NOT EXISTS adressen (
     Postfach VARCHAR(50),
     Notiz TEXT,
     Warnung TEXT,
-    Lieferstop SMALLINT
+    Lieferstop SMALLINT,
+    Bild1 VARCHAR(255),
+    WavMinuten INT
 );
 
 CREATE TABLE IF NOT EXISTS ansprechpartner (
@@ -84,6 +86,7 @@ CREATE TABLE IF NOT EXISTS OnlineAccounts (
     AnsprechpartnerID INT,
     Anmeldename VARCHAR(255),
     Passwort VARCHAR(255),
+    NeuEingeben SMALLINT,
     Aktiv SMALLINT
 );
 
@@ -129,7 +132,11 @@ CREATE TABLE IF NOT EXISTS tickets (
     Termin_Ort VARCHAR(255),
     AutoErinnerung SMALLINT,
     Email_empfaenger VARCHAR(255),
-    Email_CC VARCHAR(255)
+    Email_CC VARCHAR(255),
+    Ticket LONGTEXT,
+    Ticket_text LONGTEXT,
+    Bemerkung LONGTEXT,
+    Bemerkung_text LONGTEXT
 );
 
 CREATE TABLE IF NOT EXISTS ticket_bearbeiter (
@@ -207,7 +214,10 @@ CREATE TABLE IF NOT EXISTS ticket_status (
     Abgeschlossen SMALLINT DEFAULT 0,
     Rueckmeldung SMALLINT DEFAULT 0,
     Geloescht SMALLINT,
-    Sort INT
+    Sort INT,
+    Status INT,
+    AutomatischAbschliessen INT,
+    Reaktionszeit INT
 );
 
 CREATE TABLE IF NOT EXISTS stichworte (
@@ -301,3 +311,64 @@ CREATE TABLE IF NOT EXISTS App_Dashboard_Items (
     GraphType INT,
     AssignedEmployee INT
 );
+
+-- Desktop core (007 TelviMex.Core) only: states' definitions, opened-ticket locks, company data,
+-- connections, phone calls, chat; TicketTexte is the old name its text list and the mail relay
+-- still read (RtfText: the entry's HTML).
+CREATE TABLE IF NOT EXISTS Ticket_StatusDefinition (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS GeoeffneteTickets (
+    MitarbeiterID INT,
+    TicketID INT,
+    Datum DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Mandant (
+    Firma VARCHAR(255),
+    Strasse VARCHAR(255),
+    PLZ VARCHAR(20),
+    Ort VARCHAR(100),
+    Land VARCHAR(100),
+    Bild TEXT,
+    Telefon VARCHAR(50),
+    Email VARCHAR(255),
+    URL VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS VerbindungenNeu (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    AdresseID INT,
+    ParentID INT,
+    Art INT,
+    Bezeichnung VARCHAR(255),
+    Inhalt TEXT,
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS Telefon_log (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Adresse INT,
+    Ticket_ID INT,
+    Tickets_ID INT,
+    Mitarbeiter INT,
+    TicketArt INT,
+    Datum_von DATETIME,
+    Datum_bis DATETIME,
+    Bemerkung_Ueberschrift VARCHAR(255),
+    Bemerkung TEXT
+);
+
+CREATE TABLE IF NOT EXISTS Chat (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketsID INT,
+    von_Mitarbeiter INT,
+    Datum DATETIME,
+    nachricht_rtf LONGTEXT,
+    nachricht_txt LONGTEXT,
+    Uebernommen SMALLINT
+);
+
+CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM TicketTexteHTML tt;

@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts a private MariaDB instance for the ticket system (lower_case_table_names=1, because the
-# code mixes the case of table names) on 127.0.0.1:${DB_PORT:-3307} and loads schema.sql.
+# code mixes the case of table names) on 127.0.0.1:${DB_PORT:-3307} and loads schema.sql (ticket database) and manager.sql (manager database).
 # Usage: database/start-db.sh            (data in ${DB_DIR:-/tmp/ticketsystem-db})
 set -e
 DIR="${DB_DIR:-/tmp/ticketsystem-db}"
@@ -22,4 +22,5 @@ if ! mariadb-admin --socket="$SOCK" -uroot ping > /dev/null 2>&1; then
     done
 fi
 mariadb --socket="$SOCK" -uroot < "$HERE/schema.sql"
+mariadb --socket="$SOCK" -uroot < "$HERE/manager.sql"
 echo "MariaDB ready on 127.0.0.1:$PORT (socket $SOCK)"
