@@ -1,9 +1,12 @@
 namespace Models.Payment
 {
     /// <summary>
-    /// A Stripe price of the subscription's product.
+    /// A Stripe price asked for by PriceId; UnitAmount (in cents) and Currency are filled in.
     /// </summary>
     public class PriceResult
     {
+        public string PriceId { get; set; }
+        public long? UnitAmount { get; set; }
+        public string Currency { get; set; }
     }
 }
