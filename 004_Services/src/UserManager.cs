@@ -35,7 +35,7 @@ namespace Services
         public CustomerLoginService CustomerLoginService { get; }
         public AppSettingsHelper AppSettingsHelper { get; }
 
-        List<string> invalidTokens = [];
+        static List<string> invalidTokens = [];
 
         List<LoginSpam> loginTries = [];
 

@@ -1,31 +1,36 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
-using Services;
 
 namespace TicketsystemAPI.Tests;
 
 public class UserLoginTests
 {
-    private static async Task<string> AddEmployee(string password, int? art = null)
+    private static async Task<(HttpStatusCode Status, JsonElement Body)> Login(string username, string password, string path = "/api/user/login", ApiFactory factory = null)
     {
-        var mail = Guid.NewGuid() + "@example.com";
-        await TestDatabase.Scalar("insert into mitarbeiter (Vorname, Name, Anmeldename, E_Mail, Passwort, Art) values ('Erika', 'Muster', 'erika', @mail, @password, @art)",
-            ("@mail", mail), ("@password", Helper.createMD5Hash(password)), ("@art", art));
-        return mail;
+        using var own = factory == null ? new ApiFactory() : null;
+        var response = await (factory ?? own).CreateClient().PostAsJsonAsync(path, new { username, password, deviceDescription = "Tests" });
+        return (response.StatusCode, await Users.Body(response));
     }
 
-    private static async Task<(HttpStatusCode Status, JsonElement Body)> Login(string username, string password)
+    private static string Role(JsonElement body) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(body.GetProperty("data").GetProperty("token").GetString()).Claims.Single(claim => claim.Type == "role").Value;
+
+    /// <summary>Desktop_Api_Password as the server keeps it: "iv:cipher" in hex, AES-256 with its key.</summary>
+    private static string Encrypted(string text)
     {
-        using var factory = new ApiFactory();
-        var response = await factory.CreateClient().PostAsJsonAsync("/api/user/login", new { username, password, deviceDescription = "Tests" });
-        return (response.StatusCode, JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement);
+        using var aes = Aes.Create();
+        aes.Key = Encoding.UTF8.GetBytes("REPLACE_WITH_32_CHARACTER_KEY___");
+        return Convert.ToHexString(aes.IV) + ":" + Convert.ToHexString(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV));
     }
 
     [Fact]
     public async Task RightPasswordReachesTheLicenceCheckWhichRefuses()
     {
-        var mail = await AddEmployee("geheim");
+        var (_, mail) = await Users.AddEmployee("geheim");
 
         var (status, body) = await Login(mail, "geheim");
 
@@ -38,8 +43,8 @@ public class UserLoginTests
     [Fact]
     public async Task WrongPasswordOrDeletedEmployeeIsALoginError()
     {
-        var mail = await AddEmployee("geheim");
-        var deleted = await AddEmployee("geheim", 255);
+        var (_, mail) = await Users.AddEmployee("geheim");
+        var (_, deleted) = await Users.AddEmployee("geheim", 255);
 
         foreach (var (user, password) in new[] { (mail, "falsch"), (deleted, "geheim") })
         {
@@ -47,5 +52,33 @@ public class UserLoginTests
             Assert.Equal(HttpStatusCode.NotFound, status);
             Assert.Equal("loginError", body.GetProperty("responseType").GetString());
         }
+    }
+
+    [Fact]
+    public async Task MailmanagementAndDesktopLoginGiveTheirTokensWithoutLicence()
+    {
+        var (_, mail) = await Users.AddEmployee("geheim");
+        using var factory = new ApiFactory(("Desktop_Api_Password", Encrypted("desktop-geheim")));
+
+        var (mailmanagementStatus, mailmanagement) = await Login(mail, "geheim", "/api/user/login?isMailmanagement=true", factory);
+        var (desktopStatus, desktop) = await Login("TicketsystemDesktop", "desktop-geheim", factory: factory);
+        var (wrongStatus, _) = await Login("TicketsystemDesktop", "falsch", factory: factory);
+
+        Assert.Equal(HttpStatusCode.OK, mailmanagementStatus);
+        Assert.Equal("mailmanagement", Role(mailmanagement));
+        Assert.Equal(HttpStatusCode.OK, desktopStatus);
+        Assert.Equal("TicketsystemDesktop", Role(desktop));
+        Assert.Equal(HttpStatusCode.NotFound, wrongStatus);
+    }
+
+    [Fact]
+    public async Task CustomerLoginIsRefusedWhileTheFeatureIsNotLicensed()
+    {
+        var (_, mail) = await Users.AddContactPerson();
+
+        var (status, body) = await Login(mail, "kunde1", "/api/user/login/customer");
+
+        Assert.Equal(HttpStatusCode.NotFound, status);
+        Assert.Equal("loginError", body.GetProperty("responseType").GetString());
     }
 }

@@ -1,0 +1,63 @@
+using System.Net.Http.Headers;
+using System.Text.Json;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using MimeKit;
+using Services;
+
+namespace TicketsystemAPI.Tests;
+
+/// <summary>
+/// Employees and contact persons for the user tests, tokens made by the server's own Helper (with the
+/// factory's JwtConfig:Secret) for the paths behind the licence check, and the mails that the SMTP
+/// server of database/start-smtp.sh received (its Maildir; MAILDIR overrides it).
+/// </summary>
+public static class Users
+{
+    public static async Task<(int Id, string Mail)> AddEmployee(string password, int? art = null)
+    {
+        var mail = Guid.NewGuid() + "@example.com";
+        var id = await TestDatabase.Scalar("insert into mitarbeiter (Vorname, Name, Anmeldename, E_Mail, Passwort, Art) values ('Erika', 'Muster', 'erika', @mail, @password, @art); select last_insert_id()",
+            ("@mail", mail), ("@password", Helper.createMD5Hash(password)), ("@art", art));
+        return (Convert.ToInt32(id), mail);
+    }
+
+    /// <summary>A contact person with an online account (password "kunde1").</summary>
+    public static async Task<(int Id, string Mail)> AddContactPerson(bool active = true)
+    {
+        var mail = Guid.NewGuid() + "@example.com";
+        var id = Convert.ToInt32(await TestDatabase.Scalar("insert into ansprechpartner (Vorname, Name, EMail) values ('Karl', 'Kunde', @mail); select last_insert_id()", ("@mail", mail)));
+        await TestDatabase.Scalar("insert into OnlineAccounts (AnsprechpartnerID, Anmeldename, Passwort, Aktiv) values (@id, @mail, @password, @active)",
+            ("@id", id), ("@mail", mail), ("@password", Helper.createMD5Hash("kunde1")), ("@active", active ? 1 : 0));
+        return (id, mail);
+    }
+
+    private static Helper ServerHelper(ApiFactory factory)
+    {
+        factory.Services.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
+        return factory.Services.GetRequiredService<Helper>();
+    }
+
+    public static Task<string> EmployeeToken(ApiFactory factory, int id, string uid = "device", bool isMailmanagement = false) =>
+        ServerHelper(factory).generateToken(id, "Erika", "Muster", "erika", "Tests", uid, isMailmanagement: isMailmanagement);
+
+    public static string CustomerToken(ApiFactory factory, int contactPersonId, bool isPasswordToken = false) =>
+        ServerHelper(factory).generateCustomerToken(contactPersonId, "kunde", "Karl", "Kunde", isPasswordToken: isPasswordToken);
+
+    public static HttpClient Client(ApiFactory factory, string token)
+    {
+        var client = factory.CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
+    }
+
+    public static async Task<JsonElement> Body(HttpResponseMessage response) =>
+        JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+
+    public static MimeMessage MailTo(string address)
+    {
+        var maildir = Environment.GetEnvironmentVariable("MAILDIR") ?? "/tmp/ticketsystem-mail/Maildir";
+        return Directory.GetFiles(Path.Combine(maildir, "new")).Select(file => MimeMessage.Load(file))
+            .Single(message => message.To.Mailboxes.Any(mailbox => mailbox.Address == address));
+    }
+}
