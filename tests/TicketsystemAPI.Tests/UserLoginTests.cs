@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using TelviMex.Basic.Logic.Rechte;
 
 namespace TicketsystemAPI.Tests;
 
@@ -16,8 +17,8 @@ public class UserLoginTests
         return (response.StatusCode, await Users.Body(response));
     }
 
-    private static string Role(JsonElement body) =>
-        new JwtSecurityTokenHandler().ReadJwtToken(body.GetProperty("data").GetProperty("token").GetString()).Claims.Single(claim => claim.Type == "role").Value;
+    private static string[] Roles(JsonElement body) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(body.GetProperty("data").GetProperty("token").GetString()).Claims.Where(claim => claim.Type == "role").Select(claim => claim.Value).ToArray();
 
     /// <summary>Desktop_Api_Password as the server keeps it: "iv:cipher" in hex, AES-256 with its key.</summary>
     private static string Encrypted(string text)
@@ -65,10 +66,28 @@ public class UserLoginTests
         var (wrongStatus, _) = await Login("TicketsystemDesktop", "falsch", factory: factory);
 
         Assert.Equal(HttpStatusCode.OK, mailmanagementStatus);
-        Assert.Equal("mailmanagement", Role(mailmanagement));
+        Assert.Equal(["mailmanagement"], Roles(mailmanagement));
         Assert.Equal(HttpStatusCode.OK, desktopStatus);
-        Assert.Equal("TicketsystemDesktop", Role(desktop));
+        Assert.Equal(["TicketsystemDesktop"], Roles(desktop));
         Assert.Equal(HttpStatusCode.NotFound, wrongStatus);
+    }
+
+    [Fact]
+    public async Task FromAppVersion160TheTokenCarriesTheEmployeesStoredRights()
+    {
+        var (id, mail) = await Users.AddEmployee("geheim");
+        using var factory = new ApiFactory();
+        var client = factory.CreateClient();
+        var rights = new cl_RechteCode();
+        var stored = rights.DefaultRechte(true);
+        stored.Single(right => right.Name == "Zugriff auf Einstellungen").Erlaubt = false;
+        stored.Single(right => right.Name == "Nur eigene Arbeitszeit sehen").Erlaubt = false;
+        Assert.True(await rights.SaveRechteFromMitarbeiterAsync(id, stored));
+        client.DefaultRequestHeaders.Add("App-Version", "1.6.0");
+
+        var response = await client.PostAsJsonAsync("/api/user/login?isMailmanagement=true", new { username = mail, password = "geheim" });
+
+        Assert.Equal(["mailmanagement", "see_other_worktimes", "see_dashboard"], Roles(await Users.Body(response)));
     }
 
     [Fact]
