@@ -4,5 +4,6 @@
 var app = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory }).Build();
 
 app.MapStripe();
+app.MapOpenAI();
 
 app.Run();
