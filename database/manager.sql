@@ -7,6 +7,9 @@ CREATE TABLE IF NOT EXISTS adressen (
     Adresse INT AUTO_INCREMENT PRIMARY KEY,
     Mandant INT,
     Art INT,
+    Rechnungsanschrift INT,
+    Vertreter INT,
+    Mitarbeiter INT,
     Nummer VARCHAR(50),
     Suchbegriff VARCHAR(255),
     Anrede VARCHAR(50),
@@ -28,6 +31,8 @@ CREATE TABLE IF NOT EXISTS adressen (
     Bild1 VARCHAR(255),
     `E-Mail` VARCHAR(255),
     Internet VARCHAR(255),
+    Notiz TEXT,
+    Warnung TEXT,
     Lieferstop SMALLINT
 );
 
@@ -40,6 +45,8 @@ CREATE TABLE IF NOT EXISTS Ansprechpartner (
     Abteilung VARCHAR(100),
     Telefon VARCHAR(50),
     Handy VARCHAR(50),
+    Titel VARCHAR(50),
+    Funktion VARCHAR(100),
     EMail VARCHAR(255)
 );
 
