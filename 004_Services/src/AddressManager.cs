@@ -216,6 +216,16 @@ namespace Services
 
             string sql = $"update adressen set Nummer = @number, Suchbegriff = @description, Anrede = @salutation, Firma1 = @companyOne, Vorname = @firstName, Name = @lastName, Strasse = @street, Land = @country, Plz = @plz, Ort = @town, Telefon = @telefoneOne, Telefon2 = @telefoneTwo, Telefax = @telefax, Handy = @mobile, EMail = @email, Internet = @website where ID = @id";
 
+            if (hasManagerConnection)
+            {
+                string mailColumn = this.appSettingsHelper.ReadAppSetting<string>("ManagerDBTypes") == "MYSQL" ? "`E-Mail`" : "[E-Mail]";
+                if (!await this.managerSQL.UpdateOrDelete(sql.Replace("EMail = @email", $"{mailColumn} = @email").Replace("where ID", "where Adresse"), paramList))
+                {
+                    return new QueryResponse<Address>(false, ResponseType.InternalServerError, "Fehler beim Speichern der Adress-Daten im SYRINEX-Manager. Bitte versuchen Sie es später erneut.");
+                }
+                sql = sql.Replace("where ID", "where Fremd_ID");
+            }
+
             bool saved = await this.Sql.UpdateOrDelete(sql, paramList);
 
             if (!saved)
@@ -228,10 +238,22 @@ namespace Services
 
         public async Task<QueryResponse<object?>> deleteAddress(int id)
         {
-            bool deleted = await this.Sql.UpdateOrDelete("Update adressen set Art = 255 where ID = @id", new List<SqlParameter>()
+            List<SqlParameter> paramList = new List<SqlParameter>()
             {
                 new SqlParameter("@id", id)
-            });
+            };
+            string sql = "Update adressen set Art = 255 where ID = @id";
+
+            if (hasManagerConnection)
+            {
+                if (!await this.managerSQL.UpdateOrDelete(sql.Replace("where ID", "where Adresse"), paramList))
+                {
+                    return new QueryResponse<object?>(false, ResponseType.InternalServerError, "Leider ist beim Löschen der Adresse im SYRINEX-Manager ein Fehler aufgetreten. Bitte versuchen Sie es später erneut.");
+                }
+                sql = sql.Replace("where ID", "where Fremd_ID");
+            }
+
+            bool deleted = await this.Sql.UpdateOrDelete(sql, paramList);
 
             if (!deleted)
             {
@@ -568,7 +590,7 @@ namespace Services
             paramLIst.Add(new SqlParameter("@telefone", contactPerson.Telefone ?? ""));
             paramLIst.Add(new SqlParameter("@mobile", contactPerson.Mobile ?? ""));
             paramLIst.Add(new SqlParameter("@email", contactPerson.Email ?? ""));
-            string subQuery = $"SELECT count(ID) as hasMail FROM ansprechpartner where EMail=@email and Fremd_ID<>{contactPerson.ManagerId} UNION SELECT count(ID) FROM mitarbeiter WHERE E_Mail=@email;";
+            string subQuery = $"SELECT count(ID) as hasMail FROM ansprechpartner where EMail=@email and COALESCE(Fremd_ID, ID)<>{contactPerson.ManagerId} UNION SELECT count(ID) FROM mitarbeiter WHERE E_Mail=@email;";
             QueryResponse<DataTable> queryResponse = await this.Sql.Select(subQuery, paramLIst);
             if (!queryResponse.Success)
             {
