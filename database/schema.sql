@@ -372,3 +372,73 @@ CREATE TABLE IF NOT EXISTS Chat (
 );
 
 CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM TicketTexteHTML tt;
+
+-- E-mail (002 TelviMex.Mail): mailboxes with their incoming (Eingang_) and outgoing (Ausgang_)
+-- server logins (Protokoll 0: IMAP, 1: POP3; Mitarbeiter NULL: a mailbox for everyone; Regeln: the
+-- rules as XML), the employees and groups its imported tickets go to, its folders and their filters;
+-- the mail templates (in the order of Nr); Emails: the columns sending a mail updates.
+CREATE TABLE IF NOT EXISTS Emailpostfach (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255),
+    Emailadresse VARCHAR(255),
+    Mitarbeiter INT,
+    Protokoll INT DEFAULT 0,
+    Eingang_Server VARCHAR(255),
+    Eingang_Port INT,
+    Eingang_Benutzer VARCHAR(255),
+    Eingang_Passwort VARCHAR(255),
+    Eingang_SSL SMALLINT DEFAULT 0,
+    Eingang_STARTTLS SMALLINT DEFAULT 0,
+    Ausgang_Server VARCHAR(255),
+    Ausgang_Port INT,
+    Ausgang_Benutzer VARCHAR(255),
+    Ausgang_Passwort VARCHAR(255),
+    Ausgang_SSL SMALLINT DEFAULT 0,
+    Ausgang_STARTTLS SMALLINT DEFAULT 0,
+    MailArchiv VARCHAR(1000),
+    StandardEmailvorlage INT,
+    TicketDefaultArt INT,
+    AutoImport SMALLINT DEFAULT 0,
+    AutoResponseSenden SMALLINT DEFAULT 0,
+    AutoResponseVorlageID INT,
+    Regeln TEXT,
+    OAUTH2_ClientID VARCHAR(255),
+    OAUTH2_TenantID VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS Emailpostfach_Bearbeiter (
+    Postfach INT,
+    Mitarbeiter INT,
+    Gruppe INT
+);
+
+CREATE TABLE IF NOT EXISTS Emailordner (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Postfach INT,
+    Bezeichnung VARCHAR(255),
+    Sort INT
+);
+
+CREATE TABLE IF NOT EXISTS Emailordner_Filter (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    EmailordnerID INT,
+    Absender VARCHAR(255),
+    Betreff VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS Mail_Vorlagen (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Nr INT,
+    Bezeichnung VARCHAR(255),
+    Betreff VARCHAR(255),
+    Absender VARCHAR(255),
+    InhaltHTML LONGTEXT
+);
+
+CREATE TABLE IF NOT EXISTS Emails (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Ordner INT,
+    Empfangen DATETIME,
+    ArchivPfad VARCHAR(1000),
+    Gesendet SMALLINT DEFAULT 0
+);
