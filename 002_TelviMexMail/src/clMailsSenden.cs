@@ -62,9 +62,9 @@ namespace TelviMex.Mail
                     Directory.CreateDirectory(Path);
 
                 // The file name is the current time with dots, colons and spaces removed or
-                // replaced. It follows the local date format and has second precision, so two
-                // sends within the same second map to the same path.
-                Path = System.IO.Path.Combine(Path, DateTime.Now.ToString().Replace(".", "").Replace(":", "").Replace(" ", "_") + ".eml");
+                // replaced. It has second precision, so two sends within the same second map to
+                // the same path.
+                Path = System.IO.Path.Combine(Path, DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss").Replace(".", "").Replace(":", "").Replace(" ", "_") + ".eml");
                 Mail.GesamteEmail.Save(Path);
 
                 // Ordnerzuordnung in der Datenbank
