@@ -34,7 +34,7 @@ namespace DevExpress.XtraRichEdit.API.Native
                 var copy = (IHtmlDocument)dom.Clone();
                 var font = DefaultCharacterProperties;
                 var style = (font.FontName == null ? "" : $"font-family:'{font.FontName}';")
-                    + (font.FontSize == null ? "" : FormattableString.Invariant($"font-size:{font.FontSize}pt;"));
+                    + (!(font.FontSize > 0) ? "" : FormattableString.Invariant($"font-size:{font.FontSize}pt;"));
                 if (style != "")
                     copy.Body.SetAttribute("style", style + copy.Body.GetAttribute("style"));
                 var html = copy.DocumentElement.OuterHtml;
@@ -101,7 +101,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         /// <summary>
         /// Inserts into the text node at the position; an empty one there (what a deleted placeholder
-        /// leaves) is taken before its neighbours.
+        /// leaves) is taken before its neighbours, and goes once it is filled.
         /// </summary>
         private void Insert(DocumentPosition pos, INode[] nodes)
         {
@@ -119,7 +119,12 @@ namespace DevExpress.XtraRichEdit.API.Native
             if (target == null)
                 dom.Body.Append(nodes);
             else
-                target.Split(at).Before(nodes);
+            {
+                var rest = target.Split(at);
+                rest.Before(nodes);
+                foreach (var empty in new[] { target, rest }.Where(t => t.Length == 0))
+                    empty.Remove();
+            }
         }
 
         private INode[] HtmlToNodes(string html) => Parser.ParseFragment(html ?? "", dom.Body).ToArray();
