@@ -268,12 +268,7 @@ namespace Services
                 return new QueryResponse<int>(false, ResponseType.Conflict, "Die hochgeladene Datei existiert bereits ");
             }
 
-            var browserFetcher = new BrowserFetcher();
-            // Makes sure a browser build is present before launching; this can download on first
-            // use.
-            await browserFetcher.DownloadAsync();
-
-            await using var browser = await Puppeteer.LaunchAsync(new LaunchOptions { Headless = true });
+            await using var browser = await Puppeteer.LaunchAsync(new LaunchOptions { Headless = true, ExecutablePath = "/usr/bin/chromium", Args = ["--no-sandbox"] });
             await using var page = await browser.NewPageAsync();
 
             await page.SetContentAsync(report.Html);
