@@ -556,8 +556,7 @@ namespace TicketsystemAPI.Controllers
                 return response.handleQueryResponse();
             }
 
-            Response.Headers.Add(HeaderNames.ContentDisposition, "attachment; filename=" + response.Data.ElementAt(0).Key);
-            return File(response.Data.ElementAt(0).Value, "application/octet");
+            return File(response.Data.ElementAt(0).Value, "application/octet-stream", response.Data.ElementAt(0).Key);
         }
 
         private async Task<bool> isValidToken(string token)
