@@ -54,3 +54,15 @@ CREATE TABLE IF NOT EXISTS Auftrag (
     storniert SMALLINT DEFAULT 0,
     Deaktiviert SMALLINT
 );
+
+-- the article list reads the Art 0 and 10 rows of its Mandant (ManagerMandant)
+CREATE TABLE IF NOT EXISTS Artikel (
+    Artikel INT AUTO_INCREMENT PRIMARY KEY,
+    Mandant INT,
+    Art INT,
+    Artikelnummer VARCHAR(50),
+    EANNummer VARCHAR(50),
+    Bezeichnung VARCHAR(255),
+    VK1 DOUBLE,
+    VK2 DOUBLE
+);
