@@ -312,6 +312,45 @@ CREATE TABLE IF NOT EXISTS App_Dashboard_Items (
     AssignedEmployee INT
 );
 
+-- boards: templates of the board view (UserId NULL: public), their tag and employee filters, the
+-- card fields shown (one row a template) and the states shown
+CREATE TABLE IF NOT EXISTS App_Boards (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Bezeichnung VARCHAR(255),
+    Icon VARCHAR(255),
+    UserId INT,
+    editorFilter VARCHAR(50),
+    adjustColor TINYINT(1)
+);
+
+CREATE TABLE IF NOT EXISTS App_Boards_Tags (
+    TagId INT,
+    BoardId INT
+);
+
+CREATE TABLE IF NOT EXISTS App_Boards_Employees (
+    UserId INT,
+    BoardId INT
+);
+
+CREATE TABLE IF NOT EXISTS App_Boards_Views (
+    BoardId INT,
+    Tags TINYINT(1),
+    Priority TINYINT(1),
+    TicketNumber TINYINT(1),
+    Customer TINYINT(1),
+    Activities TINYINT(1),
+    Employees TINYINT(1),
+    Attachments TINYINT(1),
+    TargetCurrentTime TINYINT(1)
+);
+
+CREATE TABLE IF NOT EXISTS App_Boards_Status_View (
+    BoardId INT,
+    StatusId INT,
+    Active TINYINT(1)
+);
+
 -- Desktop core (007 TelviMex.Core) only: states' definitions, opened-ticket locks, company data,
 -- connections, phone calls, chat; TicketTexte is the old name its text list and the mail relay
 -- still read (RtfText: the entry's HTML).
