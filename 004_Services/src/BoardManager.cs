@@ -46,7 +46,7 @@ public class BoardManager
         // most recent LastUpdate only break ties between equal sort values.
         var sortSQL = isMSSQL
             ? "order by -t.sort desc , charindex('Niedrig',t.Prioritaet) , charindex('Mittel',t.Prioritaet) , charindex('Hoch',t.Prioritaet), t.LastUpdate desc"
-            : "order by -t.sort desc , t.Prioritaet = 'Hoch' , t.Prioritaet = 'Mittel', t.LastUpdate desc";
+            : "order by -t.sort desc , t.Prioritaet = 'Hoch' desc , t.Prioritaet = 'Mittel' desc, t.LastUpdate desc";
         // ToIdList keeps only integers, so the tag list can never be empty text inside "in (...)"
         // as long as at least one tag parses.
         var tagSQL = string.IsNullOrEmpty(tags) ? "" : "and nmst.Stichwort in (" + ToIdList(tags) + ")";
@@ -155,7 +155,7 @@ public class BoardManager
                     it.Tickets.Add(new BoardTicket(
                         ID: row.DBValue<int>("ID", 0),
                         Status: row.DBValue<int>("Status", 0),
-                        Closed: row.DBValue<int>("Abgeschlossen", 0) == 1,
+                        Closed: row.DBValue<int, short>("Abgeschlossen", !isMSSQL, 0) == 1,
                         TicketNr: row.DBValue<string>("TicketNr"),
                         Date: row.DBValue<DateTime>("Datum"),
                         Description: row.DBValue<string>("Bezeichnung"),
@@ -223,7 +223,7 @@ public class BoardManager
 
         var sortSQL = isMSSQL
             ? "order by -t.sort desc , charindex('Niedrig',t.Prioritaet) , charindex('Mittel',t.Prioritaet) , charindex('Hoch',t.Prioritaet), t.LastUpdate desc"
-            : "order by -t.sort desc , t.Prioritaet = 'Hoch' , t.Prioritaet = 'Mittel', t.LastUpdate desc";
+            : "order by -t.sort desc , t.Prioritaet = 'Hoch' desc , t.Prioritaet = 'Mittel' desc, t.LastUpdate desc";
         var tagSQL = string.IsNullOrEmpty(tags) ? "" : "and nmst.Stichwort in (" + ToIdList(tags) + ")";
         var searchSQL = string.IsNullOrEmpty(searchText) ? "" : "and t.Bezeichnung like @searchText";
         string userIdsSQL = "";
@@ -275,7 +275,7 @@ public class BoardManager
             tickets.Add(new BoardTicket(
                 ID: row.DBValue<int>("ID", 0),
                 Status: row.DBValue<int>("Status", 0),
-                Closed: row.DBValue<int>("Abgeschlossen", 0) == 1,
+                Closed: row.DBValue<int, short>("Abgeschlossen", !isMSSQL, 0) == 1,
                 TicketNr: row.DBValue<string>("TicketNr"),
                 Date: row.DBValue<DateTime>("Datum"),
                 Description: row.DBValue<string>("Bezeichnung"),
