@@ -57,12 +57,12 @@ namespace Services
                 Sql.Select("select absv.StatusId, absv.Active, ts.Bezeichnung from App_Boards_Status_View absv join Ticket_Status ts on ts.ID = absv.StatusId where BoardId = @boardId", [new("@boardId", id)]),
             ]);
 
-            if (results[0].Data.Rows.Count == 0) {
-                return new(false, ResponseType.Forbidden, "Das von Ihnen angeforderte Template existiert nicht");
-            }
-
             if (!results.All(result => result.Success)) {
                 return new(false, ResponseType.ServerSQLError, results.First(t => !t.Success).Message);
+            }
+
+            if (results[0].Data.Rows.Count == 0) {
+                return new(false, ResponseType.NotFound, "Das von Ihnen angeforderte Template existiert nicht");
             }
 
             var boardMainRow = results[0].Data.Rows[0];
