@@ -40,6 +40,8 @@ CREATE TABLE IF NOT EXISTS Ansprechpartner (
     Abteilung VARCHAR(100),
     Telefon VARCHAR(50),
     Handy VARCHAR(50),
+    Titel VARCHAR(50),
+    Funktion VARCHAR(100),
     EMail VARCHAR(255)
 );
 
