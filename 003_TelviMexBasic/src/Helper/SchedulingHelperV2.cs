@@ -16,13 +16,14 @@ namespace TelviMex.Basic.Helper
         }
 
         /// <summary>
-        /// The ID argument and token are not used; the appointment's own data decides which row is
-        /// updated. Errors are logged and reported as false.
+        /// Updates the appointment with the given ID; the token is not used. Errors are logged and
+        /// reported as false.
         /// </summary>
         public async Task<bool> UpdateAppointmentAsync(int ID, CalendarAppointment updatedAppointment, CancellationToken token = default)
         {
             try
             {
+                updatedAppointment.ID = ID;
                await dbScheduler.UpdateAppointmentAsync(updatedAppointment);
                 return true;
             }

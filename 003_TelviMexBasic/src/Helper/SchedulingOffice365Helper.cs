@@ -30,15 +30,21 @@ namespace TelviMex.Basic.Helper
             var tenantId = PublicSettings.Instance.Office365API.tenantId;
             var clientId = PublicSettings.Instance.Office365API.clientId;
             var clientSecret = PublicSettings.Instance.Office365API.clientSecret;
+            var graphBaseUrl = PublicSettings.Instance.Office365API.graphBaseUrl;
 
             // Scopes definieren
             var scopes = new[] { "https://graph.microsoft.com/.default" };
 
-            // Erstellen der ClientSecretCredential
-            var clientSecretCredential = new ClientSecretCredential(tenantId, clientId, clientSecret);
+            // Erstellen der ClientSecretCredential; the authority is a setting, so no instance discovery
+            var clientSecretCredential = new ClientSecretCredential(tenantId, clientId, clientSecret, new ClientSecretCredentialOptions
+            {
+                AuthorityHost = new Uri(PublicSettings.Instance.Office365API.authorityHost),
+                DisableInstanceDiscovery = true
+            });
 
-            // Erstellen des GraphServiceClient
-            this.graphClient = new GraphServiceClient(clientSecretCredential);
+            // Erstellen des GraphServiceClient; the token goes only to the Graph host of the settings
+            this.graphClient = new GraphServiceClient(new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(
+                clientSecretCredential, new[] { new Uri(graphBaseUrl).Host }, null, true, scopes), graphBaseUrl);
 
         }
         public event EventHandler<string> StatusUpdated;
@@ -70,8 +76,9 @@ namespace TelviMex.Basic.Helper
              });
             while (delta != null)
             {
-               
-              
+                delta = delta.OdataNextLink != null
+                    ? await graphClient.Users[user.E_Mail].CalendarView.Delta.WithUrl(delta.OdataNextLink).GetAsDeltaGetResponseAsync()
+                    : null;
             }
 
         }
@@ -106,10 +113,10 @@ namespace TelviMex.Basic.Helper
                             requestConfiguration.QueryParameters.EndDateTime = DateTime.UtcNow.AddYears(2).ToString("o");
                         });
 
-                lastDelta = delta.OdataDeltaLink;
-
                 while (delta != null)
                 {
+                    // The delta link comes with the last page.
+                    lastDelta = delta.OdataDeltaLink ?? lastDelta;
                     // Each page holds a batch of changed events; further pages follow through
                     // OdataNextLink.
                     foreach (var eventItem in delta.Value)
@@ -298,6 +305,11 @@ namespace TelviMex.Basic.Helper
                     {
                         var deltaLink = delta.AdditionalData["@odata.deltaLink"].ToString();
                     }
+                    if (delta.OdataNextLink == null)
+                    {
+                        break;
+                    }
+                    delta = await graphClient.Users[userId].CalendarView.Delta.WithUrl(delta.OdataNextLink).GetAsDeltaGetResponseAsync();
                 }
                 // Die Ereignisse entsprechend verarbeiten
                 delta = await graphClient.Users[userId].CalendarView.Delta.WithUrl(delta.OdataDeltaLink).GetAsDeltaGetResponseAsync();
