@@ -17,7 +17,10 @@ CREATE TABLE IF NOT EXISTS mitarbeiter (
     Handy VARCHAR(50),
     Passwort VARCHAR(64),
     Art INT,
-    Rechte TEXT
+    Rechte TEXT,
+    Color INT,
+    Image LONGBLOB,
+    Office365OdataDeltaLink TEXT
 );
 
 CREATE TABLE IF NOT EXISTS gruppen (
@@ -372,3 +375,68 @@ CREATE TABLE IF NOT EXISTS Chat (
 );
 
 CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM TicketTexteHTML tt;
+
+-- Scheduling (003 TelviMex.Basic): v1 (SchedulingHelper, raw SQL) and v2 (DatabaseScheduler, SqlKata, filled by the
+-- Office 365 calendar sync) share the table appointments, each with its own columns; v2 adds recurrence patterns
+-- and attendees.
+CREATE TABLE IF NOT EXISTS appointments (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Type INT,
+    Subject VARCHAR(255),
+    StartDate DATETIME,
+    EndDate DATETIME,
+    AllDay BOOLEAN,
+    ResourceID INT,
+    ResourceIDs TEXT,
+    Description TEXT,
+    Status INT,
+    Label INT,
+    RecurrenceInfo TEXT,
+    ReminderInfo TEXT,
+    TimeZoneId VARCHAR(100),
+    Location VARCHAR(255),
+    OutlookEntryID VARCHAR(255),
+    QueryStartDate DATETIME,
+    QueryEndDate DATETIME,
+    TicketsID INT,
+    Outlook365CalendarId VARCHAR(255),
+    Outlook365EventId VARCHAR(255),
+    Outlook365EventUniqueId VARCHAR(255),
+    Outlook365LastChangedUTC DATETIME,
+    SchedulerLastChangedUTC DATETIME,
+    IsAllDay BOOLEAN,
+    Body LONGTEXT,
+    Importance VARCHAR(20),
+    ShowAs VARCHAR(20),
+    Organizer VARCHAR(255),
+    IsOnlineMeeting BOOLEAN,
+    OnlineMeetingUrl TEXT,
+    ReminderMinutesBeforeStart INT,
+    CreatedDateTime DATETIME,
+    LastModifiedDateTime DATETIME,
+    ICalUId VARCHAR(255),
+    HasAttachments BOOLEAN,
+    RecurrencePatternId INT,
+    IsCancelled BOOLEAN
+);
+
+CREATE TABLE IF NOT EXISTS recurrencepatterns (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    PatternType VARCHAR(50),
+    Recurrence_interval INT,
+    DaysOfWeek VARCHAR(100),
+    DayOfMonth INT,
+    Month INT,
+    StartDate DATETIME,
+    EndDate DATETIME,
+    NumberOfOccurrences INT
+);
+
+CREATE TABLE IF NOT EXISTS attendees (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    AppointmentId INT,
+    Email VARCHAR(255),
+    Name VARCHAR(255),
+    ResponseStatus VARCHAR(50),
+    ResponseRequested BOOLEAN
+);

@@ -114,6 +114,10 @@ namespace TelviMex.Basic.Daten
 
 		public async Task UpdateAppointmentAsync(CalendarAppointment appointment)
 		{
+			// The sync knows only the appointment's ID: its pattern is the one stored with it.
+			if (appointment.RecurrencePattern != null)
+				appointment.RecurrencePatternId ??= await db.Ticket.GetQueryFactory().Query("appointments").Where("ID", appointment.ID).Select("RecurrencePatternId").FirstOrDefaultAsync<int?>();
+
 			// Update the recurrence pattern if it exists
 			if (appointment.RecurrencePattern != null && appointment.RecurrencePatternId.HasValue)
 			{
@@ -180,17 +184,20 @@ namespace TelviMex.Basic.Daten
 
 		public async Task<List<CalendarAppointment>> GetEmployeeAppointmentsAsync(int employeeId, DateTime startDate, DateTime endDate, CancellationToken token = default)
 		{
+			// The sync stores organizer and attendees by their mail address.
+			var mail = (await LoadUser4Office365Async(employeeId))?.E_Mail ?? "";
+
 			// Query for appointments organized by the employee
 			var queryOrganizer = db.Ticket.GetQueryFactory().Query("appointments")
 					.Select("ID", "Outlook365EventId", "Subject", "StartDate", "EndDate", "Location", "IsAllDay", "Body", "Importance", "ShowAs", "Organizer", "IsOnlineMeeting", "OnlineMeetingUrl", "ReminderMinutesBeforeStart", "CreatedDateTime", "LastModifiedDateTime", "ICalUId", "HasAttachments", "RecurrencePatternId", "IsCancelled")
-					.Where("Organizer", employeeId)
+					.Where("Organizer", mail)
 					.WhereBetween("StartDate", startDate, endDate);
 
 			// Query for appointments where the employee is an attendee
 			var queryAttendee = db.Ticket.GetQueryFactory().Query("appointments")
 				.Join("attendees", "appointments.ID", "attendees.AppointmentId")
 				.Select("appointments.ID", "Outlook365EventId", "Subject", "StartDate", "EndDate", "Location", "IsAllDay", "Body", "Importance", "ShowAs", "Organizer", "IsOnlineMeeting", "OnlineMeetingUrl", "ReminderMinutesBeforeStart", "CreatedDateTime", "LastModifiedDateTime", "ICalUId", "HasAttachments", "RecurrencePatternId", "IsCancelled")
-				.Where("attendees.EmployeeId", employeeId)
+				.Where("attendees.Email", mail)
 				.WhereBetween("StartDate", startDate, endDate);
 
 			var organizerAppointments = await queryOrganizer.GetAsync<CalendarAppointment>();
@@ -223,9 +230,8 @@ namespace TelviMex.Basic.Daten
 
 		public async Task<RecurrencePattern> GetRecurrencePatternAsync(int recurrencePatternId)
 		{
-			// This reads "Interval", while the save and update methods write Recurrence_interval.
 			var query = db.Ticket.GetQueryFactory().Query("recurrencepatterns")
-				.Select("ID", "PatternType", "Interval", "DaysOfWeek", "DayOfMonth", "Month", "StartDate", "EndDate", "NumberOfOccurrences")
+				.Select("ID", "PatternType", "Recurrence_interval", "DaysOfWeek", "DayOfMonth", "Month", "StartDate", "EndDate", "NumberOfOccurrences")
 				.Where("ID", recurrencePatternId);
 
 			return await query.FirstOrDefaultAsync<RecurrencePattern>();

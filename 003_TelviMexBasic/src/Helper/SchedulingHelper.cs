@@ -197,12 +197,17 @@ namespace TelviMex.Basic.Helper
         }
 
         /// <summary>
+        /// The rows the statement before it changed, in the database's dialect.
+        /// </summary>
+        private static string RowCount => Daten.db.Ticket.ConnectionType == Database.ConnectionTypes.MySQL ? "ROW_COUNT()" : "@@ROWCOUNT";
+
+        /// <summary>
         /// Returns true only when the call reports at least one affected row. A missing ID gives
         /// false, not an exception.
         /// </summary>
         public async Task<bool> DeleteAppointmentAsync(int ID, CancellationToken token = default)
         {
-            string query = $"DELETE FROM Appointments WHERE ID = @ID";
+            string query = $"DELETE FROM Appointments WHERE ID = @ID; SELECT {RowCount}";
 
             DbParameter[] parameters = new DbParameter[]
             {
@@ -211,9 +216,7 @@ namespace TelviMex.Basic.Helper
 
             try
             {
-                // The row count comes from the value InsertAsync returns for this DELETE
-                // statement.
-                int rowsAffected = await Daten.db.Ticket.InsertAsync(query, parameters, token);
+                int rowsAffected = Convert.ToInt32((await Daten.db.Ticket.SelectAsync(query, parameters, token)).Rows[0][0]);
                 return rowsAffected > 0;
             }
             catch (Exception ex)
@@ -228,7 +231,7 @@ namespace TelviMex.Basic.Helper
         /// </summary>
         public bool DeleteAppointment(int ID)
         {
-            string query = $"DELETE FROM Appointments WHERE ID = @ID";
+            string query = $"DELETE FROM Appointments WHERE ID = @ID; SELECT {RowCount}";
 
             DbParameter[] parameters = new DbParameter[]
             {
@@ -237,7 +240,7 @@ namespace TelviMex.Basic.Helper
 
             try
             {
-                int rowsAffected = Daten.db.Ticket.Insert(query, parameters);
+                int rowsAffected = Convert.ToInt32(Daten.db.Ticket.Select(query, parameters).Rows[0][0]);
                 return rowsAffected > 0;
             }
             catch (Exception ex)
