@@ -50,7 +50,7 @@ namespace TelviMex.Basic.Logic.Ticket
 
                     // A template with neither placeholder skips this block, so the ticket ID
                     // string becomes the number.
-                    neueTicketNummer = TicketNr.Replace("{Nummer}", nummer);                    
+                    neueTicketNummer = TicketNr = TicketNr.Replace("{Nummer}", nummer);                    
                 }
 
                 // get next ticker number of year
@@ -59,8 +59,6 @@ namespace TelviMex.Basic.Logic.Ticket
                     var jahresnummer = GetNextTickerNumber(DateTime.Now.Year);
                     var jahresnummer_pad = PadZeros(ref TicketNr, jahresnummer);
 
-                    // This Replace starts again from TicketNr, so with both placeholders present
-                    // "{Nummer}" stays unreplaced in the result.
                     neueTicketNummer = TicketNr.Replace("{JNummer}", jahresnummer_pad);                    
                 }
 
@@ -132,7 +130,7 @@ namespace TelviMex.Basic.Logic.Ticket
                     var nummer = await GetNextTickerNumberAsync();
                     nummer = PadZeros(ref TicketNr, nummer);
 
-                    neueTicketNummer = TicketNr.Replace("{Nummer}", nummer);
+                    neueTicketNummer = TicketNr = TicketNr.Replace("{Nummer}", nummer);
                 }
 
                 // get next ticker number of year
