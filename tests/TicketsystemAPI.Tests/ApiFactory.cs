@@ -62,10 +62,10 @@ public class ApiFactory : WebApplicationFactory<Program>
     }
 
     /// <summary>
-    /// A client with an employee token from the program's own Helper.generateToken; with an app
-    /// version the token carries the roles of the employee's rights.
+    /// An employee token from the program's own Helper.generateToken; with an app version the token
+    /// carries the roles of the employee's rights.
     /// </summary>
-    public async Task<HttpClient> EmployeeClient(int id, string appVersion = null)
+    public async Task<string> EmployeeToken(int id, string appVersion = null, string uid = "tests-1", bool isMailmanagement = false)
     {
         var accessor = Services.GetRequiredService<IHttpContextAccessor>();
         accessor.HttpContext = new DefaultHttpContext();
@@ -73,14 +73,19 @@ public class ApiFactory : WebApplicationFactory<Program>
         {
             accessor.HttpContext.Request.Headers["App-Version"] = appVersion;
         }
-        var token = await Services.GetRequiredService<Helper>().generateToken(id, "Erika", "Muster", "erika", "Tests", "tests-1");
+        var token = await Services.GetRequiredService<Helper>().generateToken(id, "Erika", "Muster", "erika", "Tests", uid, isMailmanagement: isMailmanagement);
         accessor.HttpContext = null;
-        return Client(token);
+        return token;
     }
 
-    public HttpClient CustomerClient(int contactPersonId) => Client(Services.GetRequiredService<Helper>().generateCustomerToken(contactPersonId, "kunde", "Karl", "Kunde"));
+    public async Task<HttpClient> EmployeeClient(int id, string appVersion = null) => Client(await EmployeeToken(id, appVersion));
 
-    private HttpClient Client(string token)
+    public string CustomerToken(int contactPersonId, bool isPasswordToken = false) =>
+        Services.GetRequiredService<Helper>().generateCustomerToken(contactPersonId, "kunde", "Karl", "Kunde", isPasswordToken: isPasswordToken);
+
+    public HttpClient CustomerClient(int contactPersonId) => Client(CustomerToken(contactPersonId));
+
+    public HttpClient Client(string token)
     {
         var client = CreateClient();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);

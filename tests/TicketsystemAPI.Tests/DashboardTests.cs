@@ -1,9 +1,6 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.DependencyInjection;
 using Services;
 
 namespace TicketsystemAPI.Tests;
@@ -21,13 +18,7 @@ public class DashboardTests : IDisposable
     private async Task<(int Id, HttpClient Client)> Employee()
     {
         var id = Convert.ToInt32(await TestDatabase.Scalar("insert into mitarbeiter (Vorname, Name, Anmeldename) values ('Erika', 'Muster', 'erika'); select LAST_INSERT_ID()"));
-        var client = factory.CreateClient();
-        var accessor = factory.Services.GetRequiredService<IHttpContextAccessor>();
-        accessor.HttpContext = new DefaultHttpContext();
-        accessor.HttpContext.Request.Headers["App-Version"] = "1.6.0";
-        var token = await factory.Services.GetRequiredService<Helper>().generateToken(id, "Erika", "Muster", "erika", "Tests", Guid.NewGuid().ToString());
-        accessor.HttpContext = null;
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var client = await factory.EmployeeClient(id, "1.6.0");
         return (id, client);
     }
 

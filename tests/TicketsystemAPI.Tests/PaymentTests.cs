@@ -1,8 +1,6 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Services;
 
@@ -17,11 +15,7 @@ public class PaymentTests
     {
         var (customer, subscription) = await StripeStandIn.NewCustomer(quantity: quantity);
         var server = StripeStandIn.Server(customer);
-        var client = server.CreateClient();
-        using var scope = server.Services.CreateScope();
-        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
-        var token = await scope.ServiceProvider.GetRequiredService<Helper>().generateToken(1, "Erika", "Muster", "erika", "Tests", Guid.NewGuid().ToString());
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var client = await server.EmployeeClient(1);
         return (server, client, subscription);
     }
 

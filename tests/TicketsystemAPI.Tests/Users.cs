@@ -1,7 +1,4 @@
-using System.Net.Http.Headers;
 using System.Text.Json;
-using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.DependencyInjection;
 using MimeKit;
 using Services;
 
@@ -32,24 +29,13 @@ public static class Users
         return (id, mail);
     }
 
-    private static Helper ServerHelper(ApiFactory factory)
-    {
-        factory.Services.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
-        return factory.Services.GetRequiredService<Helper>();
-    }
-
     public static Task<string> EmployeeToken(ApiFactory factory, int id, string uid = "device", bool isMailmanagement = false) =>
-        ServerHelper(factory).generateToken(id, "Erika", "Muster", "erika", "Tests", uid, isMailmanagement: isMailmanagement);
+        factory.EmployeeToken(id, uid: uid, isMailmanagement: isMailmanagement);
 
     public static string CustomerToken(ApiFactory factory, int contactPersonId, bool isPasswordToken = false) =>
-        ServerHelper(factory).generateCustomerToken(contactPersonId, "kunde", "Karl", "Kunde", isPasswordToken: isPasswordToken);
+        factory.CustomerToken(contactPersonId, isPasswordToken);
 
-    public static HttpClient Client(ApiFactory factory, string token)
-    {
-        var client = factory.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return client;
-    }
+    public static HttpClient Client(ApiFactory factory, string token) => factory.Client(token);
 
     public static async Task<JsonElement> Body(HttpResponseMessage response) =>
         JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
