@@ -7,5 +7,6 @@ var app = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, 
 app.MapStripe();
 app.MapOpenAI();
 app.MapMicrosoftGraph();
+app.MapOneSignal();
 
 app.Run();
