@@ -47,8 +47,8 @@ namespace Services.HostedServices
         {
             List<SqlParameter> @params = new()
             {
-                new SqlParameter("@startTime", DateTime.Now.ToString("yyyy-dd-MM HH:mm:ss")),
-                new SqlParameter("@endTime", DateTime.Now.AddMinutes(10).ToString("yyyy-dd-MM HH:mm:ss")),
+                new SqlParameter("@startTime", DateTime.Now),
+                new SqlParameter("@endTime", DateTime.Now.AddMinutes(10)),
             };
             await using var scope = scopeFactory.CreateAsyncScope();
             QueryResponse<DataTable> response = await scope.ServiceProvider.GetRequiredService<ISQL>().Select("select ts.ID as WorkstepId, ts.Erinnerung, t.Bezeichnung, t.ID as TicketId from tickets ts JOIN ticket t on t.ID = ts.TICKETID where AutoErinnerung = 1 and Erinnerung BETWEEN @startTime and @endTime", @params);
