@@ -7,7 +7,7 @@ namespace TicketsystemAPI.Tests;
 
 /// <summary>
 /// Ticket and workstep saves (api/ticket/save), the edit-info lists (api/ticket/editinfo) and the timeline.
-/// No OneSignal endpoint answers here: the notifications are sent and fail, which the saves ignore.
+/// The notifications that saves push are tested in NotificationTests.
 /// </summary>
 public class TicketSaveTests
 {
