@@ -14,7 +14,7 @@ namespace TicketsystemAPI.Tests;
 /// </summary>
 public class EmailTests : IDisposable
 {
-    private static readonly string Desktop = Path.Combine(Path.GetTempPath(), "ticketsystem-tests-desktop");
+    private static readonly string Desktop = Directory.CreateTempSubdirectory().FullName;
     private readonly ApiFactory factory;
     private readonly int employee, ticket, workstep;
 
