@@ -437,6 +437,11 @@ namespace Services
 
             int insertedId = await Sql.Insert("insert into mitarbeiter (Vorname, Name, E_Mail, Telefon, Handy, Telefax, Passwort, Anmeldename) VALUES (@firstName, @lastName, @email, @telefone, @handy, @fax, @password, @email)", parameters);
 
+            if (insertedId == -1)
+            {
+                return new(false, ResponseType.InternalServerError, "Fehler beim erstellen des Mitarbeiters. Bitte versuchen Sie es später erneut.");
+            }
+
             if (!await SetGroupsToUser(employee.groups, insertedId))
             {
                 return new(false, ResponseType.InternalServerError, "Fehler beim Zuweisen der Gruppen. Der Benutzer wurde dennoch angelegt. Bitte weisen Sie die Gruppe manuell zu");
@@ -446,22 +451,13 @@ namespace Services
             var defaultPermissions = permissionSrv.DefaultRechte(true);
 
             // Access to settings
-            if (!employee.permissions.Any("access_settings".Contains))
-            {
-                defaultPermissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = false;
-            }
+            defaultPermissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = employee.permissions.Contains("access_settings");
             // See other worktimes
-            if (!employee.permissions.Any("see_other_worktimes".Contains))
-            {
-                defaultPermissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt = true;
-            }
+            defaultPermissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt = !employee.permissions.Contains("see_other_worktimes");
+            // See Dashboard
+            defaultPermissions.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = employee.permissions.Contains("see_dashboard");
 
             await permissionSrv.SaveRechteFromMitarbeiterAsync(insertedId, defaultPermissions);
-
-            if (insertedId == -1)
-            {
-                return new(false, ResponseType.InternalServerError, "Fehler beim erstellen des Mitarbeiters. Bitte versuchen Sie es später erneut.");
-            }
 
             employee.id = insertedId;
 
@@ -543,11 +539,11 @@ namespace Services
             cl_Rechte[] permissions = await permissionSrv.GetRechteFromMitarbeiterAsync(employee.id);
             
             // Access to settings
-            permissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = employee.permissions.Any("access_settings".Contains);
+            permissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = employee.permissions.Contains("access_settings");
             // See other worktimes
-            permissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt =  !employee.permissions.Any("see_other_worktimes".Contains);
+            permissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt =  !employee.permissions.Contains("see_other_worktimes");
             // See Dashboard
-            permissions.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = employee.permissions.Any("see_dashboard".Contains);
+            permissions.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = employee.permissions.Contains("see_dashboard");
 
             await permissionSrv.SaveRechteFromMitarbeiterAsync(employee.id, permissions);
 
