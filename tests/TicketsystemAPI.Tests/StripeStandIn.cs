@@ -9,7 +9,7 @@ namespace TicketsystemAPI.Tests;
 /// </summary>
 public static class StripeStandIn
 {
-    public const string ApiBase = "http://127.0.0.1:5090";
+    public static readonly string ApiBase = Environment.GetEnvironmentVariable("STRIPE_API_BASE") ?? "http://127.0.0.1:5090";
 
     private static readonly HttpClient client = new() { BaseAddress = new Uri(ApiBase) };
 
