@@ -8,6 +8,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Services;
+using Services.HostedServices;
+using Services.Scheduler;
 using Services.SQL;
 
 namespace TicketsystemAPI.Tests;
@@ -30,6 +32,12 @@ public class ApiFactory : WebApplicationFactory<Program>
         ["JwtConfig:Secret"] = JwtSecret,
     };
 
+    /// <summary>
+    /// The two timed services (desktop notifications, appointment reminders) run only for the tests
+    /// of their jobs, so that no timer outlives another test's server.
+    /// </summary>
+    public bool WithHostedServices { get; init; }
+
     public ApiFactory(params (string Key, string Value)[] overrides)
     {
         foreach (var (key, value) in overrides)
@@ -42,7 +50,17 @@ public class ApiFactory : WebApplicationFactory<Program>
     {
         builder.UseContentRoot(AppContext.BaseDirectory);
         builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
-        builder.ConfigureServices(services => services.AddTransient<IStartupFilter, LoopbackClient>());
+        builder.ConfigureServices(services =>
+        {
+            services.AddTransient<IStartupFilter, LoopbackClient>();
+            if (!WithHostedServices)
+            {
+                foreach (var timed in services.Where(d => d.ImplementationType == typeof(DesktopNotifications) || d.ImplementationType == typeof(AutomatedReminderService)).ToList())
+                {
+                    services.Remove(timed);
+                }
+            }
+        });
     }
 
     /// <summary>

@@ -82,7 +82,7 @@ public class NotificationTests
                 ("@t", ticket), ("@text", text), ("@date", DateTime.Now.AddMinutes(-minutesAgo).AddSeconds(-1)));
             await TestDatabase.Scalar("insert into Log_Mitarbeiter (Log_ID, Mitarbeiter, Gesehen) values (@l, @a, 0), (@l, @b, @seen)", ("@l", log), ("@a", a), ("@b", b), ("@seen", seenByB));
         }
-        using var factory = new ApiFactory();
+        using var factory = new ApiFactory { WithHostedServices = true };
 
         var pushed = Summary(await Pushed(factory, a, 3)).Order();
 
@@ -112,7 +112,7 @@ public class NotificationTests
         await TestDatabase.Scalar("insert into ticket_bearbeiter (Ticket, Tickets, Mitarbeiter, Gruppe) values (@t, @s, @b, null), (@t, @s, null, 1)", ("@t", ticket), ("@s", soon), ("@b", b));
         await Step(5, auto: 0);
         await Step(30);
-        using var factory = new ApiFactory();
+        using var factory = new ApiFactory { WithHostedServices = true };
         var first = Assert.Single(await Pushed(factory, a));
 
         // Starting the service again runs it at once: the new appointment is pushed, the first not again.
@@ -127,6 +127,7 @@ public class NotificationTests
         Assert.Equal($"Termin | Um {time:HH:mm} Uhr fängt Ihr Termin für das Ticket \"Wartung\" an. | {a},{b} | {{\"workstepId\":{soon},\"time\":\"{time:yyyy-MM-ddTHH:mm:ss}\",\"reason\":3}}",
             Summary([first])[0]);
         Assert.Equal(new[] { soon, later }, (await Pushed(factory, a)).Select(n => n.GetProperty("data").GetProperty("workstepId").GetInt32()));
+        await TestDatabase.Scalar("update tickets set AutoErinnerung = 0 where TICKETID = @t", ("@t", ticket));
     }
 
     [Fact]
