@@ -180,7 +180,9 @@ CREATE TABLE IF NOT EXISTS Ticket_Anhaenge (
     Datum DATETIME,
     Anzahl DOUBLE,
     Berechnen SMALLINT,
-    Mail INT
+    Mail INT,
+    Mail_EntryID VARCHAR(255),
+    SendWithNextEmail SMALLINT DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ticket_zeiten (
@@ -418,7 +420,7 @@ CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM T
 -- E-mail (002 TelviMex.Mail): mailboxes with their incoming (Eingang_) and outgoing (Ausgang_)
 -- server logins (Protokoll 0: IMAP, 1: POP3; Mitarbeiter NULL: a mailbox for everyone; Regeln: the
 -- rules as XML), the employees and groups its imported tickets go to, its folders and their filters;
--- the mail templates (in the order of Nr); Emails: the columns sending a mail updates.
+-- the mail templates (in the order of Nr); Emails: the mails imported (UID on the server, Postfach, Ordner) and sent.
 CREATE TABLE IF NOT EXISTS Emailpostfach (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Bezeichnung VARCHAR(255),
@@ -482,7 +484,26 @@ CREATE TABLE IF NOT EXISTS Emails (
     Ordner INT,
     Empfangen DATETIME,
     ArchivPfad VARCHAR(1000),
-    Gesendet SMALLINT DEFAULT 0
+    Gesendet SMALLINT DEFAULT 0,
+    UID VARCHAR(255),
+    Postfach INT,
+    Betreff VARCHAR(255),
+    Von VARCHAR(1000),
+    An TEXT,
+    Inhalt LONGTEXT,
+    HatAnhang SMALLINT DEFAULT 0,
+    MessageID VARCHAR(1000),
+    MitarbeiterID INT,
+    AdresseID INT
+);
+
+-- Blocklist of the mail import (002 BlocklistManager): a sender address or "@domain", or an address whose
+-- e-mail and contact persons' e-mails are blocked.
+CREATE TABLE IF NOT EXISTS Blacklist (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Absender VARCHAR(255),
+    comment VARCHAR(1000),
+    AdresseID INT
 );
 
 -- Scheduling (003 TelviMex.Basic): v1 (SchedulingHelper, raw SQL) and v2 (DatabaseScheduler, SqlKata, filled by the

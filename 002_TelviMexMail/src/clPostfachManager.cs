@@ -88,12 +88,11 @@ namespace TelviMex.Mail
         }
 
         /// <summary>
-        /// IMAP mailboxes are read by cl_MailIMAP; cl_MailPOP3 is no iSYRINEXMailReceiver, so
-        /// POP3 mailboxes get none.
+        /// IMAP mailboxes are read by cl_MailIMAP, POP3 mailboxes by cl_MailPOP3.
         /// </summary>
         public void SetInterface(cl_Mail_Postfach Anmeldung)
         {
-            SYRINEXMailReceiver = Anmeldung.PosteingangProtokoll == cl_Mail_Postfach.MailVerbindungsProtokoll.IMAP ? new cl_MailIMAP() : null;
+            SYRINEXMailReceiver = Anmeldung.PosteingangProtokoll == cl_Mail_Postfach.MailVerbindungsProtokoll.IMAP ? new cl_MailIMAP() : new cl_MailPOP3();
         }
     }
 }

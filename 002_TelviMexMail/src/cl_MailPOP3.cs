@@ -9,8 +9,10 @@ namespace TelviMex.Mail
 {
     /// <summary>
     /// Has no VerbindungTesten logic of its own; the connection test always reports false.
+    /// As receiver of the import it lists every message on the server (by UIDL); the import
+    /// leaves out the UIDs it already holds.
     /// </summary>
-    public class cl_MailPOP3 : clMailsConverter
+    public class cl_MailPOP3 : clMailsConverter, iSYRINEXMailReceiver
     {
         public bool VerbindungTesten(cl_Mail_Postfach Anmeldung)
         {
@@ -21,12 +23,11 @@ namespace TelviMex.Mail
             try
             {
                 Pop3 pop = new Pop3();
-                // The configured port is not used; the library's default port for SSL or plain
-                // connects applies.
+                // A port of zero means the library's default port for SSL or plain connects.
                 if (anmeldung.Posteingang.SSL == true)
-                    pop.ConnectSSL(anmeldung.Posteingang.Server);
+                    pop.ConnectSSL(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port);
                 else
-                    pop.Connect(anmeldung.Posteingang.Server);
+                    pop.Connect(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port);
                 pop.UseBestLogin(anmeldung.Posteingang.Benutzer, anmeldung.Posteingang.Passwort);
                 // Returns null when the login throws or leaves the client disconnected.
                 if (pop.Connected == true)
@@ -74,8 +75,21 @@ namespace TelviMex.Mail
             return null;
         }
 
+        public string[] GetUIDS(cl_Mail_Postfach anmeldung, string LastUID, DateTime Startdatum = default)
+        {
+            using (Pop3 pop = GetPOP3(anmeldung))
+                return pop?.GetAll().ToArray();
+        }
 
+        public cl_SYRINEXMail_Inhalt[] GetMails(cl_Mail_Postfach anmeldung, string[] UIDS)
+        {
+            using (Pop3 pop = GetPOP3(anmeldung))
+                return pop == null ? null : UIDS.Select(uid => MailtoSYRINEXMail(new MailBuilder().CreateFromEml(pop.GetMessageByUID(uid)), uid)).ToArray();
+        }
 
-
+        public string GetMailBody(cl_Mail_Postfach anmeldung, long UID)
+        {
+            return GetMails(anmeldung, new[] { UID.ToString() })?[0].GesamteEmail.GetBodyAsHtml(true);
+        }
     }
 }

@@ -57,7 +57,8 @@ public static class Users
     public static MimeMessage MailTo(string address)
     {
         var maildir = Environment.GetEnvironmentVariable("MAILDIR") ?? "/tmp/ticketsystem-mail/Maildir";
-        return Directory.GetFiles(Path.Combine(maildir, "new")).Select(file => MimeMessage.Load(file))
+        // Dovecot (database/start-dovecot.sh) moves the mails it has served from new to cur.
+        return new[] { "new", "cur" }.SelectMany(folder => Directory.GetFiles(Path.Combine(maildir, folder))).Select(file => MimeMessage.Load(file))
             .Single(message => message.To.Mailboxes.Any(mailbox => mailbox.Address == address));
     }
 }
