@@ -61,10 +61,9 @@ namespace TelviMex.Mail
                 if (!Directory.Exists(Path))
                     Directory.CreateDirectory(Path);
 
-                // The file name is the current time with dots, colons and spaces removed or
-                // replaced. It has second precision, so two sends within the same second map to
-                // the same path.
-                Path = System.IO.Path.Combine(Path, DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss").Replace(".", "").Replace(":", "").Replace(" ", "_") + ".eml");
+                // The file name is the current time to the millisecond with dots, colons and spaces
+                // removed or replaced.
+                Path = System.IO.Path.Combine(Path, DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss.fff").Replace(".", "").Replace(":", "").Replace(" ", "_") + ".eml");
                 Mail.GesamteEmail.Save(Path);
 
                 // Ordnerzuordnung in der Datenbank

@@ -8,8 +8,8 @@ namespace TelviMex.Mail
 {
     /// <summary>
     /// Files an imported mail into a ticket: a mail whose subject carries "[TicketNr.x-y]" (as
-    /// MailErstellen writes it) goes into that work step, any other mail of an AutoImport mailbox
-    /// opens a new ticket.
+    /// MailErstellen writes it; y is empty for a work step without Nr) goes into that work step,
+    /// any other mail of an AutoImport mailbox opens a new ticket.
     /// </summary>
     public class clMailzuTicket
     {
@@ -31,10 +31,10 @@ namespace TelviMex.Mail
         public clTemplateTicket MailZuTicket(ref clTemplateTicket Ticket, cl_SYRINEXMail_Inhalt Mail, cl_Mail_Postfach Postfach = null)
         {
             var U = new clTemplateUnterticket();
-            var Nummer = Regex.Match(Mail.Bezeichnung ?? "", @"\[TicketNr\.([^\]]+)-(\d+)\]");
+            var Nummer = Regex.Match(Mail.Bezeichnung ?? "", @"\[TicketNr\.([^\]]+)-(\d*)\]");
             if (Nummer.Success && !(Postfach != null && Postfach.Regel(cl_Mail_Postfach.RegelNamen.JedeEmailAlsNeuesTicket)))
             {
-                var dt = db.Ticket.SQLausführen("Select t.ID, ts.ID as TicketsID from ticket t inner join tickets ts on ts.TICKETID = t.ID where t.TicketNr=@TicketNr and ts.Nr=@Nr",
+                var dt = db.Ticket.SQLausführen("Select t.ID, ts.ID as TicketsID from ticket t inner join tickets ts on ts.TICKETID = t.ID where t.TicketNr=@TicketNr and COALESCE(ts.Nr,'')=@Nr",
                     new SqlParameter("@TicketNr", Nummer.Groups[1].Value), new SqlParameter("@Nr", Nummer.Groups[2].Value));
                 if (dt.Rows.Count > 0)
                 {

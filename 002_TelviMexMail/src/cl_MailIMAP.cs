@@ -301,7 +301,7 @@ namespace TelviMex.Mail
         {
             Imap imap = GetImap(anmeldung);
             
-            return imap.GetFolders().ToString();
+            return string.Join(";", imap.GetFolders());
         }
 
 
