@@ -129,10 +129,11 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         private INode[] HtmlToNodes(string html) => Parser.ParseFragment(html ?? "", dom.Body).ToArray();
 
-        /// <summary>Line breaks become &lt;br&gt;, as a new paragraph would.</summary>
+        /// <summary>Line breaks become &lt;br&gt;, as a new paragraph would; no empty text node is left to take a later insert.</summary>
         private INode[] TextToNodes(string text) =>
             (text ?? "").Replace("\r\n", "\n").Split('\n')
                 .SelectMany((line, i) => i == 0 ? new INode[] { dom.CreateTextNode(line) } : new INode[] { dom.CreateElement("br"), dom.CreateTextNode(line) })
+                .Where(node => node is not IText { Length: 0 })
                 .ToArray();
 
         private static void AppendText(INode node, StringBuilder text)
