@@ -54,10 +54,10 @@ namespace TelviMex.Mail
         {
             lock (FileLock)
             {
-                // The file is DPAPI-encrypted for the current Windows user, so another account or
-                // machine cannot decrypt it.
+                // On Windows the file is DPAPI-encrypted for the current Windows user, so another
+                // account or machine cannot decrypt it; elsewhere (no DPAPI) it is plain.
                 args.TokenCache.DeserializeMsalV3(File.Exists(CacheFilePath)
-                        ? ProtectedData.Unprotect(File.ReadAllBytes(CacheFilePath), null, DataProtectionScope.CurrentUser)
+                        ? (OperatingSystem.IsWindows() ? ProtectedData.Unprotect(File.ReadAllBytes(CacheFilePath), null, DataProtectionScope.CurrentUser) : File.ReadAllBytes(CacheFilePath))
                         : null);
             }
         }
@@ -76,9 +76,9 @@ namespace TelviMex.Mail
                 lock (FileLock)
                 {
                     // reflect changesgs in the persistent store
-                    File.WriteAllBytes(CacheFilePath,
-                        ProtectedData.Protect(args.TokenCache.SerializeMsalV3(), null, DataProtectionScope.CurrentUser)
-                        );
+                    File.WriteAllBytes(CacheFilePath, OperatingSystem.IsWindows()
+                        ? ProtectedData.Protect(args.TokenCache.SerializeMsalV3(), null, DataProtectionScope.CurrentUser)
+                        : args.TokenCache.SerializeMsalV3());
                 }
             }
         }

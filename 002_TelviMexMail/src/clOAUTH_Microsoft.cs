@@ -50,7 +50,9 @@ namespace TelviMex.Mail
 
 
                     var app = PublicClientApplicationBuilder.Create(clientId)
-                            .WithTenantId(tenantId)
+                            // Microsoft sign-in at the authority host of the Office365API settings (by default the stand-in).
+                            .WithAuthority(new Uri(new Uri(TelviMex.Basic.PublicSettings.Instance.Office365API.authorityHost), tenantId).ToString())
+                            .WithInstanceDiscovery(false)
 
                             .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")
                             .Build();
@@ -219,7 +221,9 @@ namespace TelviMex.Mail
 
 
                 var app = PublicClientApplicationBuilder.Create(clientId)
-                        .WithTenantId(tenantId)
+                        // Microsoft sign-in at the authority host of the Office365API settings (by default the stand-in).
+                        .WithAuthority(new Uri(new Uri(TelviMex.Basic.PublicSettings.Instance.Office365API.authorityHost), tenantId).ToString())
+                        .WithInstanceDiscovery(false)
                         
 
                         .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")

@@ -35,7 +35,9 @@ namespace TelviMex.Mail.OAUTH
 
                     // Create the public client application (desktop app), with a default redirect URI
                     IPublicClientApplication app = PublicClientApplicationBuilder.Create(clientId)
-                        .WithTenantId(tenantId)
+                        // Microsoft sign-in at the authority host of the Office365API settings (by default the stand-in).
+                        .WithAuthority(new Uri(new Uri(TelviMex.Basic.PublicSettings.Instance.Office365API.authorityHost), tenantId).ToString())
+                        .WithInstanceDiscovery(false)
                         .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")
                         .Build();
                     // The cache has to be bound before the first account query, or
@@ -188,7 +190,9 @@ namespace TelviMex.Mail.OAUTH
                 // Create the public client application (desktop app), with a default redirect URI
                 IPublicClientApplication app = PublicClientApplicationBuilder.Create(clientId)
                     .WithWindowsEmbeddedBrowserSupport()
-                    .WithTenantId(tenantId)
+                    // Microsoft sign-in at the authority host of the Office365API settings (by default the stand-in).
+                    .WithAuthority(new Uri(new Uri(TelviMex.Basic.PublicSettings.Instance.Office365API.authorityHost), tenantId).ToString())
+                    .WithInstanceDiscovery(false)
                     .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")
                     .Build();
                 cacheHelper.EnableSerialization(app.UserTokenCache);

@@ -5,7 +5,11 @@
 // "Urls" too (the ASP.NET Core development certificate: dotnet dev-certs https --trust). Graph answers only with a
 // token from the token endpoint. Times are UTC; a recurring event is served as its series event, not as occurrences.
 // A mailbox and its events come only from the test-only calls under /test/graph: add, change, remove an event.
+// The sign-in of a user (the mail library's Microsoft 365 mailboxes) is the authorization code flow of the same app as a
+// public client: the authorize address signs in the user of "MicrosoftGraph" at once (no page) and sends the browser
+// back to the redirect address with a code; the token endpoint gives for it, and for a refresh token, the user's tokens.
 using System.Globalization;
+using System.Text;
 using System.Text.Json.Nodes;
 
 public static class MicrosoftGraph
@@ -26,14 +30,34 @@ public static class MicrosoftGraph
     private static readonly HashSet<string> tokens = new();
     private static readonly Dictionary<string, List<Entry>> mailboxes = new(StringComparer.OrdinalIgnoreCase);
     private static readonly Dictionary<string, Round> rounds = new();
+    private static readonly HashSet<string> grants = new();
     private static long version;
 
     public static void MapMicrosoftGraph(this WebApplication app)
     {
         var registration = app.Configuration.GetSection("MicrosoftGraph");
+        app.MapGet("/{tenant}/oauth2/v2.0/authorize", (string tenant, HttpRequest request) =>
+        {
+            if (tenant != registration["tenantId"] || request.Query["client_id"] != registration["clientId"])
+            {
+                return Json(new JsonObject { ["error"] = "unauthorized_client", ["error_description"] = "AADSTS700016: Application not found in the directory." }, 400);
+            }
+            string code = Guid.NewGuid().ToString("N");
+            Locked(() => grants.Add(code));
+            return Results.Redirect($"{request.Query["redirect_uri"]}?code={code}&state={Uri.EscapeDataString(request.Query["state"])}");
+        });
         app.MapPost("/{tenant}/oauth2/v2.0/token", async (string tenant, HttpRequest request) =>
         {
             var form = await request.ReadFormAsync();
+            string grant = form["grant_type"] == "authorization_code" ? form["code"] : form["grant_type"] == "refresh_token" ? form["refresh_token"] : (string)null;
+            if (grant != null)
+            {
+                if (tenant != registration["tenantId"] || form["client_id"] != registration["clientId"] || !Locked(() => grants.Remove(grant)))
+                {
+                    return Json(new JsonObject { ["error"] = "invalid_grant", ["error_description"] = "AADSTS70000: The provided grant is invalid or expired." }, 400);
+                }
+                return UserTokens(tenant, form["client_id"], form["scope"], registration["userName"], $"{request.Scheme}://{request.Host}");
+            }
             if (tenant != registration["tenantId"] || form["client_id"] != registration["clientId"] || form["client_secret"] != registration["clientSecret"])
             {
                 return Json(new JsonObject { ["error"] = "invalid_client", ["error_description"] = "AADSTS7000215: Invalid client secret provided." }, 401);
@@ -157,6 +181,25 @@ public static class MicrosoftGraph
             return Results.NoContent();
         }));
     }
+
+    /// <summary>Access and refresh token, the ID token (unsigned) and client info of the user.</summary>
+    private static IResult UserTokens(string tenant, string client, string scope, string user, string host)
+    {
+        string access = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N"), id = new Guid(Encoding.UTF8.GetBytes(user.PadRight(16)[..16])).ToString();
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        var claims = new JsonObject { ["aud"] = client, ["iss"] = $"{host}/{tenant}/v2.0", ["tid"] = tenant, ["oid"] = id, ["sub"] = id,
+            ["preferred_username"] = user, ["name"] = user, ["ver"] = "2.0", ["iat"] = now, ["nbf"] = now, ["exp"] = now + 3600 };
+        return Locked(() =>
+        {
+            tokens.Add(access);
+            grants.Add(refresh);
+            return Json(new JsonObject { ["token_type"] = "Bearer", ["scope"] = scope, ["expires_in"] = 3599, ["ext_expires_in"] = 3599, ["access_token"] = access,
+                ["refresh_token"] = refresh, ["id_token"] = Base64Url("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64Url(claims.ToJsonString()) + ".",
+                ["client_info"] = Base64Url(new JsonObject { ["uid"] = id, ["utid"] = tenant }.ToJsonString()) });
+        });
+    }
+
+    private static string Base64Url(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
     private static Entry Find(string mailbox, string id) =>
         mailboxes.TryGetValue(mailbox, out var events) ? events.FirstOrDefault(e => !e.Removed && (string)e.Event["id"] == id) : null;
