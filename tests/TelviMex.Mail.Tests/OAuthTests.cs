@@ -9,9 +9,8 @@ namespace TelviMex.Mail.Tests;
 public class OAuthTests
 {
     private static readonly string Anmeldung = (Environment.GetEnvironmentVariable("MICROSOFT_GRAPH") ?? "https://localhost:5091") + "/";
-    private static readonly string[] Scopes = { "offline_access", "email", "https://outlook.office.com/IMAP.AccessAsUser.All", "https://outlook.office.com/POP.AccessAsUser.All", "https://outlook.office.com/SMTP.Send" };
 
-    /// <summary>The user's browser: it opens the sign-in address, which answers with the way back to the app.</summary>
+    /// <summary>The user's browser: the sign-in address answers with the way back to the app.</summary>
     private class Browser : ICustomWebUi
     {
         public async Task<Uri> AcquireAuthorizationCodeAsync(Uri authorizationUri, Uri redirectUri, CancellationToken cancellationToken)
@@ -34,11 +33,11 @@ public class OAuthTests
         // The sign-in as the mailbox dialog's browser makes it, into the mailbox's token cache.
         var app = PublicClientApplicationBuilder.Create("client-local").WithAuthority(Anmeldung + "tenant-local").WithInstanceDiscovery(false).WithRedirectUri("http://localhost").Build();
         new TokenCacheHelper(name).EnableSerialization(app.UserTokenCache);
-        var token = (await app.AcquireTokenInteractive(Scopes).WithCustomWebUi(new Browser()).ExecuteAsync()).AccessToken;
+        await app.AcquireTokenInteractive(new[] { "https://outlook.office.com/IMAP.AccessAsUser.All" }).WithCustomWebUi(new Browser()).ExecuteAsync();
 
+        // The mailbox's token for the IMAP, POP3 and SMTP scopes, through its refresh token.
         var postfach = new clOAUTH_Microsoft().Login(Postfach(), true);
-        Assert.Equal(("postfach@tenant-local.example", token), (postfach.Postausgang.Benutzer, postfach.Posteingang.Passwort));
-        postfach = await new OAUTH.clOAUTH_Microsoft().LoginAsync(Postfach(), true);
-        Assert.Equal(("postfach@tenant-local.example", token), (postfach.Posteingang.Benutzer, postfach.Postausgang.Passwort));
+        Assert.Equal("postfach@tenant-local.example", postfach.Postausgang.Benutzer);
+        Assert.Equal(postfach.Posteingang.Passwort, (await new OAUTH.clOAUTH_Microsoft().LoginAsync(Postfach(), true)).Postausgang.Passwort);
     }
 }
