@@ -55,7 +55,7 @@ Console.WriteLine($"New mail over IMAP: ticket {ticket}");
 
 // Ticket to mail: the answer from a template, sent to the customer; the customer's reply lands on the ticket.
 int vorlage = GetSafe.ToInt(db.Ticket.SQLausführen("Insert Into Mail_Vorlagen (Bezeichnung,InhaltHTML) VALUES ('Antwort',@Html)",
-    new SqlParameter("@Html", "<p>Hallo [AP_Vorname],</p><p>[Mitarbeiter_Antwort]</p><p>Ticket [Ticketnummer]: [TICKETBETREFF]</p>")).Rows[0][0]);
+    new SqlParameter("@Html", "<p>Guten Tag,</p><p>Ihre Anfrage hat die Ticketnummer [Ticketnummer]: [TICKETBETREFF]</p>")).Rows[0][0]);
 var antwort = new clTicketzuMail().MailErstellen(ticketsID, vorlage);
 Console.WriteLine($"Ticket to mail: '{antwort.Bezeichnung}' to {antwort.Empfaenger}: {mail.SendMail(imap, antwort)}");
 Console.WriteLine($"Template for a new mail: {new clTicketzuMail().GetNewMail(vorlage, "Erika Muster").Length} characters of HTML");
