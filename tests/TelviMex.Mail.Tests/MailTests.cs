@@ -1,0 +1,166 @@
+using MailKit.Net.Smtp;
+using MimeKit;
+using static TelviMex.Core.Tests.CoreDatabase;
+using static TelviMex.Mail.cl_Mail_Postfach;
+
+namespace TelviMex.Mail.Tests;
+
+/// <summary>On the servers of database/start-smtp.sh and start-dovecot.sh, which share one Maildir (every mail is in every mailbox).</summary>
+public class MailTests
+{
+    private static int Port(string name, int port) => int.TryParse(Environment.GetEnvironmentVariable(name), out var p) ? p : port;
+    private readonly clSYRINEXMail mail = new();
+
+    /// <summary>A mailbox with its folders, whose import takes up after the mails now on the server.</summary>
+    private cl_Mail_Postfach Postfach(int pop3 = 0)
+    {
+        int id = Insert("Insert Into Emailpostfach (Emailadresse,Protokoll,Eingang_Server,Eingang_Port,Eingang_Benutzer,Eingang_Passwort,Ausgang_Server,Ausgang_Port,MailArchiv,AutoImport) " +
+            "VALUES ('s@example.com',@P,'127.0.0.1',@E,'ticket','ticket','127.0.0.1',@A,@M,1)", ("@P", pop3), ("@E", pop3 == 1 ? Port("POP3_PORT", 10110) : Port("IMAP_PORT", 10143)),
+            ("@A", Port("SMTP_PORT", 2525)), ("@M", Path.Combine(Folder, Unique("Archiv"))));
+        int eingang = Insert("Insert Into Emailordner (Postfach,Bezeichnung) VALUES (@P,'Posteingang'),(@P,'Postausgang'),(@P,'Spam')", ("@P", id));
+        var postfach = mail.GetPostfach(id);
+        foreach (var uid in (pop3 == 1 ? new cl_MailPOP3() : (iSYRINEXMailReceiver)new cl_MailIMAP()).GetUIDS(postfach, "0"))
+            Insert("Insert Into Emails (UID,Postfach,Ordner,Empfangen) VALUES (@U,@P,@O,NOW() - INTERVAL 1 DAY)", ("@U", uid), ("@P", id), ("@O", eingang));
+        return postfach;
+    }
+
+    private static string Senden(string von, string betreff)
+    {
+        using var client = new SmtpClient();
+        client.Connect("127.0.0.1", Port("SMTP_PORT", 2525));
+        client.Send(new MimeMessage(new[] { MailboxAddress.Parse(von) }, new[] { MailboxAddress.Parse("s@example.com") }, betreff, new TextPart { Text = "Der Drucker druckt nicht." }));
+        return betreff;
+    }
+
+    private static object Ticket(string betreff) => Scalar("Select ID from ticket where Bezeichnung=@B", ("@B", betreff));
+
+    private static int Ordner(cl_Mail_Postfach p, string betreff) => Convert.ToInt32(Scalar("Select Ordner from Emails where Postfach=@P and Betreff=@B", ("@P", p.ID), ("@B", betreff)));
+
+    [Fact]
+    public void ImapImportMakesTicketsAndTakesRepliesFolderFiltersAndBlocklist()
+    {
+        var p = Postfach();
+        string kunde = Unique("k") + "@example.com", gefiltert = Unique("f") + ".example", gesperrt = Unique("s") + ".example";
+        int technik = Insert("Insert Into Emailordner (Postfach,Bezeichnung) VALUES (@P,'Technik')", ("@P", p.ID));
+        Insert("Insert Into Emailordner_Filter (EmailordnerID,Absender) VALUES (@O,@A)", ("@O", technik), ("@A", gefiltert));
+        new BlocklistManager().UpdateBlocklist(new clBlocklist { Absender = "@" + gesperrt });
+        string neu = Senden(kunde, Unique("Drucker ")), technisch = Senden("info@" + gefiltert, Unique("Server ")), spam = Senden("info@" + gesperrt, Unique("Angebot "));
+        mail.LoadNewMailsV2(p);
+        Assert.Equal((technik, p.GetSpecialFolderID(SpecialFolders.Spam)), (Ordner(p, technisch), Ordner(p, spam)));
+        Assert.Null(Ticket(spam));
+
+        var ticket = Ticket(neu);
+        Senden(kunde, $"Re: [TicketNr.{Scalar("Select TicketNr from ticket where ID=@T", ("@T", ticket))}-] {neu}");
+        mail.LoadNewMailsV2(p);
+        Assert.Equal(2L, Scalar("Select count(*) from TicketTexteHTML where TicketID=@T", ("@T", ticket)));
+    }
+
+    [Fact]
+    public void ImapV2AndPop3ReadNewMailsAndConnectionTestAndFolders()
+    {
+        var pop3 = Postfach(1);
+        var imap = Postfach();
+        string betreff = Senden(Unique("k") + "@example.com", Unique("Netzwerk "));
+        iSYRINEXMailReceiver v2 = new cl_MailIMAPV2();
+        string uid = v2.GetUIDS(imap, "0").Last();
+        var neu = v2.GetMails(imap, new[] { uid }).Single();
+        Assert.Equal(betreff, neu.Bezeichnung);
+        Assert.Contains("Drucker", v2.GetMailBody(imap, long.Parse(uid)));
+        new clMailzuTicket().PrüfeMail(imap, neu);
+        Assert.NotNull(Ticket(betreff));
+        mail.LoadNewMailsV2(pop3);
+        Assert.Equal(pop3.GetSpecialFolderID(SpecialFolders.Posteingang), Ordner(pop3, betreff));
+
+        Assert.True(mail.VerbindungTesten(imap) && v2.VerbindungTesten(imap));
+        Assert.Equal("INBOX", new cl_MailIMAP().GetFolders(imap));
+        imap.Posteingang.Passwort = "falsch";
+        Assert.False(mail.VerbindungTesten(imap));
+    }
+
+    [Fact]
+    public void BlocklistAddsChecksUpdatesAndRemoves()
+    {
+        var blocklist = new BlocklistManager();
+        string domain = Unique("d") + ".example", kontakt = Unique("ap") + "@example.com";
+        int adresse = Insert("Insert Into adressen (Suchbegriff) VALUES (@S)", ("@S", Unique("ADR")));
+        Insert("Insert Into ansprechpartner (adresse,EMail) VALUES (@A,@E)", ("@A", adresse), ("@E", kontakt));
+        blocklist.UpdateBlocklist(new clBlocklist { Absender = "@" + domain });
+        blocklist.AddAdressToBlocklist(adresse);
+        Assert.True(blocklist.IsBlocked("info@" + domain) && blocklist.IsBlocked(kontakt));
+        Assert.False(blocklist.IsBlocked(null));
+        var eintrag = blocklist.GetList().Single(e => e.Absender == "@" + domain);
+
+        eintrag.Absender = "@x" + domain;
+        blocklist.UpdateBlocklist(eintrag);
+        Assert.False(blocklist.IsBlocked("info@" + domain));
+        blocklist.RemoveBlocklist(eintrag.ID);
+        blocklist.RemoveBlocklistByAdressID(adresse);
+        Assert.DoesNotContain(blocklist.GetList(), e => e.ID == eintrag.ID || e.AdressID == adresse);
+    }
+
+    [Fact]
+    public void MailFilesOpenConvertAndGiveAttachments()
+    {
+        var eml = Path.Combine(Folder, Unique("mail") + ".eml");
+        var body = new BodyBuilder { TextBody = "Hallo" };
+        body.Attachments.Add("Bericht.txt", "Bericht"u8.ToArray());
+        new MimeMessage(new[] { MailboxAddress.Parse("k@example.com") }, new[] { MailboxAddress.Parse("s@example.com") }, "Bericht", body.ToMessageBody()).WriteTo(eml);
+        Assert.Equal("Bericht", mail.GetMailByFile(eml).Subject);
+        var converter = new clMailsConverter();
+        Assert.Equal("Bericht"u8.ToArray(), converter.GetAnhangFromMail(eml, "Bericht.txt"));
+        Assert.Null(converter.GetAnhangFromMail(eml, "Fehlt.txt"));
+
+        var msg = Path.ChangeExtension(eml, ".msg");
+        using (var outlook = new MsgKit.Email(new MsgKit.Sender("k@example.com", "Kunde"), "Rechnung"))
+        {
+            outlook.Recipients.AddTo("s@example.com");
+            outlook.Attachments.Add(new MemoryStream("Rechnung"u8.ToArray()), "Rechnung.txt");
+            outlook.Save(msg);
+        }
+        Assert.Equal("Rechnung"u8.ToArray(), converter.GetAnhangFromMail(msg, "Rechnung.txt"));
+        converter.ConvertToEML(msg);
+        Assert.Equal("Rechnung", mail.GetMailByFile(eml).Subject);
+    }
+
+    [Fact]
+    public void RelayQueueSendsWaitingMailsAndDropsMailsThatFailTwice()
+    {
+        var p = Postfach();
+        p.Regeln[(int)RegelNamen.EmailsNurVonServerSenden].Checked = true;
+        string offen = Path.Combine(p.MailArchiv, "Postausgang", "Offen");
+        var inhalt = new cl_SYRINEXMail_Inhalt { Empfaenger = "k@example.com", Bezeichnung = "Warteschlange" };
+        Assert.Equal("Gesendet", mail.SendMail(p, inhalt));
+        string datei = Path.GetFileName(Directory.GetFiles(offen).Single());
+        mail.SendMailFromServer(p);
+        Assert.Empty(Directory.GetFiles(offen));
+        Assert.True(File.Exists(Path.Combine(offen, "..", datei)));
+
+        mail.SendMail(p, inhalt);
+        p.Postausgang.Port = 1;
+        mail.SendMailFromServer(p);
+        Assert.EndsWith("Versuch1.eml", Directory.GetFiles(offen).Single());
+        mail.SendMailFromServer(p);
+        Assert.Empty(Directory.GetFiles(offen));
+    }
+
+    [Fact]
+    public void TicketToMailFromTemplates()
+    {
+        string nr = Unique("T"), datei = Path.GetTempFileName();
+        int ticket = Insert("Insert Into ticket (TicketNr,Bezeichnung) VALUES (@N,'Drucker')", ("@N", nr));
+        int ap = Insert("Insert Into ansprechpartner (Vorname) VALUES ('Max')");
+        int tickets = Insert("Insert Into tickets (TICKETID,Nr,Email_empfaenger,Email_CC,ansprechpartner) VALUES (@T,1,'k@example.com','c@example.com',@A)", ("@T", ticket), ("@A", ap));
+        Insert("Insert Into Ticket_Anhaenge (Tickets_ID,Bezeichnung,Identifikation,SendWithNextEmail) VALUES (@T,'Datei',@I,1),(@T,'Datei','x',1)", ("@T", tickets), ("@I", datei));
+        int vorlage = Insert("Insert Into Mail_Vorlagen (InhaltHTML) VALUES ('<p>Hallo [AP_Vorname], Ticket [Ticketnummer]</p><p>[Problem_Beschreibung]</p><p>[Mitarbeiter_Name]</p>')");
+
+        var neu = new clTicketzuMail().MailErstellen(tickets, vorlage);
+        Assert.Equal(($"[TicketNr.{nr}-1] Drucker", "k@example.com", "c@example.com"), (neu.Bezeichnung, neu.Empfaenger, neu.CC));
+        Assert.Contains($"Hallo Max, Ticket {nr}</p>", neu.HTMLInhalt);
+        Assert.Equal((datei, "x"), (neu.Anhaenge.Single(), neu.AnhaengeNichtVerfuegbar.Single()));
+        Assert.Equal("Gesendet", mail.SendMail(Postfach(), neu));
+
+        var antwort = new clTicketzuMail().GetEMailAnswere(vorlage, "<p>Wann kommt der Techniker?</p>", "Erika Muster");
+        Assert.Contains("<p><p>Wann kommt der Techniker?</p></p><p>Erika Muster</p>", antwort);
+        Assert.Contains("<p></p><p>Erika Muster</p>", new clTicketzuMail().GetNewMail(vorlage, "Erika Muster"));
+    }
+}
