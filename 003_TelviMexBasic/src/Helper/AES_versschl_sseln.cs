@@ -11,8 +11,10 @@ namespace TelviMex.Basic.Helper
         public string Verschlüsseln(string text, string passwort)
         {
             using Aes aes = Aes.Create();
-            aes.Key = MD5.HashData(Encoding.UTF8.GetBytes(passwort));
-            byte[] daten = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV);
+            using MD5 md5 = MD5.Create();
+            aes.Key = md5.ComputeHash(Encoding.UTF8.GetBytes(passwort));
+            byte[] klartext = Encoding.UTF8.GetBytes(text);
+            byte[] daten = aes.CreateEncryptor().TransformFinalBlock(klartext, 0, klartext.Length);
             return Convert.ToBase64String(aes.IV.Concat(daten).ToArray());
         }
 

@@ -1,0 +1,8 @@
+namespace TelviMex.Basic.DTO
+{
+    public enum MessageType
+    {
+        UserMessage,
+        AcisstenMessage
+    }
+}
