@@ -1,0 +1,9 @@
+namespace DevExpress.Utils
+{
+    public enum DefaultBoolean
+    {
+        True,
+        False,
+        Default
+    }
+}

@@ -1,0 +1,12 @@
+namespace DevExpress.Utils.Html
+{
+    /// <summary>
+    /// Markup of an item: elements whose text may hold ${Field} placeholders, and its CSS.
+    /// </summary>
+    public class HtmlTemplate
+    {
+        public string Name { get; set; }
+        public string Styles { get; set; }
+        public string Template { get; set; }
+    }
+}

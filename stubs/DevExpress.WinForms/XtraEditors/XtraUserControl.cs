@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace DevExpress.XtraEditors
+{
+    public class XtraUserControl : UserControl
+    {
+    }
+}
