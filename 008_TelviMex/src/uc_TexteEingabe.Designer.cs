@@ -64,7 +64,7 @@ namespace TelviMex
 				{
 					BarManager1.BeginUpdate();
 
-					for (var i = 0, loopTo = BarManager1.Bars.Count - 1; i <= loopTo; i++)
+					for (int i = 0, loopTo = BarManager1.Bars.Count - 1; i <= loopTo; i++)
 						BarManager1.Bars[i].Visible = false;
 
 					BarManager1.EndUpdate();

@@ -26,6 +26,7 @@ namespace TelviMex.UI.Forms
         {
             {
                 OpenAI = new TelviMex.Basic.Helper.OpenAIHelper();
+                OpenAI.OnNewMessage += OpenAI_OnNewMessageAsync;
                 InitializeComponent();
                 this._shownMode = ShowMode;
                 if (this._shownMode)

@@ -93,9 +93,9 @@ namespace TelviMex.UI.Module
                     var responseString = await response.Content.ReadAsStringAsync();
                     var tokenResponse = JsonSerializer.Deserialize<TokenResponse>(responseString);
 
-                    // The response must contain "data.accessToken". A body without "data" throws
+                    // The response must contain "data.token". A body without "data" throws
                     // here instead of returning an empty string.
-                    return tokenResponse.data.accessToken;  // Hier nur den Token zurückgeben
+                    return tokenResponse.data.token;  // Hier nur den Token zurückgeben
                 }
             }
 
@@ -170,7 +170,7 @@ namespace TelviMex.UI.Module
 
         private class TokenData
         {
-            public string accessToken { get; set; }
+            public string token { get; set; }
             public string refreshToken { get; set; }
         }
     }
