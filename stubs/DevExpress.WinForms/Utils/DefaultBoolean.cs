@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): a three-state setting.
 namespace DevExpress.Utils
 {
     public enum DefaultBoolean

@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): an HTML popup, kept.
 using System.ComponentModel;
 using DevExpress.Utils.Html;
 

@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): the style controller of editors.
 namespace DevExpress.XtraEditors
 {
     /// <summary>

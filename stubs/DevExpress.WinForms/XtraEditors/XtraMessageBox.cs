@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): the message box, a plain one.
 using System.Windows.Forms;
 
 namespace DevExpress.XtraEditors

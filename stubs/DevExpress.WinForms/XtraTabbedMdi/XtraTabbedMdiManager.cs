@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): the tabbed MDI manager, kept.
 using System.ComponentModel;
 using System.Windows.Forms;
 

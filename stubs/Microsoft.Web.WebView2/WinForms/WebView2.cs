@@ -40,7 +40,7 @@ namespace Microsoft.Web.WebView2.WinForms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            TextRenderer.DrawText(e.Graphics, source?.AbsoluteUri ?? "", Font, ClientRectangle, ForeColor, TextFormatFlags.WordBreak);
+            TextRenderer.DrawText(e.Graphics, source?.AbsoluteUri ?? "", Font, ClientRectangle, ForeColor, TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
         }
     }
 

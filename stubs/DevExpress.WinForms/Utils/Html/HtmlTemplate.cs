@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): an HTML template as text (ItemsView shows it).
 namespace DevExpress.Utils.Html
 {
     /// <summary>

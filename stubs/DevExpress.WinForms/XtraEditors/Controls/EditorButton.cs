@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): editor buttons and border styles, kept.
 namespace DevExpress.XtraEditors.Controls
 {
     public class EditorButton

@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): a memo's settings, applied to its text box.
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;

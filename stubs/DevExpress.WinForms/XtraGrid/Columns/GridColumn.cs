@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): a grid column, kept (ItemsView reads the fields by name).
 using System.ComponentModel;
 
 namespace DevExpress.XtraGrid.Columns

@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): the rich edit bars' font size and style editors, kept.
 using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraRichEdit.Design

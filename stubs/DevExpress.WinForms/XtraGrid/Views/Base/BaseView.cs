@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): a grid view, drawn into its grid control.
 using System.ComponentModel;
 
 namespace DevExpress.XtraGrid.Views.Base

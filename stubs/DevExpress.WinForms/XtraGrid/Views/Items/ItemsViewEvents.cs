@@ -1,3 +1,4 @@
+// Stand-in for DevExpress WinForms (not on NuGet): the items view's events.
 using System;
 using System.Drawing;
 using DevExpress.Utils.Html;
