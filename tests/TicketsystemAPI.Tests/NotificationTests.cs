@@ -114,8 +114,10 @@ public class NotificationTests
         await Step(30);
         using var factory = new ApiFactory { WithHostedServices = true };
         var first = Assert.Single(await Pushed(factory, a));
+        await Task.Delay(500);
 
-        // Starting the service again runs it at once: the new appointment is pushed, the first not again.
+        // Starting the service again runs it at once: the new appointment is pushed, the first not again
+        // (the first run has noted its push by then; two runs at once would both push and note it).
         var reminder = factory.Services.GetServices<IHostedService>().OfType<AutomatedReminderService>().Single();
         await reminder.StopAsync(default);
         var later = await Step(8);
