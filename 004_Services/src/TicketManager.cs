@@ -298,7 +298,7 @@ namespace Services
             workstep.ContactPersonId = row.DBValue<int>("Ansprechpartner");
             workstep.ContactPersonName = $"{row.DBValue<string>("Vorname")} {row.DBValue<string>("Name")}".Trim();
             workstep.Process = row.DBValue<int>("Status");
-            workstep.ToCalculate = isMSSQL ? row.DBValue<int>("Berechnen") : row.DBValue<short>("Berechnen");
+            workstep.ToCalculate = row.DBValue<int, short>("Berechnen", !isMSSQL);
             workstep.TargetTime = row.DBValue<int>("SollZeit");
             workstep.LastUpdate = row.DBValue<DateTime>("LastUpdate");
             return workstep;
@@ -530,7 +530,7 @@ namespace Services
                 DateTo = row.DBValue<DateTime?>("Datum_bis"),
                 Note = row.DBValue<string>("Notiz"),
                 TaskId = row.DBValue<int>("Taetigkeit_ID"),
-                Calculate = isMSSQL ? row.DBValue<int>("Berechnet") : row.DBValue<short>("Berechnet"),
+                Calculate = row.DBValue<int, short>("Berechnet", !isMSSQL),
                 Interval = row.DBValue<int>("Intervall"),
             }).ToList());
         }
