@@ -1,15 +1,17 @@
 // Stand-in for Devart dotConnect for MySQL (not on NuGet): the members 004 MYSQL.cs calls, handing on to MySqlConnector.
 namespace Devart.Data.MySql
 {
+    /// <summary>
+    /// MYSQL.cs makes one and disposes it; the rows come through MySqlCommand.ExecuteReaderAsync.
+    /// </summary>
     public class MySqlDataAdapter : IDisposable
     {
-        private readonly MySqlConnector.MySqlDataAdapter _inner;
-
         public MySqlDataAdapter(MySqlCommand command)
         {
-            _inner = new MySqlConnector.MySqlDataAdapter(command.Inner);
         }
 
-        public void Dispose() => _inner.Dispose();
+        public void Dispose()
+        {
+        }
     }
 }
