@@ -94,22 +94,12 @@ namespace Services
             return new(ResponseType.Ok, rows);
         }
 
-        public Task<QueryResponse<DashboardItem>> GetDashboardItemNumber(DashboardItemFunctionType functionType)
-        {
-            return GetDashboardItemNumber(functionType, null);
-        }
-
-        public Task<QueryResponse<DashboardItem>> GetDashboardItemNumber(DashboardItemFunctionType functionType, int employeeId)
-        {
-            return GetDashboardItemNumber(functionType, (int?)employeeId);
-        }
-
         /// <summary>
         /// Number is the first figure of the type's queries. Percent: for open, closed and waiting
         /// tickets the share of today's among them, for edited tickets and booked minutes the change
         /// against yesterday; null when it would divide by 0. Without an employee the signed-in one counts.
         /// </summary>
-        private async Task<QueryResponse<DashboardItem>> GetDashboardItemNumber(DashboardItemFunctionType functionType, int? employeeId)
+        public async Task<QueryResponse<DashboardItem>> GetDashboardItemNumber(DashboardItemFunctionType functionType, int? employeeId = null)
         {
             string[] queries = functionType switch
             {
@@ -149,24 +139,14 @@ namespace Services
             });
         }
 
-        public Task<QueryResponse<DashboardItem>> GetDashboardItemGraph(DashboardItemFunctionType functionType)
-        {
-            return GetDashboardItemGraph(functionType, null);
-        }
-
-        public Task<QueryResponse<DashboardItem>> GetDashboardItemGraph(DashboardItemFunctionType functionType, int employeeId)
-        {
-            return GetDashboardItemGraph(functionType, (int?)employeeId);
-        }
-
         /// <summary>
         /// GraphNumbers holds the seven days from six days ago up to today; a day without rows is 0.
         /// </summary>
-        private async Task<QueryResponse<DashboardItem>> GetDashboardItemGraph(DashboardItemFunctionType functionType, int? employeeId)
+        public async Task<QueryResponse<DashboardItem>> GetDashboardItemGraph(DashboardItemFunctionType functionType, int? employeeId = null)
         {
             string query = functionType switch
             {
-                DashboardItemFunctionType.TICKET_GRAPH_EDITING => DashboardSQLQueries.TICKET_GRAPH_EDITING,
+                DashboardItemFunctionType.TICKET_GRAPH_EDITING => DashboardSQLQueries.TICKET_GRAPH_OPEN,
                 DashboardItemFunctionType.TIME_GRAPH_EMPLOYEE => DashboardSQLQueries.TIME_GRAPH_EMPLOYEE,
                 _ => null
             };

@@ -56,9 +56,10 @@ namespace Services
         {
             try
             {
+                var priceService = new PriceService(Client);
                 foreach (var price in prices)
                 {
-                    var stripePrice = await new PriceService(Client).GetAsync(price.PriceId);
+                    var stripePrice = await priceService.GetAsync(price.PriceId);
                     price.UnitAmount = stripePrice.UnitAmount;
                     price.Currency = stripePrice.Currency;
                 }

@@ -450,12 +450,7 @@ namespace Services
             // Default User Permissions
             var defaultPermissions = permissionSrv.DefaultRechte(true);
 
-            // Access to settings
-            defaultPermissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = employee.permissions.Contains("access_settings");
-            // See other worktimes
-            defaultPermissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt = !employee.permissions.Contains("see_other_worktimes");
-            // See Dashboard
-            defaultPermissions.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = employee.permissions.Contains("see_dashboard");
+            SetPermissions(defaultPermissions, employee.permissions);
 
             await permissionSrv.SaveRechteFromMitarbeiterAsync(insertedId, defaultPermissions);
 
@@ -538,16 +533,24 @@ namespace Services
             
             cl_Rechte[] permissions = await permissionSrv.GetRechteFromMitarbeiterAsync(employee.id);
             
-            // Access to settings
-            permissions.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = employee.permissions.Contains("access_settings");
-            // See other worktimes
-            permissions.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt =  !employee.permissions.Contains("see_other_worktimes");
-            // See Dashboard
-            permissions.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = employee.permissions.Contains("see_dashboard");
+            SetPermissions(permissions, employee.permissions);
 
             await permissionSrv.SaveRechteFromMitarbeiterAsync(employee.id, permissions);
 
             return new(ResponseType.Ok, employee);
+        }
+
+        /// <summary>
+        /// Sets the three rights the app knows from the permission names of the request.
+        /// </summary>
+        private static void SetPermissions(cl_Rechte[] rights, List<string> permissions)
+        {
+            // Access to settings
+            rights.First(d => d.Name == "Zugriff auf Einstellungen").Erlaubt = permissions.Contains("access_settings");
+            // See other worktimes
+            rights.First(d => d.Name == "Nur eigene Arbeitszeit sehen").Erlaubt = !permissions.Contains("see_other_worktimes");
+            // See Dashboard
+            rights.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = permissions.Contains("see_dashboard");
         }
 
         private async Task<bool> SetGroupsToUser(int[] groups, int employee)

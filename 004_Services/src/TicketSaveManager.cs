@@ -388,12 +388,10 @@ namespace Services
                 }
 
                 // An unknown work step has no ticket title: then no one is notified.
-                if (ticketTableResult.Data.Rows.Count == 0)
+                if (ticketTableResult.Data.Rows.Count == 1)
                 {
-                    return new QueryResponse<object>(ResponseType.insertedId);
+                    await Notification.SendNotifications($"{helper.getFirstNameFromJWT()} {helper.getLastNameFromJWT()} hat dem Ticket \"{ticketTableResult.Data.Rows[0].DBValue<string>("Bezeichnung")}\" einen neuen Termin zugeordnet.", "Neuer Termin", employees.ToArray(), new OneSignalAdditionalDataAppointmentChange { workstepId = workstepId, time = DateTime.Parse(appointment.TimeAsIsoString)});
                 }
-
-                await Notification.SendNotifications($"{helper.getFirstNameFromJWT()} {helper.getLastNameFromJWT()} hat dem Ticket \"{ticketTableResult.Data.Rows[0].DBValue<string>("Bezeichnung")}\" einen neuen Termin zugeordnet.", "Neuer Termin", employees.ToArray(), new OneSignalAdditionalDataAppointmentChange { workstepId = workstepId, time = DateTime.Parse(appointment.TimeAsIsoString)});
             }
 
             return new QueryResponse<object>(ResponseType.insertedId);

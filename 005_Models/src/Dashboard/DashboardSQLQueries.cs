@@ -99,7 +99,7 @@ namespace Models.Dashboard
         /// Seven columns, DayMinus6 through Today, count the rows of log per calendar day over the
         /// last week. A day with no rows gives 0, but an empty table gives NULL in every column.
         /// </summary>
-        public static string TICKET_GRAPH_EDITING
+        public static string TICKET_GRAPH_OPEN
         {
             get
             {
