@@ -53,8 +53,8 @@ namespace TelviMex.Mail
                 string regeln = GetSafe.ToStr(r["Regeln"]);
                 if (regeln != "")
                     p.Regeln = (clRegel[])new XmlSerializer(typeof(clRegel[])).Deserialize(new StringReader(regeln));
-                p.AutoImport_Mitarbeiter = GetSafe.ToIntArray(db.Ticket.SQLausführen("Select Mitarbeiter from Emailpostfach_Bearbeiter where Mitarbeiter is not null and Postfach=" + p.ID, false));
-                p.AutoImport_Gruppen = GetSafe.ToIntArray(db.Ticket.SQLausführen("Select Gruppe from Emailpostfach_Bearbeiter where Gruppe is not null and Postfach=" + p.ID, false));
+                p.AutoImport_Mitarbeiter = GetSafe.ToIntArray(db.Ticket.SQLausführen("Select Mitarbeiter from Emailpostfach_Bearbeiter where Mitarbeiter is not null and Postfach=@Postfach", new SqlParameter("@Postfach", p.ID)));
+                p.AutoImport_Gruppen = GetSafe.ToIntArray(db.Ticket.SQLausführen("Select Gruppe from Emailpostfach_Bearbeiter where Gruppe is not null and Postfach=@Postfach", new SqlParameter("@Postfach", p.ID)));
                 p.Ordner = new clOrdnerVerwaltung().GetFolders(p);
                 liste.Add(p);
             }

@@ -636,8 +636,9 @@ namespace Services
             {
                 return new QueryResponse<object>(false, ResponseType.notEnoughData, "Bitte geben Sie die Tätigkeiten an.");
             }
-            string caseOrder = "Case ID " + string.Join(" ", tasks.Select(pair => $"when {pair.Key} then {pair.Value}")) + " End";
-            if (!await Sql.UpdateOrDelete($"update taetigkeiten set Sort = {caseOrder} where ID in ({string.Join(",", tasks.Select(pair => pair.Key))})", new List<SqlParameter>()))
+            List<SqlParameter> paramList = tasks.SelectMany((pair, i) => new[] { new SqlParameter($"@id{i}", pair.Key), new SqlParameter($"@sort{i}", pair.Value) }).ToList();
+            string caseOrder = "Case ID " + string.Join(" ", tasks.Select((pair, i) => $"when @id{i} then @sort{i}")) + " End";
+            if (!await Sql.UpdateOrDelete($"update taetigkeiten set Sort = {caseOrder} where ID in ({string.Join(",", tasks.Select((pair, i) => $"@id{i}"))})", paramList))
             {
                 return new QueryResponse<object>(false, ResponseType.error, "Beim Sortieren der Tätigkeiten ist leider ein Fehler aufgetreten.");
             }
