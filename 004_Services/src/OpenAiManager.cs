@@ -2,9 +2,9 @@ using System.ClientModel;
 using System.Text;
 using Microsoft.AspNetCore.SignalR;
 using Models.Response;
-using OpenAI;
 using OpenAI.Chat;
 using TelviMex.Basic;
+using TelviMex.Basic.Helper;
 using WebSocketApiController;
 
 namespace Services
@@ -32,10 +32,10 @@ namespace Services
             }
             try
             {
-                var client = new ChatClient(settings.Model, new ApiKeyCredential(settings.ApiKey), new OpenAIClientOptions { Endpoint = new Uri(settings.Endpoint) });
+                var client = OpenAIHelper.CreateClient();
                 ChatMessage[] messages =
                 [
-                    new SystemChatMessage("Formuliere den Text des Benutzers professionell um. Antworte nur mit dem umformulierten Text."),
+                    new SystemChatMessage(OpenAIHelper.ProfessionalPrompt),
                     new UserChatMessage(text),
                 ];
                 if (string.IsNullOrEmpty(connectionId))

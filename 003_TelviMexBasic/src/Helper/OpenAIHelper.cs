@@ -20,10 +20,23 @@ namespace TelviMex.Basic.Helper
 
         private readonly ChatClient client;
 
+        /// <summary>
+        /// The instruction for a professional rewrite; the server's OpenAI endpoint gives the same.
+        /// </summary>
+        public const string ProfessionalPrompt = "Formuliere den Text des Benutzers professionell um. Antworte nur mit dem umformulierten Text.";
+
         public OpenAIHelper()
         {
+            client = CreateClient();
+        }
+
+        /// <summary>
+        /// A chat client for the model, key and endpoint of the OpenAI settings.
+        /// </summary>
+        public static ChatClient CreateClient()
+        {
             var settings = PublicSettings.Instance.OpenAI;
-            client = new ChatClient(settings.Model, new ApiKeyCredential(settings.ApiKey), new OpenAIClientOptions { Endpoint = new Uri(settings.Endpoint) });
+            return new ChatClient(settings.Model, new ApiKeyCredential(settings.ApiKey), new OpenAIClientOptions { Endpoint = new Uri(settings.Endpoint) });
         }
 
         /// <summary>
@@ -31,7 +44,7 @@ namespace TelviMex.Basic.Helper
         /// </summary>
         public Task WriteProfessional(string text)
         {
-            return Stream(new SystemChatMessage("Formuliere den Text des Benutzers professionell um. Antworte nur mit dem umformulierten Text."), new UserChatMessage(text));
+            return Stream(new SystemChatMessage(ProfessionalPrompt), new UserChatMessage(text));
         }
 
         /// <summary>
