@@ -13,13 +13,6 @@ public class BoardTests : IDisposable
 
     public void Dispose() => factory.Dispose();
 
-    private static async Task<JsonElement> Data(HttpResponseMessage response, HttpStatusCode status = HttpStatusCode.OK)
-    {
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(status == response.StatusCode, body);
-        return JsonDocument.Parse(body).RootElement.GetProperty("data");
-    }
-
     /// <summary>
     /// Three tickets of a new employee: "Hoch" today (task, tag, target 60, 20 minutes booked at
     /// interval 15), "Mittel" 40 days ago as observer, "Niedrig" 200 days ago.
@@ -49,14 +42,14 @@ public class BoardTests : IDisposable
     }
 
     private static async Task<int[]> Column(HttpClient client, int state, string query) =>
-        (await Data(await client.GetAsync("/api/ticket/Board?" + query))).EnumerateArray().Single(b => b.GetProperty("id").GetInt32() == state)
+        (await Users.Data(await client.GetAsync("/api/ticket/Board?" + query))).EnumerateArray().Single(b => b.GetProperty("id").GetInt32() == state)
             .GetProperty("tickets").EnumerateArray().Select(t => t.GetProperty("id").GetInt32()).ToArray();
 
     [Fact]
     public async Task BoardShowsTheRangeHighPriorityFirstAndFiltersByTagUserSearchAndEditor()
     {
         var (client, me, open, _, tag, t) = await Seed();
-        var columns = await Data(await client.GetAsync($"/api/ticket/Board?selectedDate=3Month&userIds={me}"));
+        var columns = await Users.Data(await client.GetAsync($"/api/ticket/Board?selectedDate=3Month&userIds={me}"));
         var column = columns.EnumerateArray().Single(b => b.GetProperty("id").GetInt32() == open);
         Assert.Equal(3, column.GetProperty("ticketCount").GetInt32());
         Assert.Equal([t[0], t[1]], column.GetProperty("tickets").EnumerateArray().Select(c => c.GetProperty("id").GetInt32()));
@@ -78,7 +71,7 @@ public class BoardTests : IDisposable
     public async Task OffsetGivesTheNextTicketsOfAColumn()
     {
         var (client, me, open, _, _, t) = await Seed();
-        var page = await Data(await client.GetAsync($"/api/ticket/Board/offset?boardId={open}&selectedDate=all&offset=1&userIds={me}"));
+        var page = await Users.Data(await client.GetAsync($"/api/ticket/Board/offset?boardId={open}&selectedDate=all&offset=1&userIds={me}"));
         Assert.Equal([t[1], t[2]], page.EnumerateArray().Select(c => c.GetProperty("id").GetInt32()));
     }
 
@@ -86,8 +79,8 @@ public class BoardTests : IDisposable
     public async Task MovedTicketGetsPositionClosedStateAndLastUpdate()
     {
         var (client, me, _, done, _, t) = await Seed();
-        await Data(await client.PutAsync($"/api/ticket/Board/item/position?ticketId={t[2]}&newPosition=3&status={done}&closed=true", null));
-        var card = (await Data(await client.GetAsync($"/api/ticket/Board?selectedDate=today&userIds={me}")))
+        await Users.Data(await client.PutAsync($"/api/ticket/Board/item/position?ticketId={t[2]}&newPosition=3&status={done}&closed=true", null));
+        var card = (await Users.Data(await client.GetAsync($"/api/ticket/Board?selectedDate=today&userIds={me}")))
             .EnumerateArray().Single(b => b.GetProperty("id").GetInt32() == done).GetProperty("tickets")[0];
         Assert.Equal(t[2], card.GetProperty("id").GetInt32());
         Assert.True(card.GetProperty("closed").GetBoolean());
@@ -98,7 +91,7 @@ public class BoardTests : IDisposable
     public async Task ReorderSetsTheStatesSort()
     {
         var (client, _, open, done, _, _) = await Seed();
-        await Data(await client.PutAsJsonAsync("/api/ticket/Board/reorder", new Dictionary<string, int> { [open.ToString()] = 7, [done.ToString()] = 6 }));
+        await Users.Data(await client.PutAsJsonAsync("/api/ticket/Board/reorder", new Dictionary<string, int> { [open.ToString()] = 7, [done.ToString()] = 6 }));
         Assert.Equal("7,6", await TestDatabase.Scalar("select group_concat(Sort order by ID) from ticket_status where ID in (@a, @b)", ("@a", open), ("@b", done)));
     }
 
@@ -106,7 +99,7 @@ public class BoardTests : IDisposable
     public async Task TagsListHasTheDefaultColorAndIsOpenToCustomers()
     {
         var (_, _, _, _, tag, _) = await Seed();
-        var tags = await Data(await factory.CustomerClient(1).GetAsync("/api/ticket/Board/tags"));
+        var tags = await Users.Data(await factory.CustomerClient(1).GetAsync("/api/ticket/Board/tags"));
         Assert.Equal("#6576AD", tags.EnumerateArray().Single(x => x.GetProperty("id").GetInt32() == tag).GetProperty("color").GetString());
     }
 
@@ -116,7 +109,7 @@ public class BoardTests : IDisposable
         var (client, _, open, _, _, t) = await Seed();
         foreach (var (ticket, target, current) in new[] { (t[0], 60, 30), (t[2], 0, 0) })
         {
-            var time = await Data(await client.GetAsync($"/api/ticket/Board/targetTime/{open}/{ticket}"));
+            var time = await Users.Data(await client.GetAsync($"/api/ticket/Board/targetTime/{open}/{ticket}"));
             Assert.Equal((target, current), (time.GetProperty("targetTime").GetInt32(), time.GetProperty("currentTime").GetInt32()));
         }
     }
@@ -125,9 +118,9 @@ public class BoardTests : IDisposable
     public async Task BoardRequestsWithoutDateStateTicketOrEmployeeAreRefused()
     {
         var (client, _, _, _, _, _) = await Seed();
-        await Data(await client.GetAsync("/api/ticket/Board"), HttpStatusCode.BadRequest);
-        await Data(await client.GetAsync("/api/ticket/Board/offset?selectedDate=all"), HttpStatusCode.BadRequest);
-        await Data(await client.PutAsync("/api/ticket/Board/item/position?newPosition=1&status=1&closed=false", null), HttpStatusCode.BadRequest);
+        await Users.Data(await client.GetAsync("/api/ticket/Board"), HttpStatusCode.BadRequest);
+        await Users.Data(await client.GetAsync("/api/ticket/Board/offset?selectedDate=all"), HttpStatusCode.BadRequest);
+        await Users.Data(await client.PutAsync("/api/ticket/Board/item/position?newPosition=1&status=1&closed=false", null), HttpStatusCode.BadRequest);
         Assert.Equal(HttpStatusCode.Forbidden, (await factory.CustomerClient(1).GetAsync("/api/ticket/Board?selectedDate=all")).StatusCode);
     }
 
@@ -135,28 +128,28 @@ public class BoardTests : IDisposable
     public async Task TemplateIsCreatedListedReadUpdatedAndDeleted()
     {
         var (client, me, open, _, tag, _) = await Seed();
-        var created = await Data(await client.PostAsJsonAsync("/api/boards/templates", new
+        var created = await Users.Data(await client.PostAsJsonAsync("/api/boards/templates", new
         {
             name = "Mein Board", icon = "star", @public = false, colored = true, editorFilter = "onlyEditor", tags = new[] { new { id = tag } },
             employees = new[] { new { id = me } }, boardCardView = new[] { new { name = "Kunde", active = false } }, boardStatusViewSelect = new[] { new { id = open, active = true } },
         }));
         var id = created.GetProperty("id").GetInt32();
-        Assert.Contains((await Data(await client.GetAsync("/api/boards/templates"))).EnumerateArray(), b => b.GetProperty("id").GetInt32() == id && !b.GetProperty("public").GetBoolean());
-        Assert.DoesNotContain((await Data(await (await factory.EmployeeClient(me + 1000)).GetAsync("/api/boards/templates"))).EnumerateArray(), b => b.GetProperty("id").GetInt32() == id);
+        Assert.Contains((await Users.Data(await client.GetAsync("/api/boards/templates"))).EnumerateArray(), b => b.GetProperty("id").GetInt32() == id && !b.GetProperty("public").GetBoolean());
+        Assert.DoesNotContain((await Users.Data(await (await factory.EmployeeClient(me + 1000)).GetAsync("/api/boards/templates"))).EnumerateArray(), b => b.GetProperty("id").GetInt32() == id);
 
-        var template = await Data(await client.GetAsync($"/api/boards/templates/{id}"));
+        var template = await Users.Data(await client.GetAsync($"/api/boards/templates/{id}"));
         Assert.True(template.GetProperty("colored").GetBoolean());
         Assert.Equal("Dringend", template.GetProperty("tags")[0].GetProperty("description").GetString());
         Assert.Equal("Erika", template.GetProperty("employees")[0].GetProperty("firstName").GetString());
         Assert.Equal([true, true, true, false, true, true, true, true], template.GetProperty("boardCardView").EnumerateArray().Select(v => v.GetProperty("active").GetBoolean()));
         Assert.Equal("Offen", template.GetProperty("boardStatusViewSelect")[0].GetProperty("name").GetString());
 
-        await Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}", new { name = "Alle", icon = "moon", @public = true, colored = false }));
-        template = await Data(await client.GetAsync($"/api/boards/templates/{id}"));
+        await Users.Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}", new { name = "Alle", icon = "moon", @public = true, colored = false }));
+        template = await Users.Data(await client.GetAsync($"/api/boards/templates/{id}"));
         Assert.Equal(("Alle", true, false), (template.GetProperty("name").GetString(), template.GetProperty("public").GetBoolean(), template.GetProperty("colored").GetBoolean()));
 
-        await Data(await client.DeleteAsync($"/api/boards/templates/{id}"));
-        await Data(await client.GetAsync($"/api/boards/templates/{id}"), HttpStatusCode.NotFound);
+        await Users.Data(await client.DeleteAsync($"/api/boards/templates/{id}"));
+        await Users.Data(await client.GetAsync($"/api/boards/templates/{id}"), HttpStatusCode.NotFound);
         Assert.Equal(0L, await TestDatabase.Scalar("select count(*) from App_Boards_Views where BoardId = @id", ("@id", id)));
     }
 
@@ -165,17 +158,17 @@ public class BoardTests : IDisposable
     {
         var (client, me, open, done, tag, _) = await Seed();
         var other = await TestDatabase.Insert("insert into stichworte (Art, Bezeichnung) values (0, 'Intern')");
-        var id = (await Data(await client.PostAsJsonAsync("/api/boards/templates", new
+        var id = (await Users.Data(await client.PostAsJsonAsync("/api/boards/templates", new
         {
             name = "Filter", tags = new[] { new { id = tag } }, employees = Array.Empty<object>(), boardCardView = Array.Empty<object>(), boardStatusViewSelect = new[] { new { id = open, active = true } },
         }))).GetProperty("id").GetInt32();
 
-        await Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/tags", new[] { new { id = other } }));
-        await Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/employees", new[] { new { id = me } }));
-        await Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/status-view-select", new[] { new { id = done, active = false } }));
-        await Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/card-view", new[] { new { name = "Tags", active = false } }));
+        await Users.Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/tags", new[] { new { id = other } }));
+        await Users.Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/employees", new[] { new { id = me } }));
+        await Users.Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/status-view-select", new[] { new { id = done, active = false } }));
+        await Users.Data(await client.PutAsJsonAsync($"/api/boards/templates/{id}/card-view", new[] { new { name = "Tags", active = false } }));
 
-        var template = await Data(await client.GetAsync($"/api/boards/templates/{id}"));
+        var template = await Users.Data(await client.GetAsync($"/api/boards/templates/{id}"));
         Assert.Equal(other, Assert.Single(template.GetProperty("tags").EnumerateArray()).GetProperty("id").GetInt32());
         Assert.Equal(me, Assert.Single(template.GetProperty("employees").EnumerateArray()).GetProperty("id").GetInt32());
         var state = Assert.Single(template.GetProperty("boardStatusViewSelect").EnumerateArray());

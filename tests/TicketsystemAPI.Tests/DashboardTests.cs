@@ -17,7 +17,7 @@ public class DashboardTests : IDisposable
     /// </summary>
     private async Task<(int Id, HttpClient Client)> Employee()
     {
-        var id = Convert.ToInt32(await TestDatabase.Scalar("insert into mitarbeiter (Vorname, Name, Anmeldename) values ('Erika', 'Muster', 'erika'); select LAST_INSERT_ID()"));
+        var id = await TestDatabase.Insert("insert into mitarbeiter (Vorname, Name, Anmeldename) values ('Erika', 'Muster', 'erika')");
         var client = await factory.EmployeeClient(id, "1.6.0");
         return (id, client);
     }
@@ -30,7 +30,7 @@ public class DashboardTests : IDisposable
 
     private static async Task AddTime(int employeeId, int daysAgo, int minutes)
     {
-        var ticketId = await TestDatabase.Scalar("insert into ticket (Bezeichnung, Sichtbar) values ('Zeit', 1); select LAST_INSERT_ID()");
+        var ticketId = await TestDatabase.Insert("insert into ticket (Bezeichnung, Sichtbar) values ('Zeit', 1)");
         await TestDatabase.Scalar("insert into ticket_zeiten (Ticket_ID, Mitarbeiter, Datum_von, Datum_bis, CustomInterval) values (@ticket, @employee, CURDATE() - INTERVAL @days DAY + INTERVAL 8 HOUR, CURDATE() - INTERVAL @days DAY + INTERVAL 8 HOUR + INTERVAL @minutes MINUTE, 1)",
             ("@ticket", ticketId), ("@employee", employeeId), ("@days", daysAgo), ("@minutes", minutes));
     }
@@ -118,7 +118,7 @@ public class DashboardTests : IDisposable
         var openBefore = Count("select count(*) from ticket t join ticket_status ts on ts.ID = t.Status_ID where t.Sichtbar = 1 and COALESCE(t.Abgeschlossen, 0) = 0 and ts.Abgeschlossen = 0 and ts.Rueckmeldung = 0");
         var logToday = Count("select count(*) from log where DATE(Datum) = CURDATE()");
 
-        var open = await TestDatabase.Scalar("insert into ticket_status (Bezeichnung, Abgeschlossen, Rueckmeldung) values ('Offen', 0, 0); select LAST_INSERT_ID()");
+        var open = await TestDatabase.Insert("insert into ticket_status (Bezeichnung, Abgeschlossen, Rueckmeldung) values ('Offen', 0, 0)");
         await TestDatabase.Scalar("insert into ticket (Bezeichnung, Datum, LastUpdate, Status_ID, Sichtbar) values ('Neu', NOW(), NOW(), @s, 1), ('Alt', NOW() - INTERVAL 3 DAY, NOW() - INTERVAL 3 DAY, @s, 1), ('Versteckt', NOW(), NOW(), @s, 0)", ("@s", open));
         await TestDatabase.Scalar("insert into log (Beschreibung, Datum) values ('heute', NOW()), ('heute', NOW())");
 

@@ -41,13 +41,6 @@ public class EmailTests : IDisposable
             ("@owner", owner), ("@server", mail["Server"]), ("@port", port > 0 ? port : int.Parse(mail["Port"])), ("@archive", Path.Combine(Desktop, "Archiv")));
     }
 
-    private static async Task<JsonElement> Data(HttpResponseMessage response, HttpStatusCode status)
-    {
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(status == response.StatusCode, body);
-        return JsonDocument.Parse(body).RootElement.GetProperty("data");
-    }
-
     private object Mail(int mailbox, string to, params int[] fileIds) => new
     {
         mailboxId = mailbox, to = new[] { to }, cc = new[] { "chef@kunde.example" }, bcc = Array.Empty<string>(), subject = "Ihr Drucker",
@@ -61,7 +54,7 @@ public class EmailTests : IDisposable
         var global = await AddMailbox(null);
         var foreign = await AddMailbox(employee + 1000);
 
-        var ids = (await Data(await (await factory.EmployeeClient(employee)).GetAsync("/api/ticket/email/mailboxes"), HttpStatusCode.OK))
+        var ids = (await Users.Data(await (await factory.EmployeeClient(employee)).GetAsync("/api/ticket/email/mailboxes"), HttpStatusCode.OK))
             .EnumerateArray().Select(m => m.GetProperty("id").GetInt32()).ToList();
 
         Assert.Contains(own, ids);
@@ -76,8 +69,8 @@ public class EmailTests : IDisposable
         var first = await TestDatabase.Insert("insert into Mail_Vorlagen (Nr, Bezeichnung) values (-2, 'Eingang')");
         var client = await factory.EmployeeClient(employee);
 
-        var ids = (await Data(await client.GetAsync("/api/ticket/email/templates"), HttpStatusCode.OK)).EnumerateArray().Select(t => t.GetProperty("id").GetInt32()).ToList();
-        var html = (await Data(await client.GetAsync($"/api/ticket/email/templates/{second}?workstepId={workstep}"), HttpStatusCode.OK)).GetString();
+        var ids = (await Users.Data(await client.GetAsync("/api/ticket/email/templates"), HttpStatusCode.OK)).EnumerateArray().Select(t => t.GetProperty("id").GetInt32()).ToList();
+        var html = (await Users.Data(await client.GetAsync($"/api/ticket/email/templates/{second}?workstepId={workstep}"), HttpStatusCode.OK)).GetString();
 
         Assert.True(ids.IndexOf(first) < ids.IndexOf(second));
         Assert.Contains("<p>Ticket T-4711: Drucker druckt nicht</p>", html);
@@ -93,7 +86,7 @@ public class EmailTests : IDisposable
         await TestDatabase.Insert("insert into ansprechpartner (Vorname, Name, EMail) values ('Karl', 'Kunde', @mail)", ("@mail", term + "@kunde.example"));
         await TestDatabase.Insert("insert into mitarbeiter (Vorname, Name, E_Mail) values ('Max', 'Muster', @mail)", ("@mail", term + "@firma.example"));
 
-        var found = await Data(await (await factory.EmployeeClient(employee)).GetAsync($"/api/ticket/email/addresses?searchtext={term}"), HttpStatusCode.OK);
+        var found = await Users.Data(await (await factory.EmployeeClient(employee)).GetAsync($"/api/ticket/email/addresses?searchtext={term}"), HttpStatusCode.OK);
 
         Assert.Equal(new[] { "Max", "Karl", "Anna" }, found.EnumerateArray().Select(a => a.GetProperty("firstName").GetString()));
     }
@@ -107,7 +100,7 @@ public class EmailTests : IDisposable
         var fileId = await TestDatabase.Insert("insert into Ticket_Anhaenge (Tickets_ID, Bezeichnung, Identifikation) values (@workstep, 'Datei', @file)", ("@workstep", workstep), ("@file", file));
         var to = Guid.NewGuid() + "@kunde.example";
 
-        var content = await Data(await (await factory.EmployeeClient(employee)).PostAsJsonAsync("/api/ticket/email/send", Mail(mailbox, to, fileId)), HttpStatusCode.Created);
+        var content = await Users.Data(await (await factory.EmployeeClient(employee)).PostAsJsonAsync("/api/ticket/email/send", Mail(mailbox, to, fileId)), HttpStatusCode.Created);
 
         var sent = Users.MailTo(to);
         Assert.Equal("support@firma.example", sent.From.Mailboxes.Single().Address);

@@ -38,13 +38,6 @@ public class FileTests
         client.PostAsync($"/api/ticket/file?ticketid={at.Ticket}&workstepId={at.Workstep}",
             new MultipartFormDataContent { { new StringContent("Inhalt"), "file", Convert.ToBase64String(Encoding.UTF8.GetBytes(name)) } });
 
-    private static async Task<JsonElement> Data(HttpResponseMessage response, HttpStatusCode status)
-    {
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(status == response.StatusCode, body);
-        return JsonDocument.Parse(body).RootElement.GetProperty("data");
-    }
-
     [Fact]
     public async Task UploadedFileIsStoredInTheTicketFolderDownloadedWithTheTokenAndDeleted()
     {
@@ -52,14 +45,14 @@ public class FileTests
         var client = await factory.EmployeeClient(1);
         var at = await AddWorkstep();
 
-        var id = (await Data(await Upload(client, at, "Übersicht.txt"), HttpStatusCode.Created)).GetInt32();
+        var id = (await Users.Data(await Upload(client, at, "Übersicht.txt"), HttpStatusCode.Created)).GetInt32();
         var path = Path.Combine(Attachments, at.Ticket.ToString(), "Übersicht.txt");
         Assert.Equal("Inhalt", File.ReadAllText(path));
         var download = await factory.CreateClient().GetAsync($"/api/ticket/attachment/{id}?token={client.DefaultRequestHeaders.Authorization.Parameter}");
         Assert.Equal("Inhalt", await download.Content.ReadAsStringAsync());
         Assert.Equal("Übersicht.txt", download.Content.Headers.ContentDisposition.FileNameStar);
 
-        await Data(await client.DeleteAsync($"/api/ticket/attachment/{id}/{at.Ticket}"), HttpStatusCode.OK);
+        await Users.Data(await client.DeleteAsync($"/api/ticket/attachment/{id}/{at.Ticket}"), HttpStatusCode.OK);
         Assert.False(File.Exists(path));
         Assert.Equal(0L, await TestDatabase.Scalar("select count(*) from Ticket_Anhaenge where ID = @id", ("@id", id)));
     }
@@ -75,15 +68,15 @@ public class FileTests
             (@m, 0, 'A-1', '4001', 'Kabel', 2.5, 2), (@m, 10, 'A-2', '4002', 'Adapter zum Kabel', 1.5, 1), (@m, 5, 'A-3', '4003', 'Kabeltrommel', 9, 8), (@m, 0, 'A-4', '4004', 'Stecker', 1, 1)
             """, ("@m", Mandant));
 
-        var found = await Data(await client.GetAsync("/api/Article?searchText=Kabel"), HttpStatusCode.OK);
+        var found = await Users.Data(await client.GetAsync("/api/Article?searchText=Kabel"), HttpStatusCode.OK);
         Assert.Equal(["Adapter zum Kabel", "Kabel"], found.EnumerateArray().Select(a => a.GetProperty("description").GetString()));
         Assert.Equal(2.5, found[1].GetProperty("vk1").GetDouble());
-        var page = await Data(await client.GetAsync("/api/Article?limit=1&offset=2"), HttpStatusCode.OK);
+        var page = await Users.Data(await client.GetAsync("/api/Article?limit=1&offset=2"), HttpStatusCode.OK);
         Assert.Equal("A-4", Assert.Single(page.EnumerateArray()).GetProperty("number").GetString());
 
         var article = new { id = found[1].GetProperty("id").GetInt32(), description = "Kabel", quantity = 3, toCalculate = false };
-        var added = (await Data(await client.PostAsJsonAsync($"/api/ticket/{at.Ticket}/worksteps/{at.Workstep}/attachment/article", article), HttpStatusCode.Created)).GetInt32();
-        var calculated = (await Data(await client.PutAsJsonAsync($"/api/Article/{at.Ticket}/{at.Workstep}", new { article.id, article.description, quantity = 2, toCalculate = true, idInWorkstep = added }), HttpStatusCode.Created)).GetInt32();
+        var added = (await Users.Data(await client.PostAsJsonAsync($"/api/ticket/{at.Ticket}/worksteps/{at.Workstep}/attachment/article", article), HttpStatusCode.Created)).GetInt32();
+        var calculated = (await Users.Data(await client.PutAsJsonAsync($"/api/Article/{at.Ticket}/{at.Workstep}", new { article.id, article.description, quantity = 2, toCalculate = true, idInWorkstep = added }), HttpStatusCode.Created)).GetInt32();
 
         Assert.Equal(1d, await TestDatabase.Scalar("select Anzahl from Ticket_Anhaenge where ID = @id", ("@id", added)));
         Assert.Equal($"Artikel {article.id} 2 1", await TestDatabase.Scalar("select concat_ws(' ', Bezeichnung, Identifikation, Anzahl, Berechnen) from Ticket_Anhaenge where ID = @id", ("@id", calculated)));
@@ -99,8 +92,8 @@ public class FileTests
         var original = File.ReadAllText(template);
         try
         {
-            await Data(await client.PutAsJsonAsync("/api/Settings/ticketreport", new { data = "<img src=\"{{LOGOPATH}}\"><h1>Bericht</h1>" }), HttpStatusCode.OK);
-            var html = (await Data(await client.GetAsync("/api/ticketreport"), HttpStatusCode.OK)).GetProperty("html").GetString();
+            await Users.Data(await client.PutAsJsonAsync("/api/Settings/ticketreport", new { data = "<img src=\"{{LOGOPATH}}\"><h1>Bericht</h1>" }), HttpStatusCode.OK);
+            var html = (await Users.Data(await client.GetAsync("/api/ticketreport"), HttpStatusCode.OK)).GetProperty("html").GetString();
             Assert.StartsWith("<img src=\"data:image/png;base64,iVBOR", html);
             Assert.EndsWith("<h1>Bericht</h1>", html);
         }
@@ -109,7 +102,7 @@ public class FileTests
             File.WriteAllText(template, original);
         }
 
-        var id = (await Data(await client.PostAsJsonAsync("/api/ticket/file/ticketreport", new { ticketId = at.Ticket, workstepId = at.Workstep, fileName = "Bericht.pdf", html = "<h1>Bericht</h1>" }), HttpStatusCode.Created)).GetInt32();
+        var id = (await Users.Data(await client.PostAsJsonAsync("/api/ticket/file/ticketreport", new { ticketId = at.Ticket, workstepId = at.Workstep, fileName = "Bericht.pdf", html = "<h1>Bericht</h1>" }), HttpStatusCode.Created)).GetInt32();
         Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(Attachments, at.Ticket.ToString(), "Bericht.pdf")));
         Assert.Equal("Datei Bericht.pdf", await TestDatabase.Scalar("select concat_ws(' ', Bezeichnung, Beschreibung) from Ticket_Anhaenge where ID = @id", ("@id", id)));
     }
@@ -121,7 +114,7 @@ public class FileTests
         var client = await factory.EmployeeClient(1);
         var at = await AddWorkstep();
         await Upload(client, at, "a.txt");
-        var article = (await Data(await client.PostAsJsonAsync($"/api/ticket/{at.Ticket}/worksteps/{at.Workstep}/attachment/article", new { id = 7, quantity = 1 }), HttpStatusCode.Created)).GetInt32();
+        var article = (await Users.Data(await client.PostAsJsonAsync($"/api/ticket/{at.Ticket}/worksteps/{at.Workstep}/attachment/article", new { id = 7, quantity = 1 }), HttpStatusCode.Created)).GetInt32();
         var report = new { ticketId = at.Ticket, workstepId = at.Workstep, fileName = "a.txt", html = "" };
 
         Assert.Equal(HttpStatusCode.Conflict, (await Upload(client, at, "a.txt")).StatusCode);

@@ -10,7 +10,7 @@ public class MailmanagementTests
     {
         using var factory = new ApiFactory();
         var (employee, _) = await Users.AddEmployee("geheim");
-        var address = await TestDatabase.Scalar("insert into adressen (Firma1, Ort) values ('Muster GmbH', 'Berlin'); select last_insert_id()");
+        var address = await TestDatabase.Insert("insert into adressen (Firma1, Ort) values ('Muster GmbH', 'Berlin')");
         var client = Users.Client(factory, await Users.EmployeeToken(factory, employee, isMailmanagement: true));
 
         var card = await client.PostAsJsonAsync("/api/mailmanagement/card", new { sql = "select concat(Firma1, ', ', Ort) from adressen where ID = @adresse", addressId = address });

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using MimeKit;
 using Services;
@@ -14,16 +15,16 @@ public static class Users
     public static async Task<(int Id, string Mail)> AddEmployee(string password, int? art = null)
     {
         var mail = Guid.NewGuid() + "@example.com";
-        var id = await TestDatabase.Scalar("insert into mitarbeiter (Vorname, Name, Anmeldename, E_Mail, Passwort, Art) values ('Erika', 'Muster', 'erika', @mail, @password, @art); select last_insert_id()",
+        var id = await TestDatabase.Insert("insert into mitarbeiter (Vorname, Name, Anmeldename, E_Mail, Passwort, Art) values ('Erika', 'Muster', 'erika', @mail, @password, @art)",
             ("@mail", mail), ("@password", Helper.createMD5Hash(password)), ("@art", art));
-        return (Convert.ToInt32(id), mail);
+        return (id, mail);
     }
 
     /// <summary>A contact person with an online account (password "kunde1").</summary>
     public static async Task<(int Id, string Mail)> AddContactPerson(bool active = true)
     {
         var mail = Guid.NewGuid() + "@example.com";
-        var id = Convert.ToInt32(await TestDatabase.Scalar("insert into ansprechpartner (Vorname, Name, EMail) values ('Karl', 'Kunde', @mail); select last_insert_id()", ("@mail", mail)));
+        var id = await TestDatabase.Insert("insert into ansprechpartner (Vorname, Name, EMail) values ('Karl', 'Kunde', @mail)", ("@mail", mail));
         await TestDatabase.Scalar("insert into OnlineAccounts (AnsprechpartnerID, Anmeldename, Passwort, Aktiv) values (@id, @mail, @password, @active)",
             ("@id", id), ("@mail", mail), ("@password", Helper.createMD5Hash("kunde1")), ("@active", active ? 1 : 0));
         return (id, mail);
@@ -39,6 +40,16 @@ public static class Users
 
     public static async Task<JsonElement> Body(HttpResponseMessage response) =>
         JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+
+    /// <summary>
+    /// The data of an answer that has the expected status (else the body is the failure's message).
+    /// </summary>
+    public static async Task<JsonElement> Data(HttpResponseMessage response, HttpStatusCode status = HttpStatusCode.OK)
+    {
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(status == response.StatusCode, body);
+        return JsonDocument.Parse(body).RootElement.GetProperty("data");
+    }
 
     public static MimeMessage MailTo(string address)
     {
