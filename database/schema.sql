@@ -1,6 +1,6 @@
 -- Ticket database of the ticket system (MariaDB), in its plainest working form: the tables and
--- columns that the server's SQL uses. Tables of the server's own (App_*) come from
--- Assets/sql/NewColumns.json at start.
+-- columns that the server's SQL uses. App_Anmeldungen comes from Assets/sql/NewColumns.json at
+-- start; the other App_* tables (dashboard, boards) are here.
 CREATE DATABASE IF NOT EXISTS ticketsystem CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'ticketsystem'@'127.0.0.1' IDENTIFIED BY 'ticketsystem';
 GRANT ALL PRIVILEGES ON ticketsystem.* TO 'ticketsystem'@'127.0.0.1';
