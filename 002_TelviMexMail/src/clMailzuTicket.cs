@@ -56,7 +56,8 @@ namespace TelviMex.Mail
                     Ticket.AdresseID = GetSafe.ToInt(dtAdresse.Rows[0]["Adresse"]);
                     U.Ansprechpartner = GetSafe.ToInt(dtAdresse.Rows[0]["Ansprechpartner"]);
                 }
-                else if (Postfach != null && Postfach.Regel(cl_Mail_Postfach.RegelNamen.AdressenAnlegen))
+                // A mailbox without AutoImport opens no ticket (PrüfeMail), so it gets no address either.
+                else if (Postfach != null && Postfach.AutoImport && Postfach.Regel(cl_Mail_Postfach.RegelNamen.AdressenAnlegen))
                 {
                     Ticket.AdresseID = GetSafe.ToInt(db.Ticket.SQLausführen("Insert Into adressen (Suchbegriff, EMail) VALUES (@EMail, @EMail)", new SqlParameter("@EMail", Mail.absender)).Rows[0][0]);
                 }
