@@ -15,7 +15,7 @@ public class BoardTests : IDisposable
 
     /// <summary>
     /// Three tickets of a new employee: "Hoch" today (task, tag, target 60, 20 minutes booked at
-    /// interval 15), "Mittel" 40 days ago as observer, "Niedrig" 200 days ago.
+    /// interval 15; a second workstep without target), "Mittel" 40 days ago as observer, "Niedrig" 200 days ago.
     /// </summary>
     private async Task<(HttpClient Client, int Me, int Open, int Done, int Tag, int[] Tickets)> Seed()
     {
@@ -34,6 +34,7 @@ public class BoardTests : IDisposable
             steps.Add(await TestDatabase.Insert("insert into tickets (TICKETID, Typ, SollZeit) values (@ticket, @art, @target)", ("@ticket", ticket), ("@art", art), ("@target", tickets.Count == 0 ? 60 : null)));
             tickets.Add(ticket);
         }
+        await TestDatabase.Insert("insert into tickets (TICKETID, Typ) values (@ticket, @art)", ("@ticket", tickets[0]), ("@art", art));
         var step = steps[0];
         await TestDatabase.Insert("insert into nm_stichworte (Stichwort, TicketsID) values (@tag, @step)", ("@tag", tag), ("@step", step));
         await TestDatabase.Insert("insert into taetigkeiten (TicketsID, Bezeichnung, Abgeschlossen) values (@step, 'Toner', 1)", ("@step", step));
