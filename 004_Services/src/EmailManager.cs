@@ -153,7 +153,7 @@ namespace Services
 
 
             //erst mitarbeiter
-            QueryResponse<DataTable> responseMitarbeiter = await SQL.Select("Select ID, Vorname, Name, E_Mail from mitarbeiter where (E_Mail like @searchText or (Vorname + ' ' + Name) like @searchText) and COALESCE(E_Mail, '') <> '' order by E_Mail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
+            QueryResponse<DataTable> responseMitarbeiter = await SQL.Select("Select ID, Vorname, Name, E_Mail from mitarbeiter where (E_Mail like @searchText or CONCAT(Vorname, ' ', Name) like @searchText) and COALESCE(E_Mail, '') <> '' order by E_Mail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
 
             // A failure in any source discards the hits gathered so far and returns only the
             // error.
@@ -174,7 +174,7 @@ namespace Services
             }
 
             //dann ansprechpartner
-            QueryResponse<DataTable> responseAnsprechpartner = await SQL.Select("Select ID, Vorname, Name, EMail from ansprechpartner where (EMail like @searchText or (Vorname + ' ' + Name) like @searchText) and COALESCE(EMail, '') <> '' order by EMail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
+            QueryResponse<DataTable> responseAnsprechpartner = await SQL.Select("Select ID, Vorname, Name, EMail from ansprechpartner where (EMail like @searchText or CONCAT(Vorname, ' ', Name) like @searchText) and COALESCE(EMail, '') <> '' order by EMail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
 
             if (!responseAnsprechpartner.Success)
             {
@@ -194,7 +194,7 @@ namespace Services
 
 
             //dann kunden
-            QueryResponse<DataTable> responseKunden = await SQL.Select("Select ID, Vorname, Name, EMail from adressen where (EMail like @searchText or (Vorname + ' ' + Name) like @searchText)  and COALESCE(EMail, '') <> '' order by EMail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
+            QueryResponse<DataTable> responseKunden = await SQL.Select("Select ID, Vorname, Name, EMail from adressen where (EMail like @searchText or CONCAT(Vorname, ' ', Name) like @searchText)  and COALESCE(EMail, '') <> '' order by EMail OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY", parameters);
 
             if (!responseKunden.Success)
             {

@@ -79,16 +79,18 @@ public class EmailTests : IDisposable
     }
 
     [Fact]
-    public async Task AddressSearchFindsEmployeesThenContactPersonsThenAddresses()
+    public async Task AddressSearchFindsEmployeesThenContactPersonsThenAddressesByNameOrMail()
     {
-        var term = Guid.NewGuid().ToString("N");
-        await TestDatabase.Insert("insert into adressen (Vorname, Name, EMail) values ('Anna', 'Adresse', @mail)", ("@mail", term + "@adresse.example"));
-        await TestDatabase.Insert("insert into ansprechpartner (Vorname, Name, EMail) values ('Karl', 'Kunde', @mail)", ("@mail", term + "@kunde.example"));
-        await TestDatabase.Insert("insert into mitarbeiter (Vorname, Name, E_Mail) values ('Max', 'Muster', @mail)", ("@mail", term + "@firma.example"));
+        var (name, mail) = (Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N"));
+        await TestDatabase.Insert("insert into adressen (Vorname, Name, EMail) values ('Dieter', @name, @mail)", ("@name", name), ("@mail", mail + "@adresse.example"));
+        await TestDatabase.Insert("insert into ansprechpartner (Vorname, Name, EMail) values ('Dieter', @name, @mail)", ("@name", name), ("@mail", mail + "@kunde.example"));
+        await TestDatabase.Insert("insert into mitarbeiter (Vorname, Name, E_Mail) values ('Dieter', @name, @mail)", ("@name", name), ("@mail", mail + "@firma.example"));
 
-        var found = await Users.Data(await (await factory.EmployeeClient(employee)).GetAsync($"/api/ticket/email/addresses?searchtext={term}"), HttpStatusCode.OK);
-
-        Assert.Equal(new[] { "Max", "Karl", "Anna" }, found.EnumerateArray().Select(a => a.GetProperty("firstName").GetString()));
+        foreach (var search in new[] { "Dieter " + name, mail })
+        {
+            var found = await Users.Data(await (await factory.EmployeeClient(employee)).GetAsync($"/api/ticket/email/addresses?searchtext={Uri.EscapeDataString(search)}"), HttpStatusCode.OK);
+            Assert.Equal(new[] { "firma", "kunde", "adresse" }.Select(part => $"{mail}@{part}.example"), found.EnumerateArray().Select(a => a.GetProperty("email").GetString()));
+        }
     }
 
     [Fact]
