@@ -163,10 +163,8 @@ namespace TelviMex.Mail
                                 if (FileName.Contains("Versuch1"))
                                 {
                                     // zweiter fehler versuch, Fehlermeldung in Ticket Schreiben
-                                    string Mailpfad = MailfileOffen;
-                                    // Matches ArchivPfad against the current file path. After the
-                                    // first retry the file was renamed with "Versuch1", so this
-                                    // path can differ from the stored one.
+                                    // ArchivPfad holds the path the mail was queued under, before "Versuch1" was added.
+                                    string Mailpfad = System.IO.Path.Combine(DirName ?? "", FileName.Replace("Versuch1", "") + ".eml");
                                     DataTable tmpDataTable = db.Ticket.SQLausführen("Select tt.TicketID, tt.TicketsID  from TicketTexte tt" + " INNER JOIN Emails e on tt.MailID = e.ID Where e.ArchivPfad = @MailpfadSQL", new SqlParameter() { ParameterName = "@MailpfadSQL", Value = Mailpfad });
                                     if (tmpDataTable.Rows.Count > 0 && tmpDataTable.Rows[0][0] != DBNull.Value)
                                     {

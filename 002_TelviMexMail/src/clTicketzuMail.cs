@@ -228,6 +228,7 @@ namespace TelviMex.Mail
                 if (myRanges.Length > 0 && !string.IsNullOrEmpty(rtbVorlage.Text))
                 {
                     string _Text = new RTF2HTML().GetCleanHTML(rtbVorlage);
+                    rtbVorlagenDoc.Delete(myRanges[0]);
                     rtbVorlagenDoc.InsertHtmlText(myRanges[0].Start, _Text);
                 }
             }

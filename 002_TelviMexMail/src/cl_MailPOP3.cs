@@ -8,15 +8,17 @@ using System.Collections.Generic;
 namespace TelviMex.Mail
 {
     /// <summary>
-    /// Has no VerbindungTesten logic of its own; the connection test always reports false.
-    /// As receiver of the import it lists every message on the server (by UIDL); the import
-    /// leaves out the UIDs it already holds.
+    /// The connection test logs in as the import does. As receiver of the import it lists every
+    /// message on the server (by UIDL); the import leaves out the UIDs it already holds.
     /// </summary>
     public class cl_MailPOP3 : clMailsConverter, iSYRINEXMailReceiver
     {
         public bool VerbindungTesten(cl_Mail_Postfach Anmeldung)
         {
-            return false;
+            using (Pop3 pop = GetPOP3(Anmeldung))
+            {
+                return pop != null;
+            }
         }
         private Pop3 GetPOP3(cl_Mail_Postfach anmeldung)
         {

@@ -39,7 +39,7 @@ public class MailTests
     [Fact]
     public void ImapImportMakesTicketsAndTakesRepliesFolderFiltersAndBlocklist()
     {
-        var p = Postfach();
+        var (p, andere) = (Postfach(), Postfach());
         string kunde = Unique("k") + "@example.com", gefiltert = Unique("f") + ".example", gesperrt = Unique("s") + ".example";
         int technik = Insert("Insert Into Emailordner (Postfach,Bezeichnung) VALUES (@P,'Technik')", ("@P", p.ID));
         Insert("Insert Into Emailordner_Filter (EmailordnerID,Absender) VALUES (@O,@A)", ("@O", technik), ("@A", gefiltert));
@@ -53,6 +53,8 @@ public class MailTests
         Senden(kunde, $"Re: [TicketNr.{Scalar("Select TicketNr from ticket where ID=@T", ("@T", ticket))}-] {neu}");
         mail.LoadNewMailsV2(p);
         Assert.Equal(2L, Scalar("Select count(*) from TicketTexteHTML where TicketID=@T", ("@T", ticket)));
+        mail.LoadNewMailsV2(andere);
+        Assert.Equal(andere.GetSpecialFolderID(SpecialFolders.Posteingang), Ordner(andere, technisch));
     }
 
     [Fact]
@@ -71,10 +73,10 @@ public class MailTests
         mail.LoadNewMailsV2(pop3);
         Assert.Equal(pop3.GetSpecialFolderID(SpecialFolders.Posteingang), Ordner(pop3, betreff));
 
-        Assert.True(mail.VerbindungTesten(imap) && v2.VerbindungTesten(imap));
+        Assert.True(mail.VerbindungTesten(imap) && v2.VerbindungTesten(imap) && mail.VerbindungTesten(pop3));
         Assert.Equal("INBOX", new cl_MailIMAP().GetFolders(imap));
-        imap.Posteingang.Passwort = "falsch";
-        Assert.False(mail.VerbindungTesten(imap));
+        imap.Posteingang.Passwort = pop3.Posteingang.Passwort = "falsch";
+        Assert.False(mail.VerbindungTesten(imap) || mail.VerbindungTesten(pop3));
     }
 
     [Fact]
@@ -123,7 +125,7 @@ public class MailTests
     }
 
     [Fact]
-    public void RelayQueueSendsWaitingMailsAndDropsMailsThatFailTwice()
+    public void RelayQueueSendsWaitingMailsAndDropsMailsThatFailTwiceWithANoteInTheirTicket()
     {
         var p = Postfach();
         p.Regeln[(int)RegelNamen.EmailsNurVonServerSenden].Checked = true;
@@ -135,12 +137,16 @@ public class MailTests
         Assert.Empty(Directory.GetFiles(offen));
         Assert.True(File.Exists(Path.Combine(offen, "..", datei)));
 
+        int ticket = Insert("Insert Into ticket (Bezeichnung) VALUES ('Relais')"), tickets = Insert("Insert Into tickets (TICKETID) VALUES (@T)", ("@T", ticket));
+        inhalt.DBID = Insert("Insert Into Emails (Postfach) VALUES (@P)", ("@P", p.ID));
+        Insert("Insert Into TicketTexteHTML (TicketID,TicketsID,MailID) VALUES (@T,@S,@M)", ("@T", ticket), ("@S", tickets), ("@M", inhalt.DBID));
         mail.SendMail(p, inhalt);
         p.Postausgang.Port = 1;
         mail.SendMailFromServer(p);
         Assert.EndsWith("Versuch1.eml", Directory.GetFiles(offen).Single());
         mail.SendMailFromServer(p);
         Assert.Empty(Directory.GetFiles(offen));
+        Assert.Equal(1L, Scalar("Select count(*) from TicketTexteHTML where TicketsID=@S and PlainText like 'Der Mailserver konnte die E-Mail nicht versenden!%'", ("@S", tickets)));
     }
 
     [Fact]
@@ -162,5 +168,11 @@ public class MailTests
         var antwort = new clTicketzuMail().GetEMailAnswere(vorlage, "<p>Wann kommt der Techniker?</p>", "Erika Muster");
         Assert.Contains("<p><p>Wann kommt der Techniker?</p></p><p>Erika Muster</p>", antwort);
         Assert.Contains("<p></p><p>Erika Muster</p>", new clTicketzuMail().GetNewMail(vorlage, "Erika Muster"));
+
+        int text = Insert("Insert Into TicketTexteHTML (TicketID,TicketsID,HTMLText) VALUES (@T,@S,'<p>Der Techniker kommt morgen.</p>')", ("@T", ticket), ("@S", tickets));
+        int mitAntwort = Insert("Insert Into Mail_Vorlagen (InhaltHTML) VALUES ('<p>[Mitarbeiter_Antwort]</p><p>Ihre Anfrage</p>')");
+        var aw = new clTicketzuMail().MailErstellenFürMail(tickets, mitAntwort, text, false).HTMLInhalt;
+        Assert.Contains("Der Techniker kommt morgen.", aw);
+        Assert.DoesNotContain("[Mitarbeiter_Antwort]", aw);
     }
 }
