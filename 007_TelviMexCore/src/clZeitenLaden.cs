@@ -60,7 +60,7 @@ namespace TelviMex.Core
                 $"Else {Intervall} end ";
                 IntervallArt = "Case when ta.Intervall is Null then (Select Intervall from Ticket_Art ta2 where ta2.ID=tz.TicketArt) else ta.Intervall end as IntervallArt ";
                 // The address comes from the phone log if there is one, otherwise from the ticket.
-                Zeiten_Berechnen = ",Case when tl.Adresse is Null then t.Adresse else tl.Adresse end as Adresse " +
+                Zeiten_Berechnen = ",Case when tl.Adresse is Null then t.Adresse else tl.Adresse end as AdresseBerechnet " +
                 ",Case when ta.ID Is Null then tz.TicketArt else ta.ID end as Art ";
                 Zeiten_FROM = "Left Outer Join Telefon_log tl on tz.Telefon_log = tl.ID " +
                 "Left Outer Join Ticket t on tz.Ticket_ID = t.ID ";
@@ -92,7 +92,7 @@ namespace TelviMex.Core
                 // otherwise would fail.
                 if (ZeitBerechnen)
                 {
-                    T.Adresse = GetSafe.ToInt(dr["Adresse"]);
+                    T.Adresse = GetSafe.ToInt(dr["AdresseBerechnet"]);
                     T.Art = GetSafe.ToInt(dr["Art"]);
                 }
                 T.Notiz = GetSafe.ToStr(dr["Notiz"]);

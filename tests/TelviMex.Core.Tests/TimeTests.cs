@@ -31,17 +31,18 @@ public class TimeTests
     }
 
     [Fact]
-    public void Computing_takes_the_type_of_the_time_entry_when_its_workstep_has_none()
+    public void Computing_takes_the_type_of_the_time_entry_when_its_workstep_has_none_and_the_address_of_its_ticket()
     {
         int mb = Mitarbeiter();
         int art = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Telefon',10)");
-        int t = Insert("Insert Into ticket (Bezeichnung) VALUES ('ohne Art')");
+        int adresse = Adresse();
+        int t = Insert("Insert Into ticket (Bezeichnung,Adresse) VALUES ('ohne Art',@A)", ("@A", adresse));
         int ts = Insert("Insert Into tickets (TICKETID) VALUES (@T)", ("@T", t));
         Insert("Insert Into ticket_zeiten (Ticket_ID,Tickets_ID,Mitarbeiter,Datum_von,Datum_bis,TicketArt) VALUES (@T,@TS,@M,@V,@V,@Art)",
             ("@T", t), ("@TS", ts), ("@M", mb), ("@V", DateTime.Now), ("@Art", art));
 
         Assert.Equal(0, Assert.Single(new clZeitenLaden().LoadTimesTickets(ts)).Intervall);
         var berechnet = Assert.Single(new clZeitenLaden().LoadTimesTickets(ts, ZeitBerechnen: true));
-        Assert.Equal((10, 10.0, art), (berechnet.Intervall, berechnet.IntervallArt, berechnet.Art));
+        Assert.Equal((10, 10.0, art, adresse), (berechnet.Intervall, berechnet.IntervallArt, berechnet.Art, berechnet.Adresse));
     }
 }
