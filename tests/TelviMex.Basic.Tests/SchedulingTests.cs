@@ -44,7 +44,7 @@ public class SchedulingTests
         {
             Subject = "Jour fixe", Organizer = mail, StartDate = Start, EndDate = Start.AddHours(1),
             RecurrencePattern = new RecurrencePattern { PatternType = "Weekly", Recurrence_interval = 2, DaysOfWeek = "Monday" },
-            Attendees = [new Attendee { Email = "max@example.com", Name = "Max" }],
+            Attendees = [new Attendee { Email = "max@example.com", Name = "Max" }, new Attendee { Email = mail }],
         };
         var eingeladen = new CalendarAppointment { Subject = "Schulung", Organizer = "max@example.com", StartDate = Start.AddDays(1), EndDate = Start.AddDays(1), Attendees = [new Attendee { Email = mail }] };
 
@@ -54,6 +54,6 @@ public class SchedulingTests
         Assert.Equal(["Jour fixe", "Schulung"], termine.Select(t => t.Subject).Order());
         var geladen = termine.Single(t => t.ID == eigener.ID);
         Assert.Equal(2, geladen.RecurrencePattern.Recurrence_interval);
-        Assert.Equal("Max", Assert.Single(geladen.Attendees).Name);
+        Assert.Equal(["Max", null], geladen.Attendees.Select(a => a.Name));
     }
 }

@@ -204,7 +204,7 @@ namespace TelviMex.Basic.Daten
 			var attendeeAppointments = await queryAttendee.GetAsync<CalendarAppointment>();
 
 			// Merge both appointments
-			var appointments = organizerAppointments.Union(attendeeAppointments).ToList();
+			var appointments = organizerAppointments.UnionBy(attendeeAppointments, appointment => appointment.ID).ToList();
 
 			// Load attendees and recurrence patterns for each appointment
 			foreach (var appointment in appointments)
