@@ -16,10 +16,12 @@ namespace TelviMex.Mail
         public void PrüfeMail(cl_Mail_Postfach Postfach, cl_SYRINEXMail_Inhalt Mail)
         {
             var Ticket = new clTemplateTicket();
-            MailZuTicket(ref Ticket, Mail, Postfach);
+            var U = TicketSuchen(Ticket, Mail, Postfach);
             bool Neu = Ticket.ID == 0;
+            // A mailbox without AutoImport opens no ticket, so nothing is built for such a mail.
             if (Neu && !Postfach.AutoImport)
                 return;
+            Füllen(Ticket, U, Mail, Postfach);
             if (MailZuTicket(ref Ticket) > 0 && Neu && Postfach.AutoResponseSenden)
                 new clMailsSenden().SendMail(Postfach, new clTicketzuMail().MailErstellen(Ticket.Unterticket[0].ID, Postfach.AutoResponseVorlageID));
         }
@@ -29,6 +31,13 @@ namespace TelviMex.Mail
         /// JedeEmailAlsNeuesTicket skips the search for the ticket number.
         /// </summary>
         public clTemplateTicket MailZuTicket(ref clTemplateTicket Ticket, cl_SYRINEXMail_Inhalt Mail, cl_Mail_Postfach Postfach = null)
+        {
+            Füllen(Ticket, TicketSuchen(Ticket, Mail, Postfach), Mail, Postfach);
+            return Ticket;
+        }
+
+        /// <summary>Sets Ticket.ID and the returned work step's ID from the subject's ticket number.</summary>
+        private static clTemplateUnterticket TicketSuchen(clTemplateTicket Ticket, cl_SYRINEXMail_Inhalt Mail, cl_Mail_Postfach Postfach)
         {
             var U = new clTemplateUnterticket();
             var Nummer = Regex.Match(Mail.Bezeichnung ?? "", @"\[TicketNr\.([^\]]+)-(\d*)\]");
@@ -42,7 +51,11 @@ namespace TelviMex.Mail
                     U.ID = GetSafe.ToInt(dt.Rows[0]["TicketsID"]);
                 }
             }
+            return U;
+        }
 
+        private static void Füllen(clTemplateTicket Ticket, clTemplateUnterticket U, cl_SYRINEXMail_Inhalt Mail, cl_Mail_Postfach Postfach)
+        {
             if (Ticket.ID == 0)
             {
                 Ticket.Bezeichnung = Mail.Bezeichnung;
@@ -56,8 +69,7 @@ namespace TelviMex.Mail
                     Ticket.AdresseID = GetSafe.ToInt(dtAdresse.Rows[0]["Adresse"]);
                     U.Ansprechpartner = GetSafe.ToInt(dtAdresse.Rows[0]["Ansprechpartner"]);
                 }
-                // A mailbox without AutoImport opens no ticket (PrüfeMail), so it gets no address either.
-                else if (Postfach != null && Postfach.AutoImport && Postfach.Regel(cl_Mail_Postfach.RegelNamen.AdressenAnlegen))
+                else if (Postfach != null && Postfach.Regel(cl_Mail_Postfach.RegelNamen.AdressenAnlegen))
                 {
                     Ticket.AdresseID = GetSafe.ToInt(db.Ticket.SQLausführen("Insert Into adressen (Suchbegriff, EMail) VALUES (@EMail, @EMail)", new SqlParameter("@EMail", Mail.absender)).Rows[0][0]);
                 }
@@ -75,7 +87,6 @@ namespace TelviMex.Mail
             };
             U.Anhaenge = Mail.GesamteEmail.NonVisuals.Select(a => new clTemplateTicketsAnhang() { Data = a.Data, Identifikation = a.FileName, Bezeichnung = a.FileName, Mail = Mail.DBID, AnhangInMail = true }).ToArray();
             Ticket.Unterticket = new clTemplateUnterticket[] { U };
-            return Ticket;
         }
 
         /// <summary>
