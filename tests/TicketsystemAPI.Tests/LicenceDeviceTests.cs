@@ -34,6 +34,7 @@ public class LicenceDeviceTests
     public async Task DevicesAreRemovedByIdAndByTheTokensUidTheLastOneReleasingTheLicence()
     {
         using var factory = new ApiFactory();
+        var client = factory.CreateClient();
         var (employee, _) = await Users.AddEmployee("geheim");
         foreach (var uid in new[] { "a", "b", "c" })
         {
@@ -41,7 +42,7 @@ public class LicenceDeviceTests
         }
         var idOfA = await TestDatabase.Scalar("select ID from App_Anmeldungen where Mitarbeiter = @id and deviceUID = 'a'", ("@id", employee));
 
-        var byId = await factory.CreateClient().DeleteAsync($"/api/user/license/devices/{idOfA}");
+        var byId = await client.DeleteAsync($"/api/user/license/devices/{idOfA}");
         var current = await Users.Client(factory, await Users.EmployeeToken(factory, employee, "b")).DeleteAsync("/api/user/licenses/devices");
         Assert.Equal(HttpStatusCode.OK, byId.StatusCode);
         Assert.Equal(HttpStatusCode.OK, current.StatusCode);
