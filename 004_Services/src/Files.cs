@@ -183,11 +183,13 @@ namespace Services
             }
             return new QueryResponse<object>(ResponseType.Success, "");
         }
-        public async Task<Models.Response.QueryResponse<Dictionary<string, FileStream>>> downloadFile(int id)
+        public async Task<Models.Response.QueryResponse<Dictionary<string, FileStream>>> downloadFile(int id, int customerId = 0)
         {
             var parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@id", id));
-            QueryResponse<DataTable> np = await this.Sql.Select("Select Identifikation, Beschreibung from Ticket_Anhaenge where id = @id", parameters);
+            parameters.Add(new SqlParameter("@customerId", customerId));
+            // A customer gets only the files of the released tickets of the contact person's address, as the customer access policy allows them.
+            QueryResponse<DataTable> np = await this.Sql.Select("Select Identifikation, Beschreibung from Ticket_Anhaenge where id = @id" + (customerId == 0 ? "" : " and Ticket_ID in (select t.ID from ticket t join ansprechpartner ap on ap.adresse = t.Adresse where ap.ID = @customerId and t.Sichtbar = 1 and t.OnlineFreigabe = 1)"), parameters);
             if (!np.Success)
             {
                 return new QueryResponse<Dictionary<string, FileStream>>(false, Models.Response.ResponseType.Error, np.Message);

@@ -21,9 +21,9 @@ namespace Services
         {
             this.SQL = sQL;
             this.appSettingsHelper = appSettingsHelper;
-            // The setting defaults to MSSQL when absent. Any other value switches the date
+            // Only "MSSQL" keeps the MSSQL syntax; any other value, or none, switches the date
             // extraction to the Date() syntax.
-            isMSSQL = this.appSettingsHelper.ReadAppSetting<string>("TicketsystemDBTypes", "MSSQL") == "MSSQL";
+            isMSSQL = this.appSettingsHelper.ReadAppSetting<string>("TicketsystemDBTypes", "MYSQL") == "MSSQL";
         }
 
         private readonly AppSettingsHelper appSettingsHelper;

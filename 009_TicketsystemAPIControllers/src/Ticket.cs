@@ -550,7 +550,14 @@ namespace TicketsystemAPI.Controllers
                 return Unauthorized();
             }
 
-            QueryResponse<Dictionary<string, FileStream>> response = await files.downloadFile(id);
+            // Employees get any attachment, customers those of their own released tickets, other roles none.
+            string[] roles = jwtToken.Claims.Where(c => c.Type == "role").Select(c => c.Value).ToArray();
+            if (!roles.Contains("employee") && !roles.Contains("customer"))
+            {
+                return Forbid();
+            }
+
+            QueryResponse<Dictionary<string, FileStream>> response = await files.downloadFile(id, roles.Contains("employee") ? 0 : Convert.ToInt32(jwtToken.Claims.First(c => c.Type == "id").Value));
             if (!response.Success)
             {
                 return response.handleQueryResponse();

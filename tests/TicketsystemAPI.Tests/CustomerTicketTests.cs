@@ -37,12 +37,18 @@ public class CustomerTicketTests
         var (ticket, workstep) = await AddTicket(address, 1, employee);
         var (hidden, hiddenStep) = await AddTicket(address, 0, employee);
         await TestDatabase.Scalar("insert into Ticket_Anhaenge (Ticket_ID, Tickets_ID, Bezeichnung, Beschreibung, Datum) values (@ticket, @workstep, 'Datei', 'a.pdf', now()), (@ticket, @workstep, 'Artikel', 'Toner', now())", ("@ticket", ticket), ("@workstep", workstep));
+        var file = Path.GetTempFileName();
+        var attachment = await TestDatabase.Insert("insert into Ticket_Anhaenge (Ticket_ID, Bezeichnung, Identifikation, Beschreibung) values (@ticket, 'Datei', @file, 'b.pdf')", ("@ticket", ticket), ("@file", file));
+        var hiddenAttachment = await TestDatabase.Insert("insert into Ticket_Anhaenge (Ticket_ID, Bezeichnung, Identifikation, Beschreibung) values (@ticket, 'Datei', @file, 'c.pdf')", ("@ticket", hidden), ("@file", file));
         var client = factory.CustomerClient(contactPerson);
 
         Assert.Equal(address, (await Data(client, "/api/ticket/customer/address", ticket)).GetProperty("id").GetInt32());
         Assert.Equal(ticket, Assert.Single((await Data(client, "/api/ticket/customer?searchText=T-1", ticket)).EnumerateArray()).GetProperty("id").GetInt32());
         Assert.Equal("Erika", Assert.Single((await Data(client, $"/api/ticket/customer/{workstep}/employees", ticket)).EnumerateArray()).GetProperty("firstName").GetString());
-        Assert.Equal("a.pdf", Assert.Single((await Data(client, "/api/ticket/customer/attachments", ticket)).EnumerateArray()).GetProperty("description").GetString());
+        Assert.Equal(["a.pdf", "b.pdf"], (await Data(client, "/api/ticket/customer/attachments", ticket)).EnumerateArray().Select(a => a.GetProperty("description").GetString()));
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/ticket/attachment/{attachment}?token={factory.CustomerToken(contactPerson)}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/ticket/attachment/{hiddenAttachment}?token={factory.CustomerToken(contactPerson)}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync($"/api/ticket/attachment/{attachment}?token={factory.CustomerToken(contactPerson, isPasswordToken: true)}")).StatusCode);
         Assert.Equal(90, (await Data(client, $"/api/ticket/customer/{workstep}/targettime", ticket)).GetInt32());
 
         foreach (var (url, ticketId) in new[] { ($"/api/ticket/customer/{hiddenStep}/targettime", hidden), ($"/api/ticket/customer/{hiddenStep}/targettime", ticket), ("/api/ticket/customer/attachments", hidden) })

@@ -102,8 +102,11 @@ public class TicketTests
     public async Task DeletedTicketIsHiddenAndAnUnknownOneIsABadRequest()
     {
         using var factory = new ApiFactory();
-        var client = await factory.EmployeeClient(await AddEmployee("Erika"));
+        var employee = await AddEmployee("Erika");
+        var client = await factory.EmployeeClient(employee);
         var id = (await CreateTicket(client, new { description = "Weg damit" })).GetProperty("id").GetInt32();
+        using var unknownType = new ApiFactory(("TicketsystemDBTypes", ""));
+        Assert.Equal(HttpStatusCode.OK, (await (await unknownType.EmployeeClient(employee)).GetAsync($"/api/ticket/{id}")).StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/ticket/{id}")).StatusCode);
 

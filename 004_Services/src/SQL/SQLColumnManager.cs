@@ -31,7 +31,7 @@ namespace Services.SQL
             var data = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "sql", "NewColumns.json"));
             TablesJSON = JArray.Parse(data);
             // Any setting value other than "MSSQL" selects the MySQL syntax.
-            isMSSQL = (appSettingsHelper.ReadAppSetting<string>("TicketsystemDBTypes", "MSSQL") == "MSSQL");
+            isMSSQL = (appSettingsHelper.ReadAppSetting<string>("TicketsystemDBTypes", "MYSQL") == "MSSQL");
             Sql = sql;
         }
 

@@ -77,9 +77,8 @@ namespace TicketsystemAPI
             
             services.AddScoped(x => new MYSQL(ticketConnString,x));
             services.AddScoped(x => new MSSQL(ticketConnString, x));
-            // This choice reads the raw setting with no default, so a missing value selects MSSQL,
-            // while the static ConnectionType above falls back to MySQL in that case.
-            services.AddScoped<Models.Interfaces.ISQL>(builder => Configuration.GetSection("TicketsystemDBTypes").Value == "MYSQL"
+            // Chosen as the static ConnectionType above: only "MSSQL" selects MSSQL.
+            services.AddScoped<Models.Interfaces.ISQL>(builder => Configuration.GetSection("TicketsystemDBTypes").Value != "MSSQL"
               ? builder.GetRequiredService<MYSQL>()
               : builder.GetRequiredService<MSSQL>());
             
