@@ -2,6 +2,7 @@ using System.ComponentModel.Design;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 using SqlKata;
 using SqlKata.Compilers;
@@ -158,22 +159,22 @@ namespace TelviMex.Basic.Daten
 
 		/// <summary>
 		/// Rewrites T-SQL for MySQL: "top N" becomes a trailing " limit N", brackets become
-		/// backticks and GETDATE becomes CURRENT_DATE. The first "top" anywhere, even inside a
-		/// column name, is treated as the keyword.
+		/// backticks and GETDATE becomes CURRENT_DATE. Only the word "top" followed by a
+		/// space and a digit is the keyword, so a name such as Lieferstop stays as it is.
 		/// </summary>
 		private string CleanUpMySQL(string query)
 		{
-			if (query.ToLower().Contains("top"))
+			var top = Regex.Match(query, @"\btop\s\d", RegexOptions.IgnoreCase);
+			if (top.Success)
 			{
 				// The +4 skips "top" and one following character, so "SELECT TOP 5 x FROM t" gives
 				// pos at '5'. The remove then deletes "TOP 5" and " limit 5" is appended at the
 				// end.
-				int pos = query.IndexOf("top", StringComparison.OrdinalIgnoreCase) + 4;
+				int pos = top.Index + 4;
 				int ptr = pos;
 				string zahl = "";
-				// No bounds check: a query that ends right after the digits throws
-				// IndexOutOfRangeException here.
-				while (Char.IsDigit(query[ptr]))
+				// The digits may end the query.
+				while (ptr < query.Length && Char.IsDigit(query[ptr]))
 				{
 					zahl += query[ptr];
 					ptr++;
@@ -373,8 +374,7 @@ namespace TelviMex.Basic.Daten
 							cmd.Transaction = transaction;
 							cmd.CommandText = query;
 
-							if (parameters != null)
-								cmd.Parameters.AddRange(parameters);
+							AddParameter(parameters, cmd);
 
 							cmd.ExecuteNonQuery();
 						}

@@ -42,9 +42,9 @@ namespace TelviMex.Basic.Helper
                 // A string source is used as given; any other object is logged by its type name,
                 // and a null source throws into the catch.
                 var herkunftName = herkunft as string ?? herkunft.GetType().Name;
-                // One file per user per day; the date comes from the current culture, with dots
-                // changed to underscores.
-                var filename = Environment.UserName + "_" + DateTime.Now.ToShortDateString().Replace(".", "_") + "_Ticket.log";
+                // One file per user per day; the date is day, month and year joined by underscores
+                // in every culture, so the name holds no path separator.
+                var filename = Environment.UserName + "_" + DateTime.Now.ToString("dd_MM_yyyy") + "_Ticket.log";
                 var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
                 if (!Directory.Exists(path))
                 {
