@@ -56,4 +56,23 @@ public class SchedulingTests
         Assert.Equal(2, geladen.RecurrencePattern.Recurrence_interval);
         Assert.Equal(["Max", null], geladen.Attendees.Select(a => a.Name));
     }
+
+    [Fact]
+    public async Task Scheduling_v2_update_clears_the_attendees_and_saves_a_newly_gained_recurrence_pattern()
+    {
+        string mail = Unique("eva") + "@example.com";
+        int mb = Insert("Insert Into mitarbeiter (Name,E_Mail) VALUES ('Muster',@M)", ("@M", mail));
+        var helper = new SchedulingHelperV2();
+        var termin = await helper.SaveAppointmentAsync(new CalendarAppointment { Subject = "Termin", Organizer = mail, StartDate = Start, EndDate = Start.AddHours(1), Attendees = [new Attendee { Email = "max@example.com" }] });
+
+        Assert.True(await helper.UpdateAppointmentAsync(termin.ID, new CalendarAppointment
+        {
+            Subject = "Serie", Organizer = mail, StartDate = Start, EndDate = Start.AddHours(1), Attendees = [],
+            RecurrencePattern = new RecurrencePattern { PatternType = "Daily", Recurrence_interval = 3 },
+        }));
+
+        var geladen = Assert.Single(await new DatabaseScheduler().GetEmployeeAppointmentsAsync(mb, Start.AddDays(-1), Start.AddDays(1)));
+        Assert.Equal(("Serie", "Daily", 3), (geladen.Subject, geladen.RecurrencePattern?.PatternType, geladen.RecurrencePattern?.Recurrence_interval));
+        Assert.Empty(geladen.Attendees);
+    }
 }

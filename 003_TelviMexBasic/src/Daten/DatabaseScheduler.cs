@@ -114,9 +114,11 @@ namespace TelviMex.Basic.Daten
 
 		public async Task UpdateAppointmentAsync(CalendarAppointment appointment)
 		{
-			// The sync knows only the appointment's ID: its pattern is the one stored with it.
+			// The sync knows only the appointment's ID: its pattern is the one stored with it, or a
+			// new row, written in full below, when it had none.
 			if (appointment.RecurrencePattern != null)
-				appointment.RecurrencePatternId ??= await db.Ticket.GetQueryFactory().Query("appointments").Where("ID", appointment.ID).Select("RecurrencePatternId").FirstOrDefaultAsync<int?>();
+				appointment.RecurrencePatternId ??= await db.Ticket.GetQueryFactory().Query("appointments").Where("ID", appointment.ID).Select("RecurrencePatternId").FirstOrDefaultAsync<int?>()
+					?? await db.Ticket.GetQueryFactory().Query("recurrencepatterns").InsertGetIdAsync<int>(new { appointment.RecurrencePattern.PatternType });
 
 			// Update the recurrence pattern if it exists
 			if (appointment.RecurrencePattern != null && appointment.RecurrencePatternId.HasValue)
@@ -158,10 +160,9 @@ namespace TelviMex.Basic.Daten
 			});
 
 			// Delete existing attendees and re-insert them
+			await db.Ticket.GetQueryFactory().Query("attendees").Where("AppointmentId", appointment.ID).DeleteAsync();
 			if (appointment.Attendees != null && appointment.Attendees.Any())
 			{
-				await db.Ticket.GetQueryFactory().Query("attendees").Where("AppointmentId", appointment.ID).DeleteAsync();
-
 				foreach (var attendee in appointment.Attendees)
 				{
 					await db.Ticket.GetQueryFactory().Query("attendees").InsertAsync(new
