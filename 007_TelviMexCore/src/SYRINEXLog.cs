@@ -45,7 +45,7 @@ namespace TelviMex.Core
         {
             try
             {
-                string Datei = Environment.UserName + "_" + DateTime.Now.ToShortDateString().Replace(".", "_") + "_Ticket.log";
+                string Datei = Environment.UserName + "_" + DateTime.Now.ToString("dd_MM_yyyy") + "_Ticket.log";
 
                 string Pfad = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 
