@@ -23,11 +23,12 @@ public class SettingsTests
     public async Task A_ticket_gets_its_number_from_the_template_once()
     {
         PublicSettings.Instance.Allgemein.TicketNr = "T{Jahr}-{Nummer}x5/{JNummer}x3";
-        int ticket = Insert("Insert Into ticket (Bezeichnung) VALUES ('Nummer')");
+        int ticket = Insert("Insert Into ticket (Bezeichnung) VALUES ('Nummer')"), zweites = Insert("Insert Into ticket (Bezeichnung) VALUES ('Nummer')");
 
         string nummer = await new TicketNumberManager().CreateTicketNumberAsync(ticket);
 
         Assert.Matches($@"^T{DateTime.Now.Year}-\d{{5}}/\d{{3}}$", nummer);
+        Assert.Matches($@"^T{DateTime.Now.Year}-\d{{5}}/\d{{3}}$", new TicketNumberManager().CreateTicketNumber(zweites));
         Assert.Equal(nummer, Scalar("Select TicketNr from ticket where ID=@ID", ("@ID", ticket)));
         Assert.Equal(nummer, new TicketNumberManager().CreateTicketNumber(ticket));
         Assert.Equal("0", new TicketNumberManager().CreateTicketNumber(int.MaxValue));
