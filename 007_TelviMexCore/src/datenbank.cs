@@ -212,7 +212,7 @@ namespace TelviMex.Core
                 string test = befehl.ToUpper();
                 befehl = befehl.Replace("true", "1");
                 befehl = befehl.Replace("false", "0");
-                test.Trim();
+                test = test.Trim();
                 var stopwatch = new Stopwatch();
                 stopwatch.Start();
                 if ((test.StartsWith("SELECT") & test.IndexOf("INTO") < 0) | test.StartsWith("TRANSFORM") | test.StartsWith("SHAPE") | test.StartsWith("EXECUTE") | test.StartsWith("EXEC SYS.SP_HELPINDEX"))
@@ -327,7 +327,7 @@ namespace TelviMex.Core
 
             if (befehl.Replace(" ", "").Trim().ToLower().Contains("selecttop"))
             {
-                var start = befehl.IndexOf(" top ");
+                var start = befehl.IndexOf(" top ", StringComparison.OrdinalIgnoreCase);
                 start = start + 3;
                 bool ende = false;
                 var anzahl = "";
@@ -352,6 +352,7 @@ namespace TelviMex.Core
                 }
                 befehl = befehl.Replace("top " + anzahl, "");
                 befehl = befehl.Replace("Top " + anzahl, "");
+                befehl = befehl.Replace("TOP " + anzahl, "");
                 befehl = befehl + " LIMIT " + anzahl;
             }
 
@@ -363,7 +364,7 @@ namespace TelviMex.Core
                 sql_conn = new MySqlConnection(connstr);
                 sql_conn.Open();
                 string test = befehl.ToUpper();
-                test.Trim();
+                test = test.Trim();
                 if ((test.StartsWith("SELECT") & test.IndexOf("INTO") < 0) | test.StartsWith("TRANSFORM") | test.StartsWith("SHAPE") | test.StartsWith("CALL SYRINEX_") | test.StartsWith("SHOW INDEX FROM") | test.StartsWith("SHOW PROCEDURE "))
                 {
                     try
@@ -663,7 +664,7 @@ namespace TelviMex.Core
             }
             else if (art == "my")
             {
-                if (sql_conn.GetType().ToString() != "System.Object")
+                if (sql_conn != null && sql_conn.GetType().ToString() != "System.Object")
                 {
                     if ((sql_conn as MySqlConnection).State == ConnectionState.Open)
                     {
@@ -756,6 +757,8 @@ namespace TelviMex.Core
             catch (Exception ex)
             {
                 string meldung = ex.Message;
+                SqlLog(meldung, tabelle);
+                throw;
             }
             finally
             {

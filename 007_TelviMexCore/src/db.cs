@@ -56,7 +56,7 @@ namespace TelviMex.Core
 
         private static datenbank GetDB_Fremd()
         {
-            if (PublicSettings.Instance != null && PublicSettings.Instance.SQL != null && PublicSettings.Instance.SQL.db_art != null)
+            if (PublicSettings.Instance != null && PublicSettings.Instance.SQLAnbindung != null && PublicSettings.Instance.SQLAnbindung.db_art != null)
             {
                 if (!String.IsNullOrEmpty(PublicSettings.Instance.SQLAnbindung.db_connstr))
                 {
