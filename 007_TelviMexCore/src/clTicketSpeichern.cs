@@ -97,18 +97,16 @@ namespace TelviMex.Core
 
                 if (Ticket.ID == 0)
                 {
-                    // The new ID is taken as the highest ticket ID, which assumes no other insert
-                    // happened between the save and this query.
-                    DataTable dtNeu = db.Ticket.SQLausführen("Select top 1 ID from ticket order by id desc", false);
-                    if (dtNeu.Rows.Count > 0)
+                    // The new ID is the one the save's insert generated, written back into the row.
+                    if (R["ID"] != DBNull.Value)
                     {
-                        Ticket.ID = Convert.ToInt32(dtNeu.Rows[0][0]);
+                        Ticket.ID = Convert.ToInt32(R["ID"]);
                         clTicketNummer.SetNextTicketNummer(Ticket.ID);
                     }
                 }
 
-                // A ticket without sub-tickets, or whose ID stayed 0, returns 0 even though the
-                // ticket row may already be saved.
+                // A ticket whose ID stayed 0 returns 0 even though the ticket row may already be
+                // saved.
                 if (Ticket.ID > 0 && Ticket.Unterticket != null)
                 {
                     foreach (clTemplateUnterticket U in Ticket.Unterticket)
@@ -165,12 +163,10 @@ namespace TelviMex.Core
 
                         if (U.ID == 0)
                         {
-                            // Same as for the ticket: the newest sub-ticket row of this ticket is
-                            // taken as the new one.
-                            DataTable dtNeuU = db.Ticket.SQLausführen("Select top 1 ID from tickets where TICKETID=" + Ticket.ID.ToString() + " order by ID desc", false);
-                            if (dtNeuU.Rows.Count > 0)
+                            // Same as for the ticket: the ID the insert generated.
+                            if (RU["ID"] != DBNull.Value)
                             {
-                                U.ID = Convert.ToInt32(dtNeuU.Rows[0]["ID"]);
+                                U.ID = Convert.ToInt32(RU["ID"]);
                             }
                         }
 
@@ -284,14 +280,10 @@ namespace TelviMex.Core
                         {
                             SaveAttachments(Ticket.ID, U.ID, U.Anhaenge);
                         }
-
-                        // Returns after the first sub-ticket, so any further sub-tickets in the
-                        // list are never saved.
-                        return Ticket.ID;
                     }
                 }
 
-                return 0;
+                return Ticket.ID;
             }
             catch (Exception ex)
             {

@@ -513,6 +513,8 @@ namespace TelviMex.Core
                     cb.SetAllValues = false;
                     cb.ConflictOption = ConflictOption.OverwriteChanges;
                     cb.GetUpdateCommand();
+                    // A new row gets the ID that its insert generated on this connection.
+                    da.RowUpdated += (s, e) => { if (e.StatementType == StatementType.Insert && e.Errors == null && e.Row.Table.Columns.Contains("ID")) e.Row["ID"] = new SqlCommand("SELECT @@IDENTITY", SQLConn).ExecuteScalar(); };
 
                     da.Update(ds.Tables[i]);
                     da.Dispose();
@@ -546,6 +548,8 @@ namespace TelviMex.Core
                     cb.SetAllValues = false;
                     cb.ConflictOption = ConflictOption.OverwriteChanges;
                     cb.GetUpdateCommand();
+                    // A new row gets the ID that its insert generated on this connection.
+                    da.RowUpdated += (s, e) => { if (e.StatementType == StatementType.Insert && e.Errors == null && e.Row.Table.Columns.Contains("ID")) e.Row["ID"] = ((MySqlCommand)e.Command).LastInsertedId; };
 
                     da.Update(ds.Tables[i]);
                     da.Dispose();

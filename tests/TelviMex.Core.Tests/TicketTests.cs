@@ -73,6 +73,56 @@ public class TicketTests
     }
 
     [Fact]
+    public void A_ticket_without_worksteps_is_saved_and_its_id_returned()
+    {
+        var ticket = NeuesTicket(Adresse(), Mitarbeiter(), "Ohne Schritt");
+        ticket.Unterticket = Array.Empty<clTemplateUnterticket>();
+
+        int id = new clTicketSpeichern().TicketSpeichern(ref ticket);
+
+        Assert.True(id > 0);
+        Assert.Equal("Ohne Schritt", Scalar("Select Bezeichnung from ticket where ID=@ID", ("@ID", id)));
+    }
+
+    [Fact]
+    public void Every_workstep_of_a_new_ticket_is_saved_with_its_text()
+    {
+        int mb = Mitarbeiter();
+        var ticket = NeuesTicket(Adresse(), mb, "Zwei Schritte");
+        ticket.Unterticket = new[] { ticket.Unterticket[0], NeuesTicket(0, mb, "").Unterticket[0] };
+
+        int id = new clTicketSpeichern().TicketSpeichern(ref ticket);
+
+        var geladen = new clTicketLaden().LoadTicket(id);
+        Assert.Equal(2, geladen.Unterticket.Length);
+        Assert.All(geladen.Unterticket, u => Assert.Single(u.Texte));
+    }
+
+    [Fact]
+    public void A_new_ticket_gets_its_own_id_while_another_client_adds_tickets()
+    {
+        using var fertig = new CancellationTokenSource();
+        var andererClient = Task.Run(() =>
+        {
+            while (!fertig.IsCancellationRequested)
+                Insert("Insert Into ticket (Bezeichnung,Sichtbar) VALUES ('Anderer Client',0)");
+        });
+        var titel = new List<string>();
+        var ids = new List<int>();
+        for (int i = 0; i < 20; i++)
+        {
+            var ticket = new clTemplateTicket { Bezeichnung = Unique("Eigenes"), Unterticket = Array.Empty<clTemplateUnterticket>() };
+            new clTicketSpeichern().TicketSpeichern(ref ticket);
+            titel.Add(ticket.Bezeichnung);
+            ids.Add(ticket.ID);
+        }
+        fertig.Cancel();
+        andererClient.Wait();
+
+        Assert.Equal(titel, ids.Select(id => Scalar("Select Bezeichnung from ticket where ID=@ID", ("@ID", id))));
+    }
+
+    [Fact]
     public void An_unknown_ticket_is_neither_saved_nor_loaded()
     {
         var ticket = NeuesTicket(0, Mitarbeiter(), "Fehlt");
