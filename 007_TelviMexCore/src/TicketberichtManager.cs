@@ -107,7 +107,7 @@ namespace TelviMex.Core
             foreach(DataRow lR in loTableAdressIDs.Rows) 
             {
                 int loAdressID = GetSafe.ToInt(lR["Adresse"]);
-                if(loAdressID > 0 && !loTicketBerichte.Any(x => x.Adresse.ID == loAdressID))
+                if(loAdressID > 0 && !loTicketBerichte.Any(x => x.Adresse?.ID == loAdressID))
                 {
                     loTicketBerichte.Add(await this.GetBericht(loAdressID, Start, ende));
                 }
@@ -145,7 +145,7 @@ namespace TelviMex.Core
                 "CONCAT(t.Bezeichnung,' ', ts.Bezeichnung) as Bezeichnung, tz.Datum_von,  tz.Datum_bis, \r\n" +
                 "CEILING(\r\n" +
                 "CEILING (DATEDIFF (SECOND ,tz.Datum_von,tz.Datum_bis) / 60.0) / \r\n" +
-                "Case when COALESCE(tz.CustomInterval,ta.Intervall) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall) end) * COALESCE(tz.CustomInterval,ta.Intervall)\r\n" +
+                "Case when COALESCE(tz.CustomInterval,ta.Intervall,1) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall,1) end) * Case when COALESCE(tz.CustomInterval,ta.Intervall,1) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall,1) end\r\n" +
                 "as DauerMinuten\r\n" +
                 "from ticket_zeiten tz\r\n" +
                 "Left Outer Join Tickets ts on tz.Tickets_ID = ts.ID\r\n" +
@@ -163,7 +163,7 @@ namespace TelviMex.Core
                 "tl.Datum_von, tl.Datum_bis,\r\n" +
                 "CEILING(\r\n" +
                 "CEILING(DATEDIFF (SECOND ,tl.Datum_von,tl.Datum_bis) / 60.0) / \r\n" +
-                "COALESCE(ta.Intervall,1) * COALESCE(ta.Intervall,1))\r\n" +
+                "Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end) * Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end\r\n" +
                 "as DauerMinuten\r\n" +
                 "from Telefon_log tl \r\n" +
                 "Left Outer join tickets ts on tl.Tickets_ID = ts.ID \r\n" +
@@ -172,7 +172,7 @@ namespace TelviMex.Core
                 "where COALESCE(tl.Ticket_ID,0) < 1 and tl.Datum_von > @Start and tl.Datum_von < @Ende and tl.Adresse = @Adresse\r\n" +
                 "and CEILING(\r\n" +
                 "CEILING (DATEDIFF (SECOND ,tl.Datum_von,tl.Datum_bis) / 60.0) / \r\n" +
-                "COALESCE(ta.Intervall,1) * COALESCE(ta.Intervall,1)) >= 1";
+                "Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end) * Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end >= 1";
 
             // For "my", DATEDIFF is renamed to timestampdiff. The arguments keep the DATEDIFF
             // order of unit, start, end.

@@ -31,6 +31,40 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task Phone_calls_are_rounded_up_to_their_interval_and_times_without_interval_keep_their_minutes()
+    {
+        int mb = Mitarbeiter(), adresse = Adresse();
+        int viertel = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Support',15)");
+        int ohne = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Intern',0)");
+        int t = Insert("Insert Into ticket (Adresse,TicketNr,Bezeichnung) VALUES (@A,'T-2','Server')", ("@A", adresse));
+        int ts = Insert("Insert Into tickets (TICKETID,Typ,Bezeichnung) VALUES (@T,@Art,'Schritt')", ("@T", t), ("@Art", ohne));
+        var heute = DateTime.Today.AddHours(1);
+        Insert("Insert Into ticket_zeiten (Ticket_ID,Tickets_ID,Mitarbeiter,Datum_von,Datum_bis) VALUES (@T,@TS,@M,@V,@B)",
+            ("@T", t), ("@TS", ts), ("@M", mb), ("@V", heute), ("@B", heute.AddMinutes(20)));
+        Insert("Insert Into Telefon_log (Adresse,Mitarbeiter,TicketArt,Datum_von,Datum_bis,Bemerkung) VALUES (@A,@M,@Art,@V,@B,'Rueckruf')",
+            ("@A", adresse), ("@M", mb), ("@Art", viertel), ("@V", heute.AddHours(1)), ("@B", heute.AddHours(1).AddMinutes(20)));
+
+        var bericht = await new TicketberichtManager().GetBericht(adresse, DateTime.Today, DateTime.Today);
+
+        Assert.Equal(new[] { 20.0, 30.0 }, bericht.Zeiten.Select(z => z.Dauer.TotalMinutes));
+    }
+
+    [Fact]
+    public async Task Reports_are_loaded_when_the_address_of_a_ticket_was_deleted()
+    {
+        var tag = new DateTime(2001, 2, 3);
+        int geloescht = Adresse(), adresse = Adresse();
+        foreach (var a in new[] { geloescht, adresse })
+        {
+            int t = Insert("Insert Into ticket (Adresse,Bezeichnung) VALUES (@A,'Drucker')", ("@A", a));
+            Insert("Insert Into ticket_zeiten (Ticket_ID,Datum_von,Datum_bis) VALUES (@T,@V,@B)", ("@T", t), ("@V", tag.AddHours(9)), ("@B", tag.AddHours(10)));
+        }
+        Scalar("Delete from adressen where ID=@A", ("@A", geloescht));
+
+        Assert.Contains(await new TicketberichtManager().LoadAll(tag, tag), b => b.Adresse?.ID == adresse);
+    }
+
+    [Fact]
     public void Report_settings_are_saved_and_loaded_and_default_when_unreadable()
     {
         var datei = Path.Combine(AppContext.BaseDirectory, "Einstellungen", "Ticketbericht.xml");
