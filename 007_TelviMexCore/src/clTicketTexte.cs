@@ -465,7 +465,7 @@ namespace TelviMex.Core
                             var tt = new stru_TicketText();
                             if (dt.Rows[0]["LastUpdate"] == DBNull.Value)
                                 dt.Rows[0]["LastUpdate"] = DateTime.Now;
-                            tt.Mitarbeiter = Conversions.ToInteger(dt.Rows[0]["Bearbeiter"]);
+                            tt.Mitarbeiter = GetSafe.ToInt(dt.Rows[0]["Bearbeiter"]);
                             // Ten seconds earlier, so that with descending date order the ticket
                             // text sorts after the remark saved with the same LastUpdate.
                             tt.Datum = Conversions.ToDate(dt.Rows[0]["LastUpdate"]).AddSeconds(-10d);
@@ -516,7 +516,7 @@ namespace TelviMex.Core
                                     Verfasser += " ";
                                 Verfasser += dt.Rows[0]["Name"].ToString();
                             }
-                            var tt = new stru_TicketText() { Mitarbeiter = Conversions.ToInteger(dt.Rows[0]["Bearbeiter"]), Datum = Conversions.ToDate(dt.Rows[0]["LastUpdate"]), PlainText = plainText, VonAdresse = 0, Von_Header = string.Format("{0} / {1}", Verfasser, Conversions.ToDate(dt.Rows[0]["LastUpdate"])) };
+                            var tt = new stru_TicketText() { Mitarbeiter = GetSafe.ToInt(dt.Rows[0]["Bearbeiter"]), Datum = Conversions.ToDate(dt.Rows[0]["LastUpdate"]), PlainText = plainText, VonAdresse = 0, Von_Header = string.Format("{0} / {1}", Verfasser, Conversions.ToDate(dt.Rows[0]["LastUpdate"])) };
                             tt.TicketID = tID;
                             tt.TicketsID = tsID;
                             tt.Uebernommen = 1;

@@ -53,6 +53,16 @@ public class TextTests
     }
 
     [Fact]
+    public void A_workstep_without_employee_takes_over_its_old_text_and_remark()
+    {
+        int ts = Schritt(out int t);
+        Insert("Update tickets set Ticket='x', Ticket_Text='Alter Problemtext', Bemerkung='x', Bemerkung_Text='Alte Bemerkung', LastUpdate=@D where ID=@ID",
+            ("@D", DateTime.Now.AddHours(-1)), ("@ID", ts));
+
+        Assert.Equal(new[] { "Alte Bemerkung", "Alter Problemtext" }, Texte(t, ts, TextFilter.Keiner));
+    }
+
+    [Fact]
     public void The_history_runs_to_the_first_own_mail_unless_all_is_asked_for()
     {
         int ts = Schritt(out int t);
