@@ -28,8 +28,8 @@ namespace TelviMex.Core
 
                 try
                 {
-                    WebResponse response = request.GetResponse();
-                    Stream stream = response.GetResponseStream();
+                    using WebResponse response = request.GetResponse();
+                    using Stream stream = response.GetResponseStream();
                     MemoryStream miStream = response.ContentLength > 0 ? new MemoryStream((int)response.ContentLength) : new MemoryStream();
                     stream.CopyTo(miStream);
                     miStream.Seek(0, SeekOrigin.Begin);
