@@ -4,18 +4,25 @@ namespace TelviMex.Core.Tests;
 
 public class ReportTests
 {
+    /// <summary>Today a ticket of the address gets 20 minutes on a work step of the first art, then a phone call of the second art and the given minutes.</summary>
+    private static int ZeitUndTelefonat(int adresse, int mb, int artSchritt, int artTelefonat, int minutenTelefonat)
+    {
+        int t = Insert("Insert Into ticket (Adresse,TicketNr,Bezeichnung) VALUES (@A,'T-1','Drucker')", ("@A", adresse));
+        int ts = Insert("Insert Into tickets (TICKETID,Typ,Bezeichnung) VALUES (@T,@Art,'Schritt')", ("@T", t), ("@Art", artSchritt));
+        var heute = DateTime.Today.AddHours(1);
+        Insert("Insert Into ticket_zeiten (Ticket_ID,Tickets_ID,Mitarbeiter,Datum_von,Datum_bis) VALUES (@T,@TS,@M,@V,@B)",
+            ("@T", t), ("@TS", ts), ("@M", mb), ("@V", heute), ("@B", heute.AddMinutes(20)));
+        Insert("Insert Into Telefon_log (Adresse,Mitarbeiter,TicketArt,Datum_von,Datum_bis,Bemerkung) VALUES (@A,@M,@Art,@V,@B,'Rueckruf')",
+            ("@A", adresse), ("@M", mb), ("@Art", artTelefonat), ("@V", heute.AddHours(1)), ("@B", heute.AddHours(1).AddMinutes(minutenTelefonat)));
+        return t;
+    }
+
     [Fact]
     public async Task A_report_lists_ticket_times_and_phone_calls_without_ticket_in_whole_intervals()
     {
         int mb = Mitarbeiter(), adresse = Adresse();
         int art = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Support',15)");
-        int t = Insert("Insert Into ticket (Adresse,TicketNr,Bezeichnung) VALUES (@A,'T-1','Drucker')", ("@A", adresse));
-        int ts = Insert("Insert Into tickets (TICKETID,Typ,Bezeichnung) VALUES (@T,@Art,'Schritt')", ("@T", t), ("@Art", art));
-        var heute = DateTime.Today.AddHours(1);
-        Insert("Insert Into ticket_zeiten (Ticket_ID,Tickets_ID,Mitarbeiter,Datum_von,Datum_bis) VALUES (@T,@TS,@M,@V,@B)",
-            ("@T", t), ("@TS", ts), ("@M", mb), ("@V", heute), ("@B", heute.AddMinutes(20)));
-        Insert("Insert Into Telefon_log (Adresse,Mitarbeiter,TicketArt,Datum_von,Datum_bis,Bemerkung) VALUES (@A,@M,@Art,@V,@B,'Rueckruf')",
-            ("@A", adresse), ("@M", mb), ("@Art", art), ("@V", heute.AddHours(1)), ("@B", heute.AddHours(1).AddMinutes(30)));
+        int t = ZeitUndTelefonat(adresse, mb, art, art, 30);
 
         var bericht = await new TicketberichtManager().GetBericht(adresse, DateTime.Today, DateTime.Today);
 
@@ -36,13 +43,7 @@ public class ReportTests
         int mb = Mitarbeiter(), adresse = Adresse();
         int viertel = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Support',15)");
         int ohne = Insert("Insert Into Ticket_Art (Bezeichnung,Intervall) VALUES ('Intern',0)");
-        int t = Insert("Insert Into ticket (Adresse,TicketNr,Bezeichnung) VALUES (@A,'T-2','Server')", ("@A", adresse));
-        int ts = Insert("Insert Into tickets (TICKETID,Typ,Bezeichnung) VALUES (@T,@Art,'Schritt')", ("@T", t), ("@Art", ohne));
-        var heute = DateTime.Today.AddHours(1);
-        Insert("Insert Into ticket_zeiten (Ticket_ID,Tickets_ID,Mitarbeiter,Datum_von,Datum_bis) VALUES (@T,@TS,@M,@V,@B)",
-            ("@T", t), ("@TS", ts), ("@M", mb), ("@V", heute), ("@B", heute.AddMinutes(20)));
-        Insert("Insert Into Telefon_log (Adresse,Mitarbeiter,TicketArt,Datum_von,Datum_bis,Bemerkung) VALUES (@A,@M,@Art,@V,@B,'Rueckruf')",
-            ("@A", adresse), ("@M", mb), ("@Art", viertel), ("@V", heute.AddHours(1)), ("@B", heute.AddHours(1).AddMinutes(20)));
+        ZeitUndTelefonat(adresse, mb, ohne, viertel, 20);
 
         var bericht = await new TicketberichtManager().GetBericht(adresse, DateTime.Today, DateTime.Today);
 
