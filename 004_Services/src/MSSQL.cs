@@ -101,9 +101,9 @@ namespace Services
             }
             catch(Exception ex)
             {
-                // Logger is null when no service provider was given, so this line would then throw
-                // out of the method.
-                Logger.LogError(ex.Message, ex);
+                // Logger is null when no service provider was given; the failure is then only
+                // returned as -1.
+                Logger?.LogError(ex, ex.Message);
             }
 
             cmd.Parameters.Clear();
@@ -129,7 +129,7 @@ namespace Services
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex.Message, ex);
+                Logger?.LogError(ex, ex.Message);
 
                 cmd.Parameters.Clear();
                 return false;

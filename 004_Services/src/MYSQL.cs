@@ -111,8 +111,8 @@ namespace Services
             catch (Exception ex)
             {
                 // -1 is returned when the insert fails. Logger is null when no service provider
-                // was given, and the call here would then throw.
-                Logger.LogError(ex.Message, ex);
+                // was given, and the failure is then only returned.
+                Logger?.LogError(ex, ex.Message);
             }
 
             cmd.Parameters.Clear();
@@ -138,7 +138,7 @@ namespace Services
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex.Message, ex);
+                Logger?.LogError(ex, ex.Message);
 
                 cmd.Parameters.Clear();
                 return false;
