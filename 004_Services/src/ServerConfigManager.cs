@@ -41,7 +41,7 @@ namespace Services
             }
             catch (Exception ex)
             {
-                Logger.LogError("Fehler beim Laden von appsettings", ex);
+                Logger.LogError(ex, "Fehler beim Laden von appsettings");
                 return new QueryResponse<object>(false, ResponseType.Exception, "Leider konnte die \"appsettings.json\" nicht geladen werden. Dies kann daran liegen, dass der Benutzer keine Leserechte auf diese Datei hat. ");
             }
             
@@ -51,7 +51,7 @@ namespace Services
             }
             catch (Exception ex)
             {
-                Logger.LogError("Fehler beim Schreiben von appsettings", ex);
+                Logger.LogError(ex, "Fehler beim Schreiben von appsettings");
                 return new QueryResponse<object>(false, ResponseType.Exception, "Leider kann die \"appsettings.json\" nicht beschrieben werden. Dies kann daran liegen, dass der Benutzer keine Schreibrechte auf diese Datei hat. ");
             }
 
