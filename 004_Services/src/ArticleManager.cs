@@ -31,6 +31,9 @@ namespace Services
             this.Sql = sql;
             this.Configuration = configuration;
             this.Files = files;
+            // The ticket database type decides how the Berechnen column is read later, independent
+            // of the manager database type.
+            this.isMSSQL = this.Configuration.GetSection("TicketsystemDBTypes").Value == "MSSQL";
             // With no manager type configured the constructor stops early, leaving
             // hasManagerConnection false and managerSQL null.
             var managerType = this.Configuration.GetSection("ManagerDBTypes").Value;
@@ -38,9 +41,6 @@ namespace Services
             {
                 return;
             }
-            // The ticket database type decides how the Berechnen column is read later, independent
-            // of the manager database type.
-            this.isMSSQL = this.Configuration.GetSection("TicketsystemDBTypes").Value == "MSSQL";
             string managerConnectionString = this.AppSettingsHelper.ReadAppSetting<string>("ConnectionStrings:manager");
 
             // When "Encrypted" is true a failed decryption leaves the connection string null while
@@ -139,6 +139,14 @@ namespace Services
                 return new QueryResponse<int>(false, ResponseType.ValidationError, "Die übergebene Anzahl ist hörer als der tatsächliche Anzahl in der Datenbank. Bitte geben Sie eine kleinere Anzahl ein.");
             }
 
+            // The article is added to billing before the row is changed, so a failure of the
+            // change below can take the added article out again and no quantity is lost.
+            var addResult = await Files.addArticle(article, ticketId, workstepId);
+            if (!addResult.Success)
+            {
+                return new QueryResponse<int>(false, ResponseType.InternalServerError, addResult.Message);
+            }
+
             bool queryResult = false;
             // The remaining quantity is added even for the delete, which ignores it.
             paramList.Add(new SqlParameter("@quantity", dbArticleData.Quantity - article.Quantity));
@@ -153,16 +161,10 @@ namespace Services
 
             if (!queryResult)
             {
+                await Sql.UpdateOrDelete("DELETE from Ticket_Anhaenge where id = @addedId", new() { new SqlParameter("@addedId", addResult.Data) });
                 return new QueryResponse<int>(false, ResponseType.InternalServerError, "Beim Speichern der neuen Daten ist leider ein Fehler aufgetreten. Bitte versuchen Sie es erneut");
             }
 
-            // The row is changed before the article is added to billing, and a failure here does
-            // not restore the reduced or deleted row.
-            var addResult = await Files.addArticle(article, ticketId, workstepId);
-            if (!addResult.Success)
-            {
-                return new QueryResponse<int>(false, ResponseType.InternalServerError, addResult.Message);
-            }
             // The returned number is whatever Files.addArticle reports.
             return new QueryResponse<int>(ResponseType.Created, addResult.Data);
 
