@@ -79,9 +79,9 @@ namespace Services
             }
 
             Directory.CreateDirectory(newFilePath);
-            // Append mode matters only if the file appeared after the existence check; otherwise
-            // it creates a new file.
-            using (var stream = new FileStream(Path.Combine(newFilePath, filename), FileMode.Append))
+            // CreateNew fails if the file appeared after the existence check, so two uploads of one
+            // name never write into the same file.
+            using (var stream = new FileStream(Path.Combine(newFilePath, filename), FileMode.CreateNew))
             {
                 do
                 {
@@ -205,7 +205,7 @@ namespace Services
             }
             // The stream is handed open to the caller, who must dispose it; the description serves
             // as the download name.
-            FileStream file = new FileStream(path, FileMode.Open);
+            FileStream file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             var files = new Dictionary<string, FileStream>();
             files.Add(description, file);
             return new QueryResponse<Dictionary<string, FileStream>>(ResponseType.Success, files);
