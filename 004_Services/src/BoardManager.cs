@@ -212,7 +212,7 @@ public class BoardManager
     /// getBoards.
     /// </summary>
     public async Task<QueryResponse<List<BoardTicket>>> getTicketsWithOffset(int boardId, string selectedDate,
-        int offset, string tags, string userIds, string searchText)
+        int offset, string tags, string userIds, string searchText, string editorFilter)
     {
         // A board ID of 0 is rejected because the query filters on Status_ID equal to this value.
         if (boardId == 0)
@@ -226,6 +226,9 @@ public class BoardManager
             : "order by -t.sort desc , t.Prioritaet = 'Hoch' desc , t.Prioritaet = 'Mittel' desc, t.LastUpdate desc";
         var tagSQL = string.IsNullOrEmpty(tags) ? "" : "and nmst.Stichwort in (" + ToIdList(tags) + ")";
         var searchSQL = string.IsNullOrEmpty(searchText) ? "" : "and t.Bezeichnung like @searchText";
+        var editorFilterSql = editorFilter == "onlyEditor" ? "AND tb.Beobachter <> 1"
+            : editorFilter == "onlyViewer" ? "AND tb.Beobachter = 1"
+            : "";
         string userIdsSQL = "";
         if (string.IsNullOrEmpty(userIds))
         {
@@ -250,7 +253,7 @@ public class BoardManager
         string query =
             $"SELECT DISTINCT t.ID,t.Status_ID AS Status, CASE WHEN max_steps.max_id IS NULL THEN 0 ELSE 1 END AS HatSollzeit, t.TicketNr,t.Datum,t.Bezeichnung,t.Abgeschlossen,t.Prioritaet,-t.sort AS minusSort,t.LastUpdate, coalesce(NULLIF(a.Firma1, ''), a.Suchbegriff) as Suchbegriff, cast(COALESCE(t.sort,9999) as int) AS Sort,COUNT(DISTINCT ta.ID) AS Anzahl_Dateien " +
             $"{(isMSSQL ? ",charindex ('Niedrig',t.Prioritaet) as priorityIndexLow, charindex ('Mittel',t.Prioritaet) as priorityIndexMiddle, charindex ('Hoch',t.Prioritaet) as priorityIndexHigh  " : "")}FROM ticket t JOIN ticket_bearbeiter tb ON tb.Ticket=t.ID LEFT JOIN ticket_anhaenge ta ON ta.Ticket_ID=t.ID JOIN adressen a on t.Adresse = a.ID JOIN(SELECT m.ID AS'MitarbeiterId',gm.Gruppe AS'GruppeId' FROM mitarbeiter m LEFT JOIN gruppen_mitarbeiter gm ON gm.Mitarbeiter=m.ID)AS X ON(x.MitarbeiterId=tb.Mitarbeiter OR x.GruppeId=tb.Gruppe) LEFT JOIN ( SELECT TICKETID, MAX(ID) AS max_id  FROM tickets WHERE coalesce(sollzeit, 0) > 0 GROUP BY TICKETID) max_steps ON t.ID = max_steps.TICKETID LEFT JOIN tickets s ON s.TICKETID = t.ID LEFT JOIN nm_stichworte nmst ON nmst.TicketsID = s.ID " +
-            $"WHERE t.Sichtbar=1 {searchSQL} AND t.Status_ID={boardId} AND X.MitarbeiterId in({userIdsSQL}) {getFormattedDateByFilterString(selectedDate)} {tagSQL} GROUP BY t.ID,t.Status_ID,t.TicketNr,t.Datum,t.Bezeichnung,t.LastUpdate,t.Abgeschlossen,t.sort,t.Prioritaet, a.Firma1, a.Suchbegriff, max_steps.max_id {sortSQL} OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY";
+            $"WHERE t.Sichtbar=1 {searchSQL} AND t.Status_ID={boardId} AND X.MitarbeiterId in({userIdsSQL}) {editorFilterSql} {getFormattedDateByFilterString(selectedDate)} {tagSQL} GROUP BY t.ID,t.Status_ID,t.TicketNr,t.Datum,t.Bezeichnung,t.LastUpdate,t.Abgeschlossen,t.sort,t.Prioritaet, a.Firma1, a.Suchbegriff, max_steps.max_id {sortSQL} OFFSET @offset ROWS FETCH NEXT @limit ROWS ONLY";
 
         var tickets = new List<BoardTicket>();
         var tableResult = await Sql.Select(query,
@@ -551,6 +554,12 @@ public class BoardManager
         var result =
             await Sql.UpdateOrDelete(
                 $"Update ticket_status Set sort = {caseOrder} where ID in ({String.Join(",", IDs)})", []);
+        if (!result)
+        {
+            return new QueryResponse<object>(false, ResponseType.InternalServerError,
+                "Beim Updaten der Reihenfolge ist leider ein Fehler aufgetreten. Bitte versuchen Sie es später erneut.");
+        }
+
         return new QueryResponse<object>(ResponseType.Success, null);
     }
 

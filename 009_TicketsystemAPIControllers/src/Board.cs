@@ -68,13 +68,13 @@ namespace TicketsystemAPI.Controllers
         [SwaggerOperation(Summary = "Die nächsten 10 Tickets eines Boards", Tags = new[] { "Board" })]
         [SwaggerResponse(200, "Weitere Tickets für ein Boards", Type = typeof(SwaggerDataResponse<BoardTicket[]>))]
         [SwaggerResponse(400, "Falsche oder keine Queryparamerter übergeben")]
-        public async Task<IActionResult> getBoardTicketsWithOffset([FromQuery, SwaggerParameter("Id des Status von dem weitere Tickets geholt werden sollen", Required = true)] int boardId, [FromQuery, SwaggerParameter("Angegebener Zeitraum: all, today,7Days, 30Days, 3Month, 6Month, 12Month, custom", Required = true)] string selectedDate, [FromQuery, SwaggerParameter("Wie viele Tickets überspruchen werden sollen", Required = true)] int offset = 10, [FromQuery, SwaggerParameter("Tags, die den verschiedenen Arbeitsschritten zugeordent werden: 1,3,7...", Required = false)] string tags = "", [FromQuery, SwaggerParameter("BenutzerIds von denen die Tickets geholt werden sollen: 1,5,8... Wenn nichts angegeben Id aus Token.", Required = false)] string userIds = "", [FromQuery, SwaggerParameter("Suchtext nachdem gefiltert werden kannn", Required = false)] string searchText = "")
+        public async Task<IActionResult> getBoardTicketsWithOffset([FromQuery, SwaggerParameter("Id des Status von dem weitere Tickets geholt werden sollen", Required = true)] int boardId, [FromQuery, SwaggerParameter("Angegebener Zeitraum: all, today,7Days, 30Days, 3Month, 6Month, 12Month, custom", Required = true)] string selectedDate, [FromQuery, SwaggerParameter("Wie viele Tickets überspruchen werden sollen", Required = true)] int offset = 10, [FromQuery, SwaggerParameter("Tags, die den verschiedenen Arbeitsschritten zugeordent werden: 1,3,7...", Required = false)] string tags = "", [FromQuery, SwaggerParameter("BenutzerIds von denen die Tickets geholt werden sollen: 1,5,8... Wenn nichts angegeben Id aus Token.", Required = false)] string userIds = "", [FromQuery, SwaggerParameter("Suchtext nachdem gefiltert werden kannn", Required = false)] string searchText = "", [FromQuery, SwaggerParameter("Ob alle, nur beobachter oder nur nach bearbeiter: all, onlyEditor, onlyViewer", Required = false)] string editfilter = "all")
         {
             // When the query has no offset, binding falls back to 10 even though Swagger marks it
             // required. So a bare call gets the second block of ten, matching the first block that
             // getAllBoards already returned. Offset 20 skips 20 tickets and returns the third
             // block. boardId is the status column the page belongs to.
-            return (await BoardManager.getTicketsWithOffset(boardId, selectedDate, offset, tags, userIds, searchText)).handleQueryResponse(false);
+            return (await BoardManager.getTicketsWithOffset(boardId, selectedDate, offset, tags, userIds, searchText, editfilter)).handleQueryResponse(false);
         }
 
 

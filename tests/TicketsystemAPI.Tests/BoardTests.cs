@@ -74,6 +74,8 @@ public class BoardTests : IDisposable
         var (client, me, open, _, _, t) = await Seed();
         var page = await Users.Data(await client.GetAsync($"/api/ticket/Board/offset?boardId={open}&selectedDate=all&offset=1&userIds={me}"));
         Assert.Equal([t[1], t[2]], page.EnumerateArray().Select(c => c.GetProperty("id").GetInt32()));
+        var editorPage = await Users.Data(await client.GetAsync($"/api/ticket/Board/offset?boardId={open}&selectedDate=all&offset=1&userIds={me}&editfilter=onlyEditor"));
+        Assert.Equal([t[2]], editorPage.EnumerateArray().Select(c => c.GetProperty("id").GetInt32()));
     }
 
     [Fact]
@@ -94,6 +96,7 @@ public class BoardTests : IDisposable
         var (client, _, open, done, _, _) = await Seed();
         await Users.Data(await client.PutAsJsonAsync("/api/ticket/Board/reorder", new Dictionary<string, int> { [open.ToString()] = 7, [done.ToString()] = 6 }));
         Assert.Equal("7,6", await TestDatabase.Scalar("select group_concat(Sort order by ID) from ticket_status where ID in (@a, @b)", ("@a", open), ("@b", done)));
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.PutAsJsonAsync("/api/ticket/Board/reorder", new Dictionary<string, int>())).StatusCode);
     }
 
     [Fact]
