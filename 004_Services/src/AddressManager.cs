@@ -609,7 +609,7 @@ namespace Services
             {
                 paramLIst.Add(new SqlParameter("@managerId", contactPerson.ManagerId));
 
-                int idFromTicketsystem = await addContactPersonFromManager(contactPerson.ManagerId, 0);
+                int idFromTicketsystem = await addContactPersonFromManager(contactPerson.ManagerId, await addAddressfromManager(managerAddressId));
 
                 if (idFromTicketsystem == -1)
                 {
@@ -656,7 +656,7 @@ namespace Services
                 }
                 else
                 {
-                    if (onlinePersonQuery.Data.Rows.Count == 1)
+                    if (onlinePersonQuery.Data.Rows.Count >= 1)
                     {
                         if (!await this.Sql.UpdateOrDelete("Delete from OnlineAccounts where AnsprechpartnerID = @id", paramLIst))
                         {

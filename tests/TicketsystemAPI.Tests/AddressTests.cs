@@ -55,6 +55,8 @@ public class AddressTests
         var person = await Data(await client.PostAsJsonAsync($"/api/Addresses/contactpersons/{managerId}", new { firstName = "Karl", lastName = name }), HttpStatusCode.Created);
         var personManagerId = person.GetProperty("managerId").GetInt32();
         var updated = await client.PutAsJsonAsync("/api/Addresses/contactpersons", new { managerId = personManagerId, firstName = "Karla", lastName = name, department = "Einkauf" });
+        var notTakenOver = await TestDatabase.Insert("insert into manager.Ansprechpartner (Adresse, Vorname, Name) values (@address, 'Berta', @name)", ("@address", managerId), ("@name", name));
+        var updatedBefore = await client.PutAsJsonAsync($"/api/Addresses/contactpersons?addressId={managerId}", new { managerId = notTakenOver, firstName = "Berta", lastName = name });
         var persons = await Data(await client.GetAsync($"/api/Addresses/contactpersons/{managerId}?searchText=Eink"), HttpStatusCode.OK);
         await client.PutAsJsonAsync("/api/Addresses", new { managerId, description = name + " neu", email = "neu@muster.example" });
         var read = await Data(await client.GetAsync($"/api/Addresses/{managerId}"), HttpStatusCode.OK);
@@ -63,6 +65,9 @@ public class AddressTests
         Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
         Assert.Equal("Karla", Assert.Single(persons.EnumerateArray()).GetProperty("firstName").GetString());
         Assert.Equal("Karla", await TestDatabase.Scalar("select Vorname from ansprechpartner where ID = @id and Fremd_ID = @managerId", ("@id", person.GetProperty("id").GetInt32()), ("@managerId", personManagerId)));
+        Assert.Equal(HttpStatusCode.OK, updatedBefore.StatusCode);
+        Assert.Equal(await TestDatabase.Scalar("select ID from adressen where Fremd_ID = @id", ("@id", managerId)),
+            await TestDatabase.Scalar("select adresse from ansprechpartner where Fremd_ID = @id", ("@id", notTakenOver)));
         Assert.Equal("neu@muster.example", read.GetProperty("email").GetString());
         Assert.Equal(name + " neu", await TestDatabase.Scalar("select Suchbegriff from adressen where Fremd_ID = @id", ("@id", managerId)));
         Assert.Equal(HttpStatusCode.OK, deleted.StatusCode);
@@ -80,12 +85,17 @@ public class AddressTests
 
         var added = await Data(await client.PostAsJsonAsync($"/api/Addresses/contactpersons/{address}", new { salutation = "Herr", firstName = "Karl", lastName = "Kunde", email = mail }), HttpStatusCode.Created);
         await client.PostAsJsonAsync($"/api/Addresses/contactpersons/{address}", new { firstName = "Berta", lastName = "Bote" });
+        for (var i = 0; i < 2; i++)
+        {
+            await client.PostAsJsonAsync("/api/user/customer/onlineAccess", new { contactPersonID = added.GetProperty("id").GetInt32(), active = true, serverURL = "https://tickets.example/password" });
+        }
         var updated = await client.PutAsJsonAsync($"/api/Addresses/contactpersons?addressId={address}", new { managerId = added.GetProperty("managerId").GetInt32(), firstName = "Karl", lastName = "Kunde", department = "IT", email = mail });
         var found = await Data(await client.GetAsync($"/api/Addresses/contactpersons/{address}?searchText=Kar"), HttpStatusCode.OK);
 
         Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
         var person = Assert.Single(found.EnumerateArray());
         Assert.Equal(("IT", mail), (person.GetProperty("department").GetString(), person.GetProperty("email").GetString()));
+        Assert.Equal(0L, await TestDatabase.Scalar("select count(*) from OnlineAccounts where AnsprechpartnerID = @id", ("@id", added.GetProperty("id").GetInt32())));
     }
 
     [Fact]
