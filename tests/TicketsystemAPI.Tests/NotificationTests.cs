@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -129,6 +130,21 @@ public class NotificationTests
         Assert.Equal($"Termin | Um {time:HH:mm} Uhr fängt Ihr Termin für das Ticket \"Wartung\" an. | {a},{b} | {{\"workstepId\":{soon},\"time\":\"{time:yyyy-MM-ddTHH:mm:ss}\",\"reason\":3}}",
             Summary([first])[0]);
         Assert.Equal(new[] { soon, later }, (await Pushed(factory, a)).Select(n => n.GetProperty("data").GetProperty("workstepId").GetInt32()));
+        await TestDatabase.Scalar("update tickets set AutoErinnerung = 0 where TICKETID = @t", ("@t", ticket));
+    }
+
+    [Fact]
+    public async Task AReminderRunWhosePushFailsToStartLeavesTheServerRunning()
+    {
+        var ticket = await TestDatabase.Insert("insert into ticket (Bezeichnung) values ('Wartung')");
+        await TestDatabase.Insert("insert into tickets (TICKETID, Erinnerung, AutoErinnerung) values (@t, now() + interval 5 minute, 1)", ("@t", ticket));
+        using var factory = new ApiFactory { WithHostedServices = true };
+        using var failing = factory.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
+            services.AddScoped<Services.Notification>(_ => throw new InvalidOperationException("push unavailable"))));
+        var client = failing.CreateClient();
+        await Task.Delay(3000);
+
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/config")).StatusCode);
         await TestDatabase.Scalar("update tickets set AutoErinnerung = 0 where TICKETID = @t", ("@t", ticket));
     }
 

@@ -16,9 +16,12 @@ namespace Services.HostedServices
         private readonly IServiceScopeFactory scopeFactory;
         private Dictionary<int, int> messageSentDic = new Dictionary<int, int>();
 
-        public AutomatedReminderService(IServiceScopeFactory scopeFactory)
+        public ILogger<AutomatedReminderService> Logger { get; }
+
+        public AutomatedReminderService(IServiceScopeFactory scopeFactory, ILogger<AutomatedReminderService> logger)
         {
             this.scopeFactory = scopeFactory;
+            this.Logger = logger;
         }
 
         public async ValueTask DisposeAsync()
@@ -45,36 +48,45 @@ namespace Services.HostedServices
 
         private async void Callback(object? state)
         {
-            List<SqlParameter> @params = new()
+            // An exception of a tick is caught here: thrown out of this async void method it
+            // would end the process.
+            try
             {
-                new SqlParameter("@startTime", DateTime.Now),
-                new SqlParameter("@endTime", DateTime.Now.AddMinutes(10)),
-            };
-            await using var scope = scopeFactory.CreateAsyncScope();
-            QueryResponse<DataTable> response = await scope.ServiceProvider.GetRequiredService<ISQL>().Select("select ts.ID as WorkstepId, ts.Erinnerung, t.Bezeichnung, t.ID as TicketId from tickets ts JOIN ticket t on t.ID = ts.TICKETID where AutoErinnerung = 1 and Erinnerung BETWEEN @startTime and @endTime", @params);
-
-            if(response.Success)
-            {
-                foreach (DataRow r in response.Data.Rows)
+                List<SqlParameter> @params = new()
                 {
-                    int workstepId = r.DBValue<int>("WorkstepId", 0);
-                    if (messageSentDic.ContainsKey(workstepId))
+                    new SqlParameter("@startTime", DateTime.Now),
+                    new SqlParameter("@endTime", DateTime.Now.AddMinutes(10)),
+                };
+                await using var scope = scopeFactory.CreateAsyncScope();
+                QueryResponse<DataTable> response = await scope.ServiceProvider.GetRequiredService<ISQL>().Select("select ts.ID as WorkstepId, ts.Erinnerung, t.Bezeichnung, t.ID as TicketId from tickets ts JOIN ticket t on t.ID = ts.TICKETID where AutoErinnerung = 1 and Erinnerung BETWEEN @startTime and @endTime", @params);
+
+                if(response.Success)
+                {
+                    foreach (DataRow r in response.Data.Rows)
                     {
-                        if (messageSentDic[workstepId] >= 9)
-                          {
-                            messageSentDic.Remove(workstepId);
+                        int workstepId = r.DBValue<int>("WorkstepId", 0);
+                        if (messageSentDic.ContainsKey(workstepId))
+                        {
+                            if (messageSentDic[workstepId] >= 9)
+                              {
+                                messageSentDic.Remove(workstepId);
+                                continue;
+                              }
+                            messageSentDic[workstepId]++;
                             continue;
-                          }
-                        messageSentDic[workstepId]++;
-                        continue;
-                    }
-                    string message = $"Um {r.DBValue<DateTime>("Erinnerung").ToString("HH:mm")} Uhr fängt Ihr Termin für das Ticket \"{r.DBValue<string>("Bezeichnung")}\" an.";
-                    Notification notification = scope.ServiceProvider.GetRequiredService<Notification>();
+                        }
+                        string message = $"Um {r.DBValue<DateTime>("Erinnerung").ToString("HH:mm")} Uhr fängt Ihr Termin für das Ticket \"{r.DBValue<string>("Bezeichnung")}\" an.";
+                        Notification notification = scope.ServiceProvider.GetRequiredService<Notification>();
                     
-                    bool success = await notification.SendNotifications(message, headline:"Termin", to_users: await getUserIds(workstepId), new OneSignalAdditionalDataAppointmentChange() { workstepId = workstepId, time = r.DBValue<DateTime>("Erinnerung") });
-                    messageSentDic.Add(workstepId, 0);
+                        bool success = await notification.SendNotifications(message, headline:"Termin", to_users: await getUserIds(workstepId), new OneSignalAdditionalDataAppointmentChange() { workstepId = workstepId, time = r.DBValue<DateTime>("Erinnerung") });
+                        messageSentDic.Add(workstepId, 0);
+                    }
                 }
-            }    
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e, e.Message);
+            }
         }
 
         private async Task<int[]> getUserIds(int workstepId)
