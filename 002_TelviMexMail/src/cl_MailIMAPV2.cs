@@ -48,7 +48,8 @@ namespace TelviMex.Mail
 
                         {
                             SYRINEXLog.Write($"IMAP ConnectSSL {Anmeldung.Posteingang.Server}:{Anmeldung.Posteingang.Port}", this);
-                            imap.Connect(Anmeldung.Posteingang.Server, Anmeldung.Posteingang.Port, MailKit.Security.SecureSocketOptions.SslOnConnect);
+                            // With STARTTLS the port is a plain one, which an implicit TLS handshake cannot open.
+                            imap.Connect(Anmeldung.Posteingang.Server, Anmeldung.Posteingang.Port, Anmeldung.Posteingang.STARTTLS ? MailKit.Security.SecureSocketOptions.StartTls : MailKit.Security.SecureSocketOptions.SslOnConnect);
                             
                         }
                         if (Anmeldung.Posteingang.STARTTLS == true)
@@ -85,7 +86,6 @@ namespace TelviMex.Mail
         {
             try
             {
-                // LastUID is parsed only to validate it; the search below does not use it.
                 long lastUID = long.Parse(LastUID);
                 List<string> mails = new List<string>();
 
@@ -97,16 +97,17 @@ namespace TelviMex.Mail
 
                     imap.Inbox.Open(FolderAccess.ReadOnly);
                     
-                    // Only messages the server flags as new (Recent and not Seen) are listed,
-                    // optionally delivered after Startdatum.
-                    SearchQuery query = SearchQuery.New;
+                    // The messages after LastUID are listed, read or not, optionally delivered after
+                    // Startdatum.
+                    SearchQuery query = SearchQuery.Uids(new UniqueIdRange(new UniqueId((uint)lastUID + 1), UniqueId.MaxValue));
                     // DateTime.MinValue, the parameter default, means no date filter.
                     if (Startdatum != DateTime.MinValue)
                     {
                         query = query.And(SearchQuery.DeliveredAfter(Startdatum));
                     }
 
-                    foreach(UniqueId uid in imap.Inbox.Search(query).ToList())
+                    // "n:*" also matches the last message when its UID is below n.
+                    foreach(UniqueId uid in imap.Inbox.Search(query).Where(u => u.Id > lastUID).ToList())
                     {
                         mails.Add(uid.Id.ToString());
                     }
@@ -205,10 +206,10 @@ namespace TelviMex.Mail
             {
                 if (anmeldung.Posteingang.SSL)
                 {
-                    // With SSL and STARTTLS both set, StartTlsWhenAvailable is used, which stays
-                    // unencrypted if the server offers no STARTTLS.
+                    // With SSL and STARTTLS both set, STARTTLS is required: a server that offers
+                    // none is refused rather than read unencrypted.
                     if (anmeldung.Posteingang.STARTTLS)
-                        imap.Connect(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port, SecureSocketOptions.StartTlsWhenAvailable);
+                        imap.Connect(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port, SecureSocketOptions.StartTls);
                     else
                         imap.Connect(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port, SecureSocketOptions.SslOnConnect);
                 }

@@ -1,3 +1,5 @@
+using MailKit;
+using MailKit.Net.Imap;
 using MailKit.Net.Smtp;
 using MimeKit;
 using static TelviMex.Core.Tests.CoreDatabase;
@@ -65,6 +67,17 @@ public class MailTests
         string betreff = Senden(Unique("k") + "@example.com", Unique("Netzwerk "));
         iSYRINEXMailReceiver v2 = new cl_MailIMAPV2();
         string uid = v2.GetUIDS(imap, "0").Last();
+        using (var leser = new ImapClient())
+        {
+            leser.Connect("127.0.0.1", Port("IMAP_PORT", 10143));
+            leser.Authenticate("ticket", "ticket");
+            leser.Inbox.Open(FolderAccess.ReadWrite);
+            leser.Inbox.AddFlags(new UniqueId(uint.Parse(uid)), MessageFlags.Seen, true);
+        }
+        Assert.Equal(uid, v2.GetUIDS(imap, (long.Parse(uid) - 1).ToString()).First());
+        var starttls = mail.GetPostfach(imap.ID);
+        starttls.Posteingang.SSL = starttls.Posteingang.STARTTLS = true;
+        Assert.Null(v2.GetUIDS(starttls, "0"));
         var neu = v2.GetMails(imap, new[] { uid }).Single();
         Assert.Equal(betreff, neu.Bezeichnung);
         Assert.Contains("Drucker", v2.GetMailBody(imap, long.Parse(uid)));
