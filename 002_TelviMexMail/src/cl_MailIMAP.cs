@@ -97,6 +97,7 @@ namespace TelviMex.Mail
         }
         private Imap GetImap(cl_Mail_Postfach anmeldung)
         {
+            Imap imap = null;
             try
             {
                 if(lastImapConnection.Item1 != null)
@@ -109,7 +110,9 @@ namespace TelviMex.Mail
                     }
                 }
 
-                Imap imap = new Imap();
+                // The cached client is not reused, so it is closed before a new one is opened.
+                lastImapConnection.Item3?.Dispose();
+                imap = new Imap();
                 imap.ServerCertificateValidate += Validate;
 
                 if (anmeldung.Posteingang.Server.ToLower().ToLower().Contains("office365") == true)
@@ -172,8 +175,9 @@ namespace TelviMex.Mail
             {
                 SYRINEXLog.Write(ex, this);
             }
-            // Returns null both when the login fails and on any exception, so callers must check
-            // for null.
+            // Returns null, the new client closed, both when the login fails and on any exception,
+            // so callers must check for null.
+            imap?.Dispose();
             return null;
         }
 
@@ -282,7 +286,9 @@ namespace TelviMex.Mail
             using Imap imap = GetImap(anmeldung);
             
 
-            // No null check on imap: when the login fails this throws to the caller.
+            // When the login fails there is no client and no body, as in GetFolders.
+            if (imap == null)
+                return null;
             BodyStructure result = imap.GetBodyStructureByUID(UID);
             // HTML is preferred; plain text is used only when there is no HTML part or it came
             // back empty.
@@ -301,7 +307,7 @@ namespace TelviMex.Mail
         {
             Imap imap = GetImap(anmeldung);
             
-            return string.Join(";", imap.GetFolders());
+            return imap == null ? null : string.Join(";", imap.GetFolders());
         }
 
 

@@ -22,9 +22,9 @@ namespace TelviMex.Mail
         }
         private Pop3 GetPOP3(cl_Mail_Postfach anmeldung)
         {
+            Pop3 pop = new Pop3();
             try
             {
-                Pop3 pop = new Pop3();
                 // A port of zero means the library's default port for SSL or plain connects.
                 if (anmeldung.Posteingang.SSL == true)
                     pop.ConnectSSL(anmeldung.Posteingang.Server, anmeldung.Posteingang.Port);
@@ -41,6 +41,7 @@ namespace TelviMex.Mail
             {
                 SYRINEXLog.Write(ex, this);
             }
+            pop.Dispose();
             return null;
 
 
@@ -70,10 +71,10 @@ namespace TelviMex.Mail
             }
             catch (Exception ex)
             {
-
+                SYRINEXLog.Write(ex, this);
             }
-            // Any failure, including a single bad message, discards the whole list and returns
-            // null without logging.
+            // Any failure, including a single bad message, is logged and discards the whole list;
+            // null tells it from no mail.
             return null;
         }
 

@@ -38,6 +38,15 @@ public class MailTests
 
     private static int Ordner(cl_Mail_Postfach p, string betreff) => Convert.ToInt32(Scalar("Select Ordner from Emails where Postfach=@P and Betreff=@B", ("@P", p.ID), ("@B", betreff)));
 
+    /// <summary>The connections this process holds open to Dovecot's IMAP port.</summary>
+    private static int ImapVerbindungen()
+    {
+        static string Ziel(string fd) { try { return new FileInfo(fd).LinkTarget; } catch (IOException) { return null; } }
+        var eigene = Directory.GetFiles("/proc/self/fd").Select(Ziel).ToHashSet();
+        return File.ReadLines("/proc/net/tcp").Skip(1).Select(z => z.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            .Count(s => s[2].EndsWith($":{Port("IMAP_PORT", 10143):X4}") && s[3] == "01" && eigene.Contains($"socket:[{s[9]}]"));
+    }
+
     [Fact]
     public void ImapImportMakesTicketsAndTakesRepliesFolderFiltersAndBlocklist()
     {
@@ -90,6 +99,24 @@ public class MailTests
         Assert.Equal("INBOX", new cl_MailIMAP().GetFolders(imap));
         imap.Posteingang.Passwort = pop3.Posteingang.Passwort = "falsch";
         Assert.False(mail.VerbindungTesten(imap) || mail.VerbindungTesten(pop3));
+    }
+
+    [Fact]
+    public void ImapClosesTheConnectionsItNoLongerUses()
+    {
+        var p = Postfach();
+        var (andere, falsch) = (mail.GetPostfach(p.ID), mail.GetPostfach(p.ID));
+        andere.Emailadresse = Unique("a") + "@example.com";
+        falsch.Posteingang.Passwort = "falsch";
+        var imap = new cl_MailIMAP();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        int vorher = ImapVerbindungen();
+        imap.GetFolders(p);
+        Assert.Equal("INBOX", imap.GetFolders(andere));
+        Assert.Equal(vorher + 1, ImapVerbindungen());
+        Assert.Null(imap.GetFolders(falsch));
+        Assert.Equal(vorher, ImapVerbindungen());
     }
 
     [Fact]
