@@ -239,7 +239,7 @@ namespace TelviMex.Mail
                                     {
                                         // For .eml names, a second comparison ignores underscores
                                         // and spaces.
-                                        if((anhang.FileName.Replace("_","").Replace(" ","") ?? "") == (Dateiname.Replace("_", "").Replace(" ", "") ?? ""))
+                                        if((anhang.FileName ?? "").Replace("_","").Replace(" ","") == Dateiname.Replace("_", "").Replace(" ", ""))
                                         {
                                             return anhang.Data;
                                         }

@@ -191,7 +191,7 @@ namespace TelviMex.Mail
                                 var Filter = db.Ticket.SQLausführen(@"Select eo.ID from Emailordner_Filter eof JOIN Emailordner eo on eof.EmailordnerID = eo.ID where eo.Postfach =@Postfach and (Absender =@Absender or Absender =@Domain or Betreff=@Betreff) ",
                                     new SqlParameter() { ParameterName = "Postfach", Value = anmeldung.ID },
                                     new SqlParameter() { ParameterName = "Absender", Value = Mail.absender },
-                                    new SqlParameter() { ParameterName = "Domain", Value = Mail.absender.Split("@".ToCharArray())[1] },
+                                    new SqlParameter() { ParameterName = "Domain", Value = Mail.absender.Substring(Mail.absender.IndexOf('@') + 1) },
                                     new SqlParameter() { ParameterName = "Betreff", Value = Betreff });
                                 if (Filter.Rows.Count > 0)
                                 {

@@ -56,8 +56,10 @@ public class MailTests
         Insert("Insert Into Emailordner_Filter (EmailordnerID,Absender) VALUES (@O,@A)", ("@O", technik), ("@A", gefiltert));
         new BlocklistManager().UpdateBlocklist(new clBlocklist { Absender = "@" + gesperrt });
         string neu = Senden(kunde, Unique("Drucker ")), technisch = Senden("info@" + gefiltert, Unique("Server ")), spam = Senden("info@" + gesperrt, Unique("Angebot "));
+        string ohneDomain = Senden(Unique("kunde"), Unique("Anfrage "));
         mail.LoadNewMailsV2(p);
         Assert.Equal((technik, p.GetSpecialFolderID(SpecialFolders.Spam)), (Ordner(p, technisch), Ordner(p, spam)));
+        Assert.Equal(p.GetSpecialFolderID(SpecialFolders.Posteingang), Ordner(p, ohneDomain));
         Assert.Null(Ticket(spam));
 
         var ticket = Ticket(neu);
