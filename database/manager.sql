@@ -73,3 +73,16 @@ CREATE TABLE IF NOT EXISTS Artikel (
     VK1 DOUBLE,
     VK2 DOUBLE
 );
+
+-- the mail library records a sent mail of a manager address here (Art 4), with its archive file as Dateiname
+CREATE TABLE IF NOT EXISTS Dokument (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Adresse INT,
+    Mitarbeiter INT,
+    Titel VARCHAR(255),
+    Dateiname VARCHAR(1000),
+    Erfasst DATETIME,
+    Uhrzeit DATETIME,
+    Bemerkung LONGTEXT,
+    Art INT
+);

@@ -20,7 +20,8 @@ CREATE TABLE IF NOT EXISTS mitarbeiter (
     Rechte TEXT,
     Color INT,
     Image LONGBLOB,
-    Office365OdataDeltaLink TEXT
+    Office365OdataDeltaLink TEXT,
+    Fremd_ID INT
 );
 
 CREATE TABLE IF NOT EXISTS gruppen (

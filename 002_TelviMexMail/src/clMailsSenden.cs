@@ -80,7 +80,7 @@ namespace TelviMex.Mail
                 // ''' 0 für BeimSenden, dann muss es hier angelegt werden
 
                 // hinterlege den Eintrag ohne Verändern der Uhrzeit
-                if (Anmeldung.Regel(cl_Mail_Postfach.RegelNamen.BeimSendenInManagerKontakt) && !(string.IsNullOrEmpty(db.Fremd.connstr)))
+                if (Anmeldung.Regel(cl_Mail_Postfach.RegelNamen.BeimSendenInManagerKontakt) && !(string.IsNullOrEmpty(db.Fremd?.connstr)))
                 {
                     // dann hole ich die Daten
                     // der Inhalt ist bei der Datenbank ohne HTML gespeicher... 
@@ -92,8 +92,8 @@ namespace TelviMex.Mail
                         int IDfremd = GetSafe.ToInt(dr["AdresseFremd"]);
                         if (IDfremd > 0)
                         {
-                            // The archive path goes in as Dateiname; for queued mail this is still
-                            // the "Offen" path.
+                            // The archive path goes in as Dateiname; for queued mail it is the path in
+                            // Postausgang that the relay moves the file to.
                             string ManagerSQL = "Insert Into Dokument (Adresse, Mitarbeiter, Titel,Dateiname,Erfasst,Uhrzeit,Bemerkung,Art) " + " VALUES  (@Adresse, @Mitarbeiter, @Titel, @Dateiname, @Erfasst,@Uhrzeit,@Bemerkung,4)";
 
                             // "4" Dokumentart für E-Mails
@@ -101,7 +101,7 @@ namespace TelviMex.Mail
                             paras.Add(new SqlParameter() { ParameterName = "@Adresse", Value = IDfremd });
                             paras.Add(new SqlParameter() { ParameterName = "@Mitarbeiter", Value = dr["MitarbeiterFremd"] });
                             paras.Add(new SqlParameter() { ParameterName = "@Titel", Value = dr["Betreff"] });
-                            paras.Add(new SqlParameter() { ParameterName = "@Dateiname", Value = Path });
+                            paras.Add(new SqlParameter() { ParameterName = "@Dateiname", Value = System.IO.Path.Combine(Anmeldung.MailArchiv, "Postausgang", System.IO.Path.GetFileName(Path)) });
                             paras.Add(new SqlParameter() { ParameterName = "@Erfasst", Value = dr["Empfangen"] });
                             paras.Add(new SqlParameter() { ParameterName = "@Uhrzeit", Value = dr["Empfangen"] });
                             paras.Add(new SqlParameter() { ParameterName = "@Bemerkung", Value = dr["Inhalt"] });
@@ -139,7 +139,8 @@ namespace TelviMex.Mail
                             {
                                 // versendet
                                 // Datei in Postausgang und Postausgang
-                                string FilenameOnly = System.IO.Path.GetFileName(MailfileOffen);
+                                // The copy takes the name the mail was queued under, without "Versuch1".
+                                string FilenameOnly = System.IO.Path.GetFileName(MailfileOffen).Replace("Versuch1", "");
                                 string MailfilePostausgang = System.IO.Path.Combine(AffectedPath, FilenameOnly);
                                 // File.Copy throws if a file of the same name already exists in
                                 // Postausgang; the queued file then stays in "Offen".
@@ -149,7 +150,7 @@ namespace TelviMex.Mail
                                 // Datenbankpfad anpassen
                                 var SQLParameter = new List<SqlParameter>();
                                 SQLParameter.Add(new SqlParameter() { ParameterName = "@PfadNeu", Value = MailfilePostausgang });
-                                SQLParameter.Add(new SqlParameter() { ParameterName = "@Mail", Value = MailfileOffen });
+                                SQLParameter.Add(new SqlParameter() { ParameterName = "@Mail", Value = System.IO.Path.Combine(OpenPath, FilenameOnly) });
                                 // Rows are matched by their old "Offen" path, which SendMail
                                 // stored as ArchivPfad.
                                 db.Ticket.SQLausführen("Update Emails set ArchivPfad =@PfadNeu where ArchivPfad=@Mail", SQLParameter.ToArray());

@@ -189,6 +189,18 @@ public class MailTests
         mail.SendMailFromServer(p);
         Assert.Empty(Directory.GetFiles(offen));
         Assert.Equal(1L, Scalar("Select count(*) from TicketTexteHTML where TicketsID=@S and PlainText like 'Der Mailserver konnte die E-Mail nicht versenden!%'", ("@S", tickets)));
+
+        // A mail of a manager address that goes out on the second try: its row and its manager document name the sent file.
+        int fremd = InsertManager("Insert Into adressen (Suchbegriff) VALUES ('Relais')");
+        inhalt.DBID = Insert("Insert Into Emails (Postfach,AdresseID) VALUES (@P,@A)", ("@P", p.ID), ("@A", Insert("Insert Into adressen (Fremd_ID) VALUES (@F)", ("@F", fremd))));
+        p.Regeln[(int)RegelNamen.BeimSendenInManagerKontakt].Checked = true;
+        mail.SendMail(p, inhalt);
+        mail.SendMailFromServer(p);
+        p.Postausgang.Port = Port("SMTP_PORT", 2525);
+        mail.SendMailFromServer(p);
+        Assert.Empty(Directory.GetFiles(offen));
+        Assert.True(File.Exists((string)Scalar("Select ArchivPfad from Emails where ID=@I", ("@I", inhalt.DBID))));
+        Assert.True(File.Exists(TelviMex.Core.db.Fremd.SQLausführen("Select Dateiname from Dokument where Adresse=" + fremd).Rows[0][0].ToString()));
     }
 
     [Fact]
