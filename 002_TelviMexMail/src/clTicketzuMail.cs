@@ -243,7 +243,7 @@ namespace TelviMex.Mail
                 if (myRanges.Length == 0)
                 {
                     myRanges = rtbVorlagenDoc.FindAll("[KompletterVerlaufMitHeader]", SearchOptions.None);
-                    _header = true;
+                    _header = myRanges.Length > 0;
                 }
                 if (myRanges.Length == 0)
                 {

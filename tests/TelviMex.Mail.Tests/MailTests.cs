@@ -228,5 +228,11 @@ public class MailTests
         var aw = new clTicketzuMail().MailErstellenFürMail(tickets, mitAntwort, text, false).HTMLInhalt;
         Assert.Contains("Der Techniker kommt morgen.", aw);
         Assert.DoesNotContain("[Mitarbeiter_Antwort]", aw);
+
+        string von = Unique("Kunde");
+        Insert("Insert Into TicketTexteHTML (TicketID,TicketsID,HTMLText,Von,VonAdresse,Datum) VALUES (@T,@S,'<p>Bitte bis Freitag.</p>',@V,1,NOW())", ("@T", ticket), ("@S", tickets), ("@V", von));
+        var ohneHeader = new clTicketzuMail().MailErstellen(tickets, Insert("Insert Into Mail_Vorlagen (InhaltHTML) VALUES ('<p>[KompletterVerlauf_OhneEigeneEmails]</p>')")).HTMLInhalt;
+        Assert.Contains("Bitte bis Freitag.", ohneHeader);
+        Assert.DoesNotContain(von, ohneHeader);
     }
 }
