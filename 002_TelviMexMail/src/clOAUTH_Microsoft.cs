@@ -78,10 +78,9 @@ namespace TelviMex.Mail
                             if (_AuthHistory.Any(x => (x.Anmeldename ?? "") == (account.Username ?? "")))
                             {
                                 var hist = _AuthHistory.First(x => (x.Anmeldename ?? "") == (account.Username ?? ""));
-                                // A remembered token is reused for one hour after it was stored.
-                                // For example, a token stored at 10:00 is served until 11:00;
-                                // after that the entry is dropped and a silent refresh follows.
-                                if (hist.CreateDate < DateTime.Now.AddHours(-1))
+                                // A remembered token is reused until it expires; after that the
+                                // entry is dropped and a silent refresh follows.
+                                if (hist.ExpiresOn <= DateTimeOffset.Now)
                                 {
                                     _AuthHistory.Remove(hist);
                                 }
@@ -106,8 +105,8 @@ namespace TelviMex.Mail
                             anmeldung.Postausgang.Benutzer = authResultSilent.Account.Username;
                             anmeldung.Postausgang.Passwort = authResultSilent.AccessToken;
 
-                            // Stores the new token so that calls within the next hour skip MSAL.
-                            _AuthHistory.Add(new MicrosoftTokenSafe() { Anmeldename = account.Username, AccessToken = authResultSilent.AccessToken, CreateDate = DateTime.Now });
+                            // Stores the new token so that calls until it expires skip MSAL.
+                            _AuthHistory.Add(new MicrosoftTokenSafe() { Anmeldename = account.Username, AccessToken = authResultSilent.AccessToken, CreateDate = DateTime.Now, ExpiresOn = authResultSilent.ExpiresOn });
 
                             return anmeldung;
                         }
@@ -290,14 +289,15 @@ namespace TelviMex.Mail
 
 
     /// <summary>
-    /// A remembered access token for one user name, with its creation time used for the one-hour
-    /// reuse window in Login.
+    /// A remembered access token for one user name, with its creation time and the expiry that
+    /// ends its reuse in Login.
     /// </summary>
     public class MicrosoftTokenSafe
     {
         public string Anmeldename { get; set; }
         public string AccessToken { get; set; }
         public DateTime CreateDate { get; set; }
+        public DateTimeOffset ExpiresOn { get; set; }
     }
 
 

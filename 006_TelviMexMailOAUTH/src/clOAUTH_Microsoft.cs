@@ -64,11 +64,10 @@ namespace TelviMex.Mail.OAUTH
                             if (_AuthHistory.Any(x => x.Anmeldename == account.Username))
                             {
                                 var authhistory = _AuthHistory.First(x => x.Anmeldename == account.Username);
-                                // An entry older than one hour is dropped and a fresh token is
-                                // fetched silently; a younger one is returned as is, without
-                                // asking MSAL. Example: cached at 09:10, at 10:05 it is reused, at
-                                // 10:11 it is replaced.
-                                if (authhistory.CreateDate < DateTime.Now.AddHours(-1))
+                                // An entry whose token has expired is dropped and a fresh token
+                                // is fetched silently; until then it is returned as is, without
+                                // asking MSAL.
+                                if (authhistory.ExpiresOn <= DateTimeOffset.Now)
                                 {
                                     _AuthHistory.Remove(authhistory);
                                 }
@@ -96,7 +95,7 @@ namespace TelviMex.Mail.OAUTH
 
                             // Added only after the silent call has succeeded, so a failed attempt
                             // leaves no entry behind.
-                            _AuthHistory.Add(new MicrosoftTokenSafe { Anmeldename = account.Username, AccessToken = authToken.AccessToken, CreateDate = DateTime.Now });
+                            _AuthHistory.Add(new MicrosoftTokenSafe { Anmeldename = account.Username, AccessToken = authToken.AccessToken, CreateDate = DateTime.Now, ExpiresOn = authToken.ExpiresOn });
                             return anmeldung;
                         }
                     }
@@ -249,13 +248,14 @@ namespace TelviMex.Mail.OAUTH
     }
 
     /// <summary>
-    /// One in-memory cache entry: the account name, its access token and the local time it was
-    /// fetched, used for the one-hour reuse check.
+    /// One in-memory cache entry: the account name, its access token, the local time it was
+    /// fetched and the token's expiry, which ends its reuse.
     /// </summary>
     public class MicrosoftTokenSafe
     {
         public string Anmeldename { get; set; }
         public string AccessToken { get; set; }
         public DateTime CreateDate { get; set; }
+        public DateTimeOffset ExpiresOn { get; set; }
     }
 }
