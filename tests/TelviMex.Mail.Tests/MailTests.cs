@@ -1,3 +1,5 @@
+using MailKit;
+using MailKit.Net.Imap;
 using MailKit.Net.Smtp;
 using MimeKit;
 using static TelviMex.Core.Tests.CoreDatabase;
@@ -36,6 +38,15 @@ public class MailTests
 
     private static int Ordner(cl_Mail_Postfach p, string betreff) => Convert.ToInt32(Scalar("Select Ordner from Emails where Postfach=@P and Betreff=@B", ("@P", p.ID), ("@B", betreff)));
 
+    /// <summary>The connections this process holds open to Dovecot's IMAP port.</summary>
+    private static int ImapVerbindungen()
+    {
+        static string Ziel(string fd) { try { return new FileInfo(fd).LinkTarget; } catch (IOException) { return null; } }
+        var eigene = Directory.GetFiles("/proc/self/fd").Select(Ziel).ToHashSet();
+        return File.ReadLines("/proc/net/tcp").Skip(1).Select(z => z.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            .Count(s => s[2].EndsWith($":{Port("IMAP_PORT", 10143):X4}") && s[3] == "01" && eigene.Contains($"socket:[{s[9]}]"));
+    }
+
     [Fact]
     public void ImapImportMakesTicketsAndTakesRepliesFolderFiltersAndBlocklist()
     {
@@ -45,8 +56,10 @@ public class MailTests
         Insert("Insert Into Emailordner_Filter (EmailordnerID,Absender) VALUES (@O,@A)", ("@O", technik), ("@A", gefiltert));
         new BlocklistManager().UpdateBlocklist(new clBlocklist { Absender = "@" + gesperrt });
         string neu = Senden(kunde, Unique("Drucker ")), technisch = Senden("info@" + gefiltert, Unique("Server ")), spam = Senden("info@" + gesperrt, Unique("Angebot "));
+        string ohneDomain = Senden(Unique("kunde"), Unique("Anfrage "));
         mail.LoadNewMailsV2(p);
         Assert.Equal((technik, p.GetSpecialFolderID(SpecialFolders.Spam)), (Ordner(p, technisch), Ordner(p, spam)));
+        Assert.Equal(p.GetSpecialFolderID(SpecialFolders.Posteingang), Ordner(p, ohneDomain));
         Assert.Null(Ticket(spam));
 
         var ticket = Ticket(neu);
@@ -65,6 +78,17 @@ public class MailTests
         string betreff = Senden(Unique("k") + "@example.com", Unique("Netzwerk "));
         iSYRINEXMailReceiver v2 = new cl_MailIMAPV2();
         string uid = v2.GetUIDS(imap, "0").Last();
+        using (var leser = new ImapClient())
+        {
+            leser.Connect("127.0.0.1", Port("IMAP_PORT", 10143));
+            leser.Authenticate("ticket", "ticket");
+            leser.Inbox.Open(FolderAccess.ReadWrite);
+            leser.Inbox.AddFlags(new UniqueId(uint.Parse(uid)), MessageFlags.Seen, true);
+        }
+        Assert.Equal(uid, v2.GetUIDS(imap, (long.Parse(uid) - 1).ToString()).First());
+        var starttls = mail.GetPostfach(imap.ID);
+        starttls.Posteingang.SSL = starttls.Posteingang.STARTTLS = true;
+        Assert.Null(v2.GetUIDS(starttls, "0"));
         var neu = v2.GetMails(imap, new[] { uid }).Single();
         Assert.Equal(betreff, neu.Bezeichnung);
         Assert.Contains("Drucker", v2.GetMailBody(imap, long.Parse(uid)));
@@ -77,6 +101,24 @@ public class MailTests
         Assert.Equal("INBOX", new cl_MailIMAP().GetFolders(imap));
         imap.Posteingang.Passwort = pop3.Posteingang.Passwort = "falsch";
         Assert.False(mail.VerbindungTesten(imap) || mail.VerbindungTesten(pop3));
+    }
+
+    [Fact]
+    public void ImapClosesTheConnectionsItNoLongerUses()
+    {
+        var p = Postfach();
+        var (andere, falsch) = (mail.GetPostfach(p.ID), mail.GetPostfach(p.ID));
+        andere.Emailadresse = Unique("a") + "@example.com";
+        falsch.Posteingang.Passwort = "falsch";
+        var imap = new cl_MailIMAP();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        int vorher = ImapVerbindungen();
+        imap.GetFolders(p);
+        Assert.Equal("INBOX", imap.GetFolders(andere));
+        Assert.Equal(vorher + 1, ImapVerbindungen());
+        Assert.Null(imap.GetFolders(falsch));
+        Assert.Equal(vorher, ImapVerbindungen());
     }
 
     [Fact]
@@ -147,6 +189,18 @@ public class MailTests
         mail.SendMailFromServer(p);
         Assert.Empty(Directory.GetFiles(offen));
         Assert.Equal(1L, Scalar("Select count(*) from TicketTexteHTML where TicketsID=@S and PlainText like 'Der Mailserver konnte die E-Mail nicht versenden!%'", ("@S", tickets)));
+
+        // A mail of a manager address that goes out on the second try: its row and its manager document name the sent file.
+        int fremd = InsertManager("Insert Into adressen (Suchbegriff) VALUES ('Relais')");
+        inhalt.DBID = Insert("Insert Into Emails (Postfach,AdresseID) VALUES (@P,@A)", ("@P", p.ID), ("@A", Insert("Insert Into adressen (Fremd_ID) VALUES (@F)", ("@F", fremd))));
+        p.Regeln[(int)RegelNamen.BeimSendenInManagerKontakt].Checked = true;
+        mail.SendMail(p, inhalt);
+        mail.SendMailFromServer(p);
+        p.Postausgang.Port = Port("SMTP_PORT", 2525);
+        mail.SendMailFromServer(p);
+        Assert.Empty(Directory.GetFiles(offen));
+        Assert.True(File.Exists((string)Scalar("Select ArchivPfad from Emails where ID=@I", ("@I", inhalt.DBID))));
+        Assert.True(File.Exists(TelviMex.Core.db.Fremd.SQLausführen("Select Dateiname from Dokument where Adresse=" + fremd).Rows[0][0].ToString()));
     }
 
     [Fact]
@@ -174,5 +228,11 @@ public class MailTests
         var aw = new clTicketzuMail().MailErstellenFürMail(tickets, mitAntwort, text, false).HTMLInhalt;
         Assert.Contains("Der Techniker kommt morgen.", aw);
         Assert.DoesNotContain("[Mitarbeiter_Antwort]", aw);
+
+        string von = Unique("Kunde");
+        Insert("Insert Into TicketTexteHTML (TicketID,TicketsID,HTMLText,Von,VonAdresse,Datum) VALUES (@T,@S,'<p>Bitte bis Freitag.</p>',@V,1,NOW())", ("@T", ticket), ("@S", tickets), ("@V", von));
+        var ohneHeader = new clTicketzuMail().MailErstellen(tickets, Insert("Insert Into Mail_Vorlagen (InhaltHTML) VALUES ('<p>[KompletterVerlauf_OhneEigeneEmails]</p>')")).HTMLInhalt;
+        Assert.Contains("Bitte bis Freitag.", ohneHeader);
+        Assert.DoesNotContain(von, ohneHeader);
     }
 }
