@@ -14,8 +14,8 @@ namespace TelviMex.Mail
         {
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.UserAgent = "RichEditDocument";
-            var response = request.GetResponse();
-            var serverStream = response.GetResponseStream();
+            using var response = request.GetResponse();
+            using var serverStream = response.GetResponseStream();
             var ms = new MemoryStream(response.ContentLength > 0 ? (int)response.ContentLength : 0);
             serverStream.CopyTo(ms);
             ms.Seek(0, SeekOrigin.Begin);
