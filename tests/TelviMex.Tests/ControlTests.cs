@@ -107,10 +107,7 @@ public class ControlTests
     [Fact]
     public void Boards_LogsInAndShowsTheBoardsWithTheToken()
     {
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        string host = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
-        port.Stop();
+        string host = FreeAddress();
         using var server = new HttpListener();
         server.Prefixes.Add(host + "/");
         server.Start();
@@ -136,11 +133,12 @@ public class ControlTests
 
         // The server's answer to a login the licence check refused: the module says it got no token.
         Answer(403, """{"success":false,"message":"licence","responseType":"licenseLimit","data":{"listType":"license"}}""");
-        Form shown = null;
-        using var closer = new Timer { Interval = 50, Enabled = true };
-        closer.Tick += (s, e) => (shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))?.Close();
-        (_, view) = Boards();
-        Pump(() => shown != null);
+        ShowsMessageBox(() => (_, view) = Boards());
+        Assert.Null(view.Source);
+
+        // Server not reachable: the same message, no exception.
+        server.Stop();
+        ShowsMessageBox(() => (_, view) = Boards());
         Assert.Null(view.Source);
     }
 
@@ -170,6 +168,30 @@ public class ControlTests
         var data = Encoding.UTF8.GetBytes(password);
         string hex(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(hex(aes.IV) + ":" + hex(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length))));
+    }
+
+    /// <summary>
+    /// The address of a port that nothing listens on.
+    /// </summary>
+    private static string FreeAddress()
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
+        port.Stop();
+        return address;
+    }
+
+    /// <summary>
+    /// Takes the step and waits until it shows a message box, which is then closed.
+    /// </summary>
+    private static void ShowsMessageBox(Action step)
+    {
+        Form shown = null;
+        using var closer = new Timer { Interval = 50, Enabled = true };
+        closer.Tick += (s, e) => (shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))?.Close();
+        step();
+        Pump(() => shown != null);
     }
 
     private static void Pump(Func<bool> done)

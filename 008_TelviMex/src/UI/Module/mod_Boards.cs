@@ -22,9 +22,17 @@ namespace TelviMex.UI.Module
         }
         private async void mod_Boards_Load(object sender, EventArgs e)
         {
-            // If the login request throws, the exception escapes this async void handler instead
-            // of reaching the empty-token check below.
-            var accessToken = await GenerateTokenAsync();
+            // If the login request throws (server unreachable, a stored password that is no Base64,
+            // a reply without data), the token stays empty and the check below reports it.
+            string accessToken = null;
+            try
+            {
+                accessToken = await GenerateTokenAsync();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);  // Gibt alle Details der Ausnahme aus
+            }
 
             if (string.IsNullOrEmpty(accessToken))
             {
