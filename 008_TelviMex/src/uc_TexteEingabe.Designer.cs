@@ -83,9 +83,11 @@ namespace TelviMex
 			rec1.Appearance.Text.ForeColor = color;
             Font font = Core.clFont.Load(ref color);
             if (font != null)
+			{
 				rec1.Appearance.Text.Font = font;
-			rec1.Document.DefaultCharacterProperties.FontName = font.Name;
-			rec1.Document.DefaultCharacterProperties.FontSize = font.Size;
+				rec1.Document.DefaultCharacterProperties.FontName = font.Name;
+				rec1.Document.DefaultCharacterProperties.FontSize = font.Size;
+			}
 		}
 
         private void ReplaceRichEditCommandFactoryService(RichEditControl control)
@@ -140,6 +142,7 @@ namespace TelviMex
 				}
 
 				rec1.Document.Replace(selection, "");
+				int start = selection.Start.ToInt();
 
                 var openAIHelper = new Basic.Helper.OpenAIHelper();
                 openAIHelper.OnNewMessage += new Basic.Helper.OpenAIHelper.NewMessageHandler((message) =>
@@ -149,7 +152,16 @@ namespace TelviMex
                     Application.DoEvents();
                 });
 
-				await openAIHelper.WriteProfessional(input);
+				try
+				{
+					await openAIHelper.WriteProfessional(input);
+				}
+				catch (Exception ex)
+				{
+					// The original text replaces what came of the answer before the failure.
+					rec1.Document.Replace(rec1.Document.CreateRange(start, selection.End.ToInt() - start), input);
+					XtraMessageBox.Show(ex.Message);
+				}
 			}
 		}
 

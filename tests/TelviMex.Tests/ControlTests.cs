@@ -78,6 +78,28 @@ public class ControlTests
     }
 
     [Fact]
+    public void TextInput_FailedOptimiseKeepsTheText()
+    {
+        var (input, box) = TextInput();
+        PublicSettings.Instance.OpenAI.Endpoint = FreeAddress() + "/v1";
+        box.Text = "erster satz. zweiter  satz";
+        box.Select(13, 13);
+        ShowsMessageBox(() => ChatGPTMenu(input).DropDownItems["bbiOptimieren"].PerformClick());
+        Assert.Equal("erster satz. zweiter  satz", box.Text);
+    }
+
+    [Fact]
+    public void TextInput_LoadsWholeWithoutAStoredFont()
+    {
+        PublicSettings.Instance.DefaultFont = null;
+        var (input, box) = TextInput();
+        bool saved = false;
+        input.Speichern += () => saved = true;
+        Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.S));
+        Assert.True(saved);
+    }
+
+    [Fact]
     public void TextInput_ChatTakesTheChosenAnswer()
     {
         var (input, box) = TextInput();

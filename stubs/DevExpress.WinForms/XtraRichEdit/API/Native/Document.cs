@@ -30,6 +30,8 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public DocumentRange Range => Track(0, box.TextLength);
 
+        public DocumentRange CreateRange(int start, int length) => Track(start, length);
+
         public string GetText(DocumentRange range) => box.Text.Substring(range.Start.ToInt(), range.Length);
 
         public DocumentRange InsertText(DocumentPosition position, string text)
