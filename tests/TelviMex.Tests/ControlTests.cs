@@ -46,6 +46,52 @@ public class ControlTests
     }
 
     [Fact]
+    public void Chat_EachStreamedReplyStaysInItsOwnBubble()
+    {
+        using var form = new frmOpenAI("");
+        form.Show();
+        Send(form, "erste frage");
+        Send(form, "zweite  frage");
+        var messages = Get<ObservableCollection<OpenAIMessages>>(form, "loMessages");
+        Pump(() => messages.Count == 4 && messages[1].Message == "Erste frage." && messages[3].Message == "Zweite frage.");
+    }
+
+    [Fact]
+    public void Chat_MenuTakesTheMessageWhoseButtonWasClicked()
+    {
+        using var form = new frmOpenAI("drucker neu starten");
+        form.Show();
+        var messages = Get<ObservableCollection<OpenAIMessages>>(form, "loMessages");
+        Pump(() => messages.Count == 2 && messages[1].Message == "Drucker neu starten.");
+        Send(form, "und der scanner");
+        // The first answer's menu is opened while the second streams in and takes the focus.
+        Raise(form.Controls.Find("btnMore", true)[0], "OnClick", EventArgs.Empty);
+        Pump(() => messages.Count == 4 && messages[3].Message == "Und der scanner.");
+        var menu = Get<ContextMenuStrip>(Get<PopupMenu>(form, "PopupMenu1"), "Menu");
+        menu.Items["bbiInsTicketUebernehmen"].PerformClick();
+        menu.Close();
+        Assert.Equal("Drucker neu starten.", form.ChatGPTAnswere);
+    }
+
+    [Fact]
+    public void Chat_CtrlCWithoutSelectedTextKeepsTheForm()
+    {
+        using var form = new frmOpenAI("");
+        form.Show();
+        Raise(form.Controls.Find("GridControl1", true)[0], "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.False(form.IsDisposed);
+    }
+
+    [Fact]
+    public void Chat_FailedRequestIsShown()
+    {
+        PublicSettings.Instance.OpenAI.Endpoint = FreeAddress() + "/v1";
+        using var form = new frmOpenAI("");
+        form.Show();
+        ShowsMessageBox(() => Send(form, "hallo"));
+    }
+
+    [Fact]
     public void Chat_SilentModeReturnsTheAnswerAndCloses()
     {
         using var form = new frmOpenAI("bitte kurz antworten", true);
@@ -190,6 +236,16 @@ public class ControlTests
         var data = Encoding.UTF8.GetBytes(password);
         string hex(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(hex(aes.IV) + ":" + hex(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length))));
+    }
+
+    /// <summary>
+    /// Types the message into the chat's box and sends it with Enter.
+    /// </summary>
+    private static void Send(frmOpenAI form, string message)
+    {
+        var edit = form.Controls.Find("messageEdit", true)[0];
+        edit.Text = message;
+        Raise(edit, "OnKeyDown", new KeyEventArgs(Keys.Enter));
     }
 
     /// <summary>

@@ -26,7 +26,6 @@ namespace TelviMex.UI.Forms
         {
             {
                 OpenAI = new TelviMex.Basic.Helper.OpenAIHelper();
-                OpenAI.OnNewMessage += OpenAI_OnNewMessageAsync;
                 InitializeComponent();
                 this._shownMode = ShowMode;
                 if (this._shownMode)
@@ -65,12 +64,12 @@ namespace TelviMex.UI.Forms
         }
 
         /// <summary>
-        /// Appends each received chunk to the last list item, which is the placeholder added by
-        /// SendNewMessage, then refreshes and scrolls so the growing reply stays visible.
+        /// Appends each received chunk to the placeholder that SendNewMessage added for its stream,
+        /// then refreshes and scrolls so the growing reply stays visible.
         /// </summary>
-        private async void OpenAI_OnNewMessageAsync(string message)
+        private async void OpenAI_OnNewMessageAsync(OpenAIMessages placeholder, string message)
         {
-            loMessages.Last().Message += message;
+            placeholder.Message += message;
             GridControl1.RefreshDataSource();
             ItemsView1.RefreshData();
             ItemsView1.MoveLast();
@@ -80,18 +79,23 @@ namespace TelviMex.UI.Forms
 
         private async Task SendNewMessage(string showModeMessage = "")
         {
+            try
             {
                 // Neue ChatGPT-Nachricht in die Liste;
                 NewMessage = new OpenAIMessages() { Message = "", UserName = "ChatGPT", Type = MessageType.AcisstenMessage, Avatar = ImageCollection1.Images[0] };
                 // The empty assistant message goes into the list before the request, so streamed
-                // text can be appended to the last item and the new bubble shows while the answer
-                // is still arriving.
+                // text can be appended to it and the new bubble shows while the answer is still
+                // arriving.
                 loMessages.Add(NewMessage);
                 if (string.IsNullOrEmpty(showModeMessage))
                 {
                     // The whole conversation goes to the assistant as context, including the empty
-                    // placeholder just added at the end.
-                    await OpenAI.GetHelpFromAssistant(loMessages.ToArray());
+                    // placeholder just added at the end. Each stream has its own helper, so its chunks
+                    // go to its own placeholder even when a newer message was sent meanwhile.
+                    var placeholder = NewMessage;
+                    var stream = new TelviMex.Basic.Helper.OpenAIHelper();
+                    stream.OnNewMessage += message => OpenAI_OnNewMessageAsync(placeholder, message);
+                    await stream.GetHelpFromAssistant(loMessages.ToArray());
                     GridControl1.RefreshDataSource();
                     ItemsView1.MoveLast();
                 }
@@ -106,6 +110,10 @@ namespace TelviMex.UI.Forms
                     this.DialogResult = DialogResult.OK;
                     this.Close();
                 }
+            }
+            catch (Exception ex)
+            {
+                DevExpress.XtraEditors.XtraMessageBox.Show(ex.Message);
             }
         }
 
@@ -146,7 +154,7 @@ namespace TelviMex.UI.Forms
         private void ItemsView1_KeyDown(object sender, KeyEventArgs e)
         {
             var view = sender as ItemsView;
-            if ((e.Control && e.KeyCode == Keys.C))
+            if ((e.Control && e.KeyCode == Keys.C) && !string.IsNullOrEmpty(view.SelectedText))
             {
                 Clipboard.SetText(view.SelectedText);
             }
@@ -204,15 +212,15 @@ namespace TelviMex.UI.Forms
         }
 
         /// <summary>
-        /// Reads the focused row, not the row stored from the menu click. Returns an empty string
-        /// when no message is focused.
+        /// Reads the row whose more-button opened the menu. Returns an empty string when that row
+        /// holds no message.
         /// </summary>
         private string GetSelechtedMessage()
         {
             {
-                if (ItemsView1.FocusedRowObject is not null)
+                if (ItemsView1.GetRow(activeMoreRowHandle) is not null)
                 {
-                    var len = (ItemsView1.FocusedRowObject) as OpenAIMessages;
+                    var len = (ItemsView1.GetRow(activeMoreRowHandle)) as OpenAIMessages;
                     if (len is not null)
                         return len.Message;
                 }

@@ -38,7 +38,10 @@ namespace DevExpress.XtraGrid.Views.Items
 
         public event ItemsViewHtmlElementMouseEventHandler ElementMouseClick;
 
-        public object FocusedRowObject => focusedRowHandle >= 0 && focusedRowHandle < Rows.Count ? Rows[focusedRowHandle] : null;
+        public object FocusedRowObject => GetRow(focusedRowHandle);
+
+        /// <summary>The row of the data source a row handle stands for (its index here), or null.</summary>
+        public object GetRow(int rowHandle) => rowHandle >= 0 && rowHandle < Rows.Count ? Rows[rowHandle] : null;
 
         /// <summary>The stand-in selects no text inside the items.</summary>
         public string SelectedText => "";
