@@ -46,6 +46,52 @@ public class ControlTests
     }
 
     [Fact]
+    public void Chat_EachStreamedReplyStaysInItsOwnBubble()
+    {
+        using var form = new frmOpenAI("");
+        form.Show();
+        Send(form, "erste frage");
+        Send(form, "zweite  frage");
+        var messages = Get<ObservableCollection<OpenAIMessages>>(form, "loMessages");
+        Pump(() => messages.Count == 4 && messages[1].Message == "Erste frage." && messages[3].Message == "Zweite frage.");
+    }
+
+    [Fact]
+    public void Chat_MenuTakesTheMessageWhoseButtonWasClicked()
+    {
+        using var form = new frmOpenAI("drucker neu starten");
+        form.Show();
+        var messages = Get<ObservableCollection<OpenAIMessages>>(form, "loMessages");
+        Pump(() => messages.Count == 2 && messages[1].Message == "Drucker neu starten.");
+        Send(form, "und der scanner");
+        // The first answer's menu is opened while the second streams in and takes the focus.
+        Raise(form.Controls.Find("btnMore", true)[0], "OnClick", EventArgs.Empty);
+        Pump(() => messages.Count == 4 && messages[3].Message == "Und der scanner.");
+        var menu = Get<ContextMenuStrip>(Get<PopupMenu>(form, "PopupMenu1"), "Menu");
+        menu.Items["bbiInsTicketUebernehmen"].PerformClick();
+        menu.Close();
+        Assert.Equal("Drucker neu starten.", form.ChatGPTAnswere);
+    }
+
+    [Fact]
+    public void Chat_CtrlCWithoutSelectedTextKeepsTheForm()
+    {
+        using var form = new frmOpenAI("");
+        form.Show();
+        Raise(form.Controls.Find("GridControl1", true)[0], "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.False(form.IsDisposed);
+    }
+
+    [Fact]
+    public void Chat_FailedRequestIsShown()
+    {
+        PublicSettings.Instance.OpenAI.Endpoint = FreeAddress() + "/v1";
+        using var form = new frmOpenAI("");
+        form.Show();
+        ShowsMessageBox(() => Send(form, "hallo"));
+    }
+
+    [Fact]
     public void Chat_SilentModeReturnsTheAnswerAndCloses()
     {
         using var form = new frmOpenAI("bitte kurz antworten", true);
@@ -78,6 +124,28 @@ public class ControlTests
     }
 
     [Fact]
+    public void TextInput_FailedOptimiseKeepsTheText()
+    {
+        var (input, box) = TextInput();
+        PublicSettings.Instance.OpenAI.Endpoint = FreeAddress() + "/v1";
+        box.Text = "erster satz. zweiter  satz";
+        box.Select(13, 13);
+        ShowsMessageBox(() => ChatGPTMenu(input).DropDownItems["bbiOptimieren"].PerformClick());
+        Assert.Equal("erster satz. zweiter  satz", box.Text);
+    }
+
+    [Fact]
+    public void TextInput_LoadsWholeWithoutAStoredFont()
+    {
+        PublicSettings.Instance.DefaultFont = null;
+        var (input, box) = TextInput();
+        bool saved = false;
+        input.Speichern += () => saved = true;
+        Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.S));
+        Assert.True(saved);
+    }
+
+    [Fact]
     public void TextInput_ChatTakesTheChosenAnswer()
     {
         var (input, box) = TextInput();
@@ -107,10 +175,7 @@ public class ControlTests
     [Fact]
     public void Boards_LogsInAndShowsTheBoardsWithTheToken()
     {
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        string host = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
-        port.Stop();
+        string host = FreeAddress();
         using var server = new HttpListener();
         server.Prefixes.Add(host + "/");
         server.Start();
@@ -136,11 +201,12 @@ public class ControlTests
 
         // The server's answer to a login the licence check refused: the module says it got no token.
         Answer(403, """{"success":false,"message":"licence","responseType":"licenseLimit","data":{"listType":"license"}}""");
-        Form shown = null;
-        using var closer = new Timer { Interval = 50, Enabled = true };
-        closer.Tick += (s, e) => (shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))?.Close();
-        (_, view) = Boards();
-        Pump(() => shown != null);
+        ShowsMessageBox(() => (_, view) = Boards());
+        Assert.Null(view.Source);
+
+        // Server not reachable: the same message, no exception.
+        server.Stop();
+        ShowsMessageBox(() => (_, view) = Boards());
         Assert.Null(view.Source);
     }
 
@@ -170,6 +236,40 @@ public class ControlTests
         var data = Encoding.UTF8.GetBytes(password);
         string hex(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(hex(aes.IV) + ":" + hex(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length))));
+    }
+
+    /// <summary>
+    /// Types the message into the chat's box and sends it with Enter.
+    /// </summary>
+    private static void Send(frmOpenAI form, string message)
+    {
+        var edit = form.Controls.Find("messageEdit", true)[0];
+        edit.Text = message;
+        Raise(edit, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+    }
+
+    /// <summary>
+    /// The address of a port that nothing listens on.
+    /// </summary>
+    private static string FreeAddress()
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
+        port.Stop();
+        return address;
+    }
+
+    /// <summary>
+    /// Takes the step and waits until it shows a message box, which is then closed.
+    /// </summary>
+    private static void ShowsMessageBox(Action step)
+    {
+        Form shown = null;
+        using var closer = new Timer { Interval = 50, Enabled = true };
+        closer.Tick += (s, e) => (shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))?.Close();
+        step();
+        Pump(() => shown != null);
     }
 
     private static void Pump(Func<bool> done)
