@@ -75,9 +75,7 @@ public class BoardManager
         }
 
         var searchSQL = string.IsNullOrEmpty(searchText) ? "" : "and t.Bezeichnung like @searchText";
-        var editorFilterSql = editorFilter == "onlyEditor" ? "AND tb.Beobachter <> 1"
-            : editorFilter == "onlyViewer" ? "AND tb.Beobachter = 1"
-            : "";
+        var editorFilterSql = EditorFilterSql(editorFilter);
 
         var States = await TicketEditInfoManager.getAllTicketStates();
         if (!States.Success)
@@ -226,9 +224,7 @@ public class BoardManager
             : "order by -t.sort desc , t.Prioritaet = 'Hoch' desc , t.Prioritaet = 'Mittel' desc, t.LastUpdate desc";
         var tagSQL = string.IsNullOrEmpty(tags) ? "" : "and nmst.Stichwort in (" + ToIdList(tags) + ")";
         var searchSQL = string.IsNullOrEmpty(searchText) ? "" : "and t.Bezeichnung like @searchText";
-        var editorFilterSql = editorFilter == "onlyEditor" ? "AND tb.Beobachter <> 1"
-            : editorFilter == "onlyViewer" ? "AND tb.Beobachter = 1"
-            : "";
+        var editorFilterSql = EditorFilterSql(editorFilter);
         string userIdsSQL = "";
         if (string.IsNullOrEmpty(userIds))
         {
@@ -509,6 +505,16 @@ public class BoardManager
             .Select(id => int.TryParse(id.Trim().Trim('\''), out var value) ? (int?)value : null)
             .Where(id => id.HasValue)
             .Select(id => id.Value));
+    }
+
+    /// <summary>
+    /// The editor filter of a board and of its next pages: only editors, only observers, or all.
+    /// </summary>
+    private static string EditorFilterSql(string editorFilter)
+    {
+        return editorFilter == "onlyEditor" ? "AND tb.Beobachter <> 1"
+            : editorFilter == "onlyViewer" ? "AND tb.Beobachter = 1"
+            : "";
     }
 
     public async Task<QueryResponse<List<TicketTag>>> getTags()
