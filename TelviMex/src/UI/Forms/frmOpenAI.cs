@@ -220,9 +220,9 @@ namespace TelviMex.UI.Forms
             {
                 if (ItemsView1.GetRow(activeMoreRowHandle) is not null)
                 {
-                    var len = (ItemsView1.GetRow(activeMoreRowHandle)) as OpenAIMessages;
-                    if (len is not null)
-                        return len.Message;
+                    var message = ItemsView1.GetRow(activeMoreRowHandle) as OpenAIMessages;
+                    if (message is not null)
+                        return message.Message;
                 }
             }
 
