@@ -23,11 +23,11 @@ namespace Models.Dashboard
         {
             get
             {
-                string argument= isMSSQL ? "CONVERT(DATE, t.Datum) = CONVERT(DATE, GETDATE())" : "DATE(t.Datum) = CURDATE()";
+                string todayCondition= isMSSQL ? "CONVERT(DATE, t.Datum) = CONVERT(DATE, GETDATE())" : "DATE(t.Datum) = CURDATE()";
 
                 return [
                     "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 0));",
-                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 0)) and "+ argument + ";"
+                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 0)) and "+ todayCondition + ";"
                     ];
             }
         }
@@ -41,10 +41,10 @@ namespace Models.Dashboard
         {
             get
             {
-                string argument = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
+                string todayCondition = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
                 return [
                     "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 1 or (ts.Abgeschlossen = 1 and ts.Rueckmeldung = 0));",
-                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 1 or (ts.Abgeschlossen = 1 and ts.Rueckmeldung = 0)) and "+argument+";",
+                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 1 or (ts.Abgeschlossen = 1 and ts.Rueckmeldung = 0)) and "+todayCondition+";",
                     ];
             }
         }
@@ -57,10 +57,10 @@ namespace Models.Dashboard
         {
             get
             {
-                string argument = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
+                string todayCondition = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
                 return [
                     "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 1));",
-                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 1)) and "+argument+";",
+                    "select count(t.ID) as count from ticket t left join Ticket_Status ts on t.Status_ID = ts.ID where t.Sichtbar = 1 and (COALESCE(t.Abgeschlossen, 0) = 0 and (ts.Abgeschlossen = 0 and ts.Rueckmeldung = 1)) and "+todayCondition+";",
                     ];
             }
         }
@@ -73,11 +73,11 @@ namespace Models.Dashboard
         {
             get
             {
-                string argument = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
-                string argument2 = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, DATEADD(DAY, -1, GETDATE()))" : "DATE(t.LastUpdate) = CURDATE() - INTERVAL 1 DAY";
+                string todayCondition = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, GETDATE())" : "DATE(t.LastUpdate) = CURDATE()";
+                string yesterdayCondition = isMSSQL ? "CONVERT(DATE, t.LastUpdate) = CONVERT(DATE, DATEADD(DAY, -1, GETDATE()))" : "DATE(t.LastUpdate) = CURDATE() - INTERVAL 1 DAY";
                 return [
-                    "select count(t.ID) as count from ticket t where t.Sichtbar = 1 and "+argument+";",
-                    "select count(t.ID) as count from ticket t where t.Sichtbar = 1 and "+argument2+";",
+                    "select count(t.ID) as count from ticket t where t.Sichtbar = 1 and "+todayCondition+";",
+                    "select count(t.ID) as count from ticket t where t.Sichtbar = 1 and "+yesterdayCondition+";",
                     ];
             }
         }
