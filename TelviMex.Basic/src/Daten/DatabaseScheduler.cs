@@ -9,19 +9,17 @@ namespace TelviMex.Basic.Daten
 		public async Task<User> LoadUser4Office365Async(int userID)
 		{
 			// Every call in this class builds a new factory and therefore a new connection.
-			var x = await db.Ticket.GetQueryFactory().Query("mitarbeiter").Select("ID", "E_Mail", "Office365OdataDeltaLink").Where("ID", "=", userID).FirstOrDefaultAsync<User>();
-			return x;
+			return await db.Ticket.GetQueryFactory().Query("mitarbeiter").Select("ID", "E_Mail", "Office365OdataDeltaLink").Where("ID", "=", userID).FirstOrDefaultAsync<User>();
 		}
 		public async Task<IEnumerable<int>> GetUserIDsWithMailAsync()
 		{
 			// Only rows with Art "0" and a non-empty E_Mail are returned.
-			var x = await db.Ticket.GetQueryFactory().Query("mitarbeiter").Select("ID").Where("Art", "=", "0")
+			return await db.Ticket.GetQueryFactory().Query("mitarbeiter").Select("ID").Where("Art", "=", "0")
 				.WhereNotNull("E_Mail").Where("E_Mail", "<>", "").GetAsync<int>();
-			return x;
 		}
 		public async Task SaveUserOffie365Async(User user)
 		{
-			var x = await db.Ticket.GetQueryFactory().Query("mitarbeiter").Where("ID", "=", user.Id).UpdateAsync(
+			await db.Ticket.GetQueryFactory().Query("mitarbeiter").Where("ID", "=", user.Id).UpdateAsync(
 				new
 				{
 					user.Office365OdataDeltaLink
@@ -35,12 +33,12 @@ namespace TelviMex.Basic.Daten
 		}
 		public async Task DeleteOffice365AppointmentAsync(string outlook365EventId)
 		{
-			var x = await db.Ticket.GetQueryFactory().Query("appointments").Where("Outlook365EventId", outlook365EventId).DeleteAsync();
+			await db.Ticket.GetQueryFactory().Query("appointments").Where("Outlook365EventId", outlook365EventId).DeleteAsync();
 		}
 
 		public async Task DeleteAppointmentAsyncAsync(string outlook365EventId)
 		{
-			var x = await db.Ticket.GetQueryFactory().Query("appointments").Where("Outlook365EventId", "=", outlook365EventId).DeleteAsync();
+			await db.Ticket.GetQueryFactory().Query("appointments").Where("Outlook365EventId", "=", outlook365EventId).DeleteAsync();
 
 		}
 

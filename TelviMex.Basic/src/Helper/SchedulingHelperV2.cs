@@ -165,8 +165,7 @@ namespace TelviMex.Basic.Helper
         /// </summary>
         internal async Task<int> Office365AppointmentExistsAsync(string outlook365EventId)
         {
-            int id = await dbScheduler.CheckOffice365AppointmentExistsAsync(outlook365EventId);
-            return id;
+            return await dbScheduler.CheckOffice365AppointmentExistsAsync(outlook365EventId);
         }
 
         internal async Task Office365AppointmentDeleteAsync(string outlook365EventId)
