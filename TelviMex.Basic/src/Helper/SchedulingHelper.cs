@@ -368,7 +368,7 @@ namespace TelviMex.Basic.Helper
                       new SqlParameter("@SchedulerLastChangedUTC", customAppointmet.SchedulerLastChangedUTC)];
                 // Writes the value returned by InsertAsync back into the object's ID, so callers
                 // can read the new key after the call.
-                customAppointmet.ID = (int)await Daten.db.Ticket.InsertAsync(query, Pars, ct);
+                customAppointmet.ID = await Daten.db.Ticket.InsertAsync(query, Pars, ct);
             }
         }
 
