@@ -18,7 +18,7 @@ namespace TelviMex.Basic.Helper
        
         private readonly GraphServiceClient graphClient;
         SchedulingHelperV2 schedulingHelper = new SchedulingHelperV2();
-        DatabaseScheduler db = new DatabaseScheduler();
+        DatabaseScheduler dbScheduler = new DatabaseScheduler();
         /// <summary>
         /// Authentication uses the app's client credentials; the ".default" scope requests all
         /// application permissions granted to the app for the tenant, so mailboxes are addressed by
@@ -55,13 +55,13 @@ namespace TelviMex.Basic.Helper
         /// </summary>
         public async Task<IEnumerable<int>> GetUserIdsAsync()
         {
-            return await db.GetUserIDsWithMailAsync();
+            return await dbScheduler.GetUserIDsWithMailAsync();
 
         }
 
         public async Task CheckAccessOffice365UserScheduler(int userID)
         {
-            var user = await db.LoadUser4Office365Async(userID);
+            var user = await dbScheduler.LoadUser4Office365Async(userID);
             if(user == null || String.IsNullOrEmpty(user.E_Mail))
             {
                 Console.WriteLine("E-Mail des Users leer!");
@@ -90,7 +90,7 @@ namespace TelviMex.Basic.Helper
         /// </summary>
         public async Task SyncOutlookCalendarEventsAsync(int userID)
         {
-            var user = await db.LoadUser4Office365Async(userID);
+            var user = await dbScheduler.LoadUser4Office365Async(userID);
             // Without a user record or mail address there is no mailbox to query, so the run ends
             // before any Graph call.
             if (user == null || String.IsNullOrEmpty(user.E_Mail))
@@ -241,7 +241,7 @@ namespace TelviMex.Basic.Helper
                 if (!String.IsNullOrEmpty(lastDelta))
                 {
                     user.Office365OdataDeltaLink = lastDelta;
-                   await  db.SaveUserOffie365Async(user);
+                   await  dbScheduler.SaveUserOffie365Async(user);
                 }
                 lastDelta = null;
 
