@@ -253,9 +253,9 @@ namespace TelviMex.Basic.Logic.Ticket
         /// <summary>
         /// Left-pads to the given length and never truncates; "7" with 3 gives "007".
         /// </summary>
-        static string DirectlyPadZeros(string nextID, int numberOfZeros)
+        static string DirectlyPadZeros(string nextID, int length)
         {
-            while (nextID.Length < numberOfZeros)
+            while (nextID.Length < length)
             {
                 nextID = "0" + nextID;
             }
