@@ -113,7 +113,7 @@ namespace TelviMex.Core
                 }
                 else
                 {
-                    result = VB.db.Ticket.SQLausführen(strSQL, Parameter.ToArray());
+                    result = db.Ticket.SQLausführen(strSQL, Parameter.ToArray());
                 }
 
                 // On insert the first cell of the first result row is taken as the new ID; an
@@ -156,7 +156,7 @@ namespace TelviMex.Core
             // Newest entries come first, so the first text appended is the latest one and earlier
             // ones follow below it.
             var strSQL = "Select Von,HTMLText,VonAdresse,Mail,Art,PlainText,Datum,ID from TicketTexteHTML where (Geloescht <> 1 or Geloescht Is Null) and TicketsID=" + TicketsID.ToString() + " order by Datum desc";
-            var dt = VB.db.Ticket.SQLausführen(strSQL, false);
+            var dt = db.Ticket.SQLausführen(strSQL, false);
             bool Abgeschnitten = false;
 
             var User = new DevExpress.XtraRichEdit.RichEditDocumentServer();
@@ -260,7 +260,7 @@ namespace TelviMex.Core
                 Parameter.Add(new SqlParameter { ParameterName = "Tickettext", Value = "" });
                 Parameter.Add(new SqlParameter { ParameterName = "Bemerkung", Value = "" });
                 Parameter.Add(new SqlParameter { ParameterName = "Bemerkungtext", Value = "" });
-                VB.db.Ticket.SQLausführen("Update tickets SET Ticket=@Ticket, Ticket_text=@Tickettext, Bemerkung=@Bemerkung, Bemerkung_text=@Bemerkungtext where ID=" + TicketsID.ToString(), Parameter.ToArray());
+                db.Ticket.SQLausführen("Update tickets SET Ticket=@Ticket, Ticket_text=@Tickettext, Bemerkung=@Bemerkung, Bemerkung_text=@Bemerkungtext where ID=" + TicketsID.ToString(), Parameter.ToArray());
             }
 
             return User.HtmlText;
@@ -337,17 +337,17 @@ namespace TelviMex.Core
 
                 string strWhere = "and tt.TicketsID = " + nTSID.ToString() + strSQL_Filter;
                 string strSQL = "Select tt.*, m.Vorname, m.Name from TicketTexte tt left outer Join mitarbeiter m on tt.Mitarbeiter = m.ID where (tt.Geloescht is null or tt.Geloescht = 0) " + strWhere + " order by tt.Datum DESC";
-                var rs = VB.db.Ticket.SQLausführen(strSQL, false);
+                var rs = db.Ticket.SQLausführen(strSQL, false);
                 // Only an unfiltered call that finds nothing copies old ticket texts and chat
                 // messages and then queries again. A filtered call on a ticket with no entries
                 // copies nothing.
                 if (Taetigkeit == 0 & Filter == TextFilter.Keiner && rs.Rows.Count == 0)
                 {
-                    AlteTicketTexteUebernehmen(VB.db.Ticket, nTID, nTSID);
-                    AlteChatNachrichtenUebernehmen(VB.db.Ticket, nTID, nTSID);
+                    AlteTicketTexteUebernehmen(db.Ticket, nTID, nTSID);
+                    AlteChatNachrichtenUebernehmen(db.Ticket, nTID, nTSID);
 
                     // Ergebnis mit den neuen Texten zurückbekommen
-                    rs = VB.db.Ticket.SQLausführen(strSQL, false);
+                    rs = db.Ticket.SQLausführen(strSQL, false);
                 }
 
                 // Each row becomes rtfText, header, ID, VonAdresse, Logo, mail flag, attachment ID

@@ -17,15 +17,15 @@ namespace TelviMex.Core.Verbindungen
         /// </summary>
         public List<mVerbindungenListe> GetList(int AdressID)
         {
-            var dtVerbindungen = VB.db.Ticket.SQLausführen($"Select * from VerbindungenNeu where AdresseID={AdressID} Order By Sort,ID",false);
+            var dtVerbindungen = db.Ticket.SQLausführen($"Select * from VerbindungenNeu where AdresseID={AdressID} Order By Sort,ID",false);
             if(dtVerbindungen.Rows.Count == 0)
             {
                 // Throws if the address does not exist, because row 0 is read without a check.
-                var bezeichnung = GetSafe.ToStr(VB.db.Ticket.SQLausführen($"Select COALESCE(Suchbegriff, Firma1) as Bezeichnung from adressen where ID={AdressID}", false).Rows[0][0]);
-                VB.db.Ticket.SQLausführen("Insert Into verbindungenNeu (AdresseID,Bezeichnung) VALUES " + 
+                var bezeichnung = GetSafe.ToStr(db.Ticket.SQLausführen($"Select COALESCE(Suchbegriff, Firma1) as Bezeichnung from adressen where ID={AdressID}", false).Rows[0][0]);
+                db.Ticket.SQLausführen("Insert Into verbindungenNeu (AdresseID,Bezeichnung) VALUES " + 
                     $"({AdressID},@Bezeichnung)",new SqlParameter[] { new SqlParameter { ParameterName = "@Bezeichnung", Value = bezeichnung } });
                 // The query after the insert has no ORDER BY, unlike the one above.
-                dtVerbindungen = VB.db.Ticket.SQLausführen($"Select * from VerbindungenNeu where AdresseID={AdressID}", false);
+                dtVerbindungen = db.Ticket.SQLausführen($"Select * from VerbindungenNeu where AdresseID={AdressID}", false);
             }
 
             var Data = new List<mVerbindungenListe>();
@@ -55,7 +55,7 @@ namespace TelviMex.Core.Verbindungen
         /// </summary>
         public int GetCountVerbindungen(int AdressID)
         {
-            var result = GetSafe.ToInt(VB.db.Ticket.SQLausführen("Select Count(*) from VerbindungenNeu v " +
+            var result = GetSafe.ToInt(db.Ticket.SQLausführen("Select Count(*) from VerbindungenNeu v " +
                 $"Where v.AdresseID={AdressID} and v.Art=1",false).Rows[0][0]);
             return result;
         }
@@ -65,7 +65,7 @@ namespace TelviMex.Core.Verbindungen
         /// </summary>
         public int CreateConnection(int AdresseID,int ParentID)
         {
-            var result = VB.db.Ticket.SQLausführen("Insert Into VerbindungenNeu (AdresseID,Art,ParentID,Bezeichnung) VALUES " +
+            var result = db.Ticket.SQLausführen("Insert Into VerbindungenNeu (AdresseID,Art,ParentID,Bezeichnung) VALUES " +
                 $"({AdresseID},1,{ParentID},'Neue Verbindung')", false);
             if (result.Rows.Count > 0)
                 return Conversions.ToInteger(result.Rows[0][0]);
@@ -75,7 +75,7 @@ namespace TelviMex.Core.Verbindungen
 
         public int CreateFolder(int AdresseID, int ParentID, string Bezeichnung)
         {
-            var result = VB.db.Ticket.SQLausführen("Insert Into VerbindungenNeu (AdresseID,Bezeichnung,ParentID,Art) VALUES " +
+            var result = db.Ticket.SQLausführen("Insert Into VerbindungenNeu (AdresseID,Bezeichnung,ParentID,Art) VALUES " +
                 $"({AdresseID},@Bezeichnung,{ParentID},0)", new SqlParameter[] { new SqlParameter { ParameterName = "@Bezeichnung", Value = Bezeichnung } });
             if (result.Rows.Count > 0)
                 return Conversions.ToInteger(result.Rows[0][0]);
@@ -85,7 +85,7 @@ namespace TelviMex.Core.Verbindungen
 
         public void Loeschen(int ID)
         {
-            VB.db.Ticket.SQLausführen($"Delete from VerbindungenNeu where ID={ID}",false);
+            db.Ticket.SQLausführen($"Delete from VerbindungenNeu where ID={ID}",false);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace TelviMex.Core.Verbindungen
                         parentID.Value = DBNull.Value;
                     else
                         parentID.Value = item.Parent;
-                    VB.db.Ticket.SQLausführen("Update VerbindungenNeu Set ParentID=@ParentID, Bezeichnung=@Bezeichnung," + 
+                    db.Ticket.SQLausführen("Update VerbindungenNeu Set ParentID=@ParentID, Bezeichnung=@Bezeichnung," + 
                         $"Inhalt=@Inhalt,Sort=@Sort Where ID={item.ID}", new SqlParameter[] {
                             parentID,
                             new SqlParameter{ParameterName="@Bezeichnung",Value = item.Bezeichnung},
