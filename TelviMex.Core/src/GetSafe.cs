@@ -15,7 +15,7 @@ namespace TelviMex.Core
                 // A failed parse leaves a at 0, so "abc", "3.5" or a number beyond int range all
                 // give 0, while "42" gives 42.
                 int.TryParse(o.ToString(), out a);
-                return Convert.ToInt32(a);
+                return a;
             }
             else
             {
@@ -29,7 +29,7 @@ namespace TelviMex.Core
             {
                 int a = 0;
                 int.TryParse(o.ToString(), out a);
-                return Convert.ToInt32(a);
+                return a;
             }
             else
             {

@@ -305,7 +305,7 @@ namespace TelviMex.Core
                     string Identifikation = "";
                     if (A.Data != null)
                     {
-                        string Pfad = ((PublicSettingsDTO)PublicSettings.Instance).AnhaengePfad.Pfad;
+                        string Pfad = PublicSettings.Instance.AnhaengePfad.Pfad;
                         Pfad = Path.Combine(Pfad, TicketID.ToString());
                         if (!Directory.Exists(Pfad))
                         {

@@ -191,7 +191,7 @@ namespace TelviMex.Core
                         intArt = Conversions.ToInteger(withBlock["Art"]);
                     //Nur recht oder links, außer ich sag es
                     if (intArt > 3 & !AllesZurückgeben) continue;
-                    if ((int)intArt > 3 & OhneEigeneEmails)
+                    if (intArt > 3 & OhneEigeneEmails)
                         continue;
                     if (withBlock["VonAdresse"] == DBNull.Value)
                         ishtml = false;
