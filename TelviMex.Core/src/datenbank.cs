@@ -209,13 +209,13 @@ namespace TelviMex.Core
             {
                 sql_conn = new SqlConnection(connstr);
                 sql_conn.Open();
-                string test = befehl.ToUpper();
+                string befehlUpper = befehl.ToUpper();
                 befehl = befehl.Replace("true", "1");
                 befehl = befehl.Replace("false", "0");
-                test = test.Trim();
+                befehlUpper = befehlUpper.Trim();
                 var stopwatch = new Stopwatch();
                 stopwatch.Start();
-                if ((test.StartsWith("SELECT") & test.IndexOf("INTO") < 0) | test.StartsWith("TRANSFORM") | test.StartsWith("SHAPE") | test.StartsWith("EXECUTE") | test.StartsWith("EXEC SYS.SP_HELPINDEX"))
+                if ((befehlUpper.StartsWith("SELECT") & befehlUpper.IndexOf("INTO") < 0) | befehlUpper.StartsWith("TRANSFORM") | befehlUpper.StartsWith("SHAPE") | befehlUpper.StartsWith("EXECUTE") | befehlUpper.StartsWith("EXEC SYS.SP_HELPINDEX"))
                 {
                     try
                     {
@@ -363,9 +363,9 @@ namespace TelviMex.Core
             {
                 sql_conn = new MySqlConnection(connstr);
                 sql_conn.Open();
-                string test = befehl.ToUpper();
-                test = test.Trim();
-                if ((test.StartsWith("SELECT") & test.IndexOf("INTO") < 0) | test.StartsWith("TRANSFORM") | test.StartsWith("SHAPE") | test.StartsWith("CALL SYRINEX_") | test.StartsWith("SHOW INDEX FROM") | test.StartsWith("SHOW PROCEDURE "))
+                string befehlUpper = befehl.ToUpper();
+                befehlUpper = befehlUpper.Trim();
+                if ((befehlUpper.StartsWith("SELECT") & befehlUpper.IndexOf("INTO") < 0) | befehlUpper.StartsWith("TRANSFORM") | befehlUpper.StartsWith("SHAPE") | befehlUpper.StartsWith("CALL SYRINEX_") | befehlUpper.StartsWith("SHOW INDEX FROM") | befehlUpper.StartsWith("SHOW PROCEDURE "))
                 {
                     try
                     {
