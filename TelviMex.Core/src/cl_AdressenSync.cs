@@ -97,11 +97,11 @@ namespace TelviMex.Core
             {
                 for (int a = 0, loopTo1 = dt_fremd_daten.Columns.Count - 1; a <= loopTo1; a++)
                 {
-                    var x = ds.Tables[0].Columns[i].ColumnName;
-                    var y = dt_fremd_daten.Columns[a].ColumnName;
-                    if (x == null)
-                        x = "";
-                    if (x == (y ?? ""))
+                    var spalte_lokal = ds.Tables[0].Columns[i].ColumnName;
+                    var spalte_fremd = dt_fremd_daten.Columns[a].ColumnName;
+                    if (spalte_lokal == null)
+                        spalte_lokal = "";
+                    if (spalte_lokal == (spalte_fremd ?? ""))
                     {
                         ds.Tables[0].Rows[0][i] = dt_fremd_daten.Rows[0][a];
                         break;
