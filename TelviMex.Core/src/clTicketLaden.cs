@@ -77,39 +77,39 @@ namespace TelviMex.Core
 
             foreach (System.Data.DataRow lR in loTable.Rows)
             {
-                var liste2 = new clTemplateUnterticket();
+                var unterticket = new clTemplateUnterticket();
 
-                liste2.ID = GetSafe.ToInt(lR["ID"]);
-                liste2.Bezeichnung = GetSafe.ToStr(lR["Bezeichnung"]);
-                liste2.Kontaktart = GetSafe.ToInt(lR["Kontaktart"]);
-                liste2.KontaktartBezeichnung = GetSafe.ToStr(lR["KontaktartBezeichnung"]);
-                liste2.Art = GetSafe.ToInt(lR["Typ"]);
-                liste2.ArtBezeichnung = GetSafe.ToStr(lR["ArtBezeichnung"]);
-                liste2.Status = GetSafe.ToInt(lR["Status"]);
-                liste2.Berechnen = GetSafe.ToInt(lR["Berechnen"]);
-                liste2.BerechnenProzent = GetSafe.ToInt(lR["Berechnen_prozent"]);
-                liste2.Nummer = GetSafe.ToInt(lR["Nr"]);
+                unterticket.ID = GetSafe.ToInt(lR["ID"]);
+                unterticket.Bezeichnung = GetSafe.ToStr(lR["Bezeichnung"]);
+                unterticket.Kontaktart = GetSafe.ToInt(lR["Kontaktart"]);
+                unterticket.KontaktartBezeichnung = GetSafe.ToStr(lR["KontaktartBezeichnung"]);
+                unterticket.Art = GetSafe.ToInt(lR["Typ"]);
+                unterticket.ArtBezeichnung = GetSafe.ToStr(lR["ArtBezeichnung"]);
+                unterticket.Status = GetSafe.ToInt(lR["Status"]);
+                unterticket.Berechnen = GetSafe.ToInt(lR["Berechnen"]);
+                unterticket.BerechnenProzent = GetSafe.ToInt(lR["Berechnen_prozent"]);
+                unterticket.Nummer = GetSafe.ToInt(lR["Nr"]);
                 // Runs two more queries for each sub-ticket, for assigned staff members and for
                 // groups. Rows where the column is null are skipped.
-                liste2.Mitarbeiter = GetSafe.ToIntArray(db.Ticket.SQLausführen($"Select Mitarbeiter from ticket_bearbeiter where Tickets = {liste2.ID} And Mitarbeiter Is Not null"));
-                liste2.Gruppen = GetSafe.ToIntArray(db.Ticket.SQLausführen($"Select Gruppe from ticket_bearbeiter where Tickets = {liste2.ID} And Gruppe Is Not null"));
-                liste2.LastUpdate = GetSafe.ToDate(lR["LastUpdate"]);
-                liste2.Termin = GetSafe.ToDate(lR["Erinnerung"]);
+                unterticket.Mitarbeiter = GetSafe.ToIntArray(db.Ticket.SQLausführen($"Select Mitarbeiter from ticket_bearbeiter where Tickets = {unterticket.ID} And Mitarbeiter Is Not null"));
+                unterticket.Gruppen = GetSafe.ToIntArray(db.Ticket.SQLausführen($"Select Gruppe from ticket_bearbeiter where Tickets = {unterticket.ID} And Gruppe Is Not null"));
+                unterticket.LastUpdate = GetSafe.ToDate(lR["LastUpdate"]);
+                unterticket.Termin = GetSafe.ToDate(lR["Erinnerung"]);
 
                 // OhneDetails skips the times, texts and activities. Those arrays are then left
                 // unset.
                 if (!OhneDetails)
                 {
                     var loZeitenOeffnen = new clZeitenLaden();
-                    liste2.Zeiten = loZeitenOeffnen.LoadTimesTickets(liste2.ID);
-                    liste2.Texte = this.LoadTexts(liste2.ID);
+                    unterticket.Zeiten = loZeitenOeffnen.LoadTimesTickets(unterticket.ID);
+                    unterticket.Texte = this.LoadTexts(unterticket.ID);
 
-                    liste2.Taetigkeiten = this.LoadTaetigkeiten(liste2.ID);
+                    unterticket.Taetigkeiten = this.LoadTaetigkeiten(unterticket.ID);
                 }
 
-                liste2.AnsprechpartnerFull = new clTemplateAnsprechpartner(GetSafe.ToInt(lR["Ansprechpartner"]), GetSafe.ToStr(lR["ApVorname"]), GetSafe.ToStr(lR["ApName"]));
+                unterticket.AnsprechpartnerFull = new clTemplateAnsprechpartner(GetSafe.ToInt(lR["Ansprechpartner"]), GetSafe.ToStr(lR["ApVorname"]), GetSafe.ToStr(lR["ApName"]));
 
-                liste.Add(liste2);
+                liste.Add(unterticket);
             }
 
             return liste.ToArray();
