@@ -159,7 +159,7 @@ namespace TelviMex.Core
             var dt = db.Ticket.SQLausführen(strSQL, false);
             bool Abgeschnitten = false;
 
-            var User = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+            var Verlauf = new DevExpress.XtraRichEdit.RichEditDocumentServer();
             var FirstText = true;
             foreach (DataRow dr in dt.Rows)
             {
@@ -210,23 +210,23 @@ namespace TelviMex.Core
                         // later ones get two blank lines and a header.
                         if (FirstText & !ImmerMitHeader)
                         {
-                            User.Document.AppendHtmlText(Text);
+                            Verlauf.Document.AppendHtmlText(Text);
                             FirstText = false;
                         }
                         else
                         {
-                            User.Document.AppendText(Environment.NewLine + Environment.NewLine);
+                            Verlauf.Document.AppendText(Environment.NewLine + Environment.NewLine);
                             if ((!ishtml & !string.IsNullOrEmpty(GruppeInHeader)))
                             {
-                                User.Document.AppendHtmlText($"<u>{GruppeInHeader} / {GetSafe.ToDate(dr["Datum"]).ToString()}:</u>");
-                                User.Document.AppendText(Environment.NewLine);
+                                Verlauf.Document.AppendHtmlText($"<u>{GruppeInHeader} / {GetSafe.ToDate(dr["Datum"]).ToString()}:</u>");
+                                Verlauf.Document.AppendText(Environment.NewLine);
                             }
                             else if (!(dr["Von"] == DBNull.Value))
                             {
-                                User.Document.AppendHtmlText("<u>" + dr["Von"].ToString() + ":</u>");
-                                User.Document.AppendText(Environment.NewLine);
+                                Verlauf.Document.AppendHtmlText("<u>" + dr["Von"].ToString() + ":</u>");
+                                Verlauf.Document.AppendText(Environment.NewLine);
                             }
-                            User.Document.AppendHtmlText(Text);
+                            Verlauf.Document.AppendHtmlText(Text);
                         }
                         // The first mail ends the walk, so older entries below it are not
                         // included.
@@ -237,7 +237,7 @@ namespace TelviMex.Core
                     {
 
                         Abgeschnitten = true;
-                        User.Document.AppendHtmlText(Text);
+                        Verlauf.Document.AppendHtmlText(Text);
                         // With ProblemZuruckGeben the walk stops at the first mail in this branch,
                         // whatever its side.
                         if (ProblemZuruckGeben && mail)
@@ -263,7 +263,7 @@ namespace TelviMex.Core
                 db.Ticket.SQLausführen("Update tickets SET Ticket=@Ticket, Ticket_text=@Tickettext, Bemerkung=@Bemerkung, Bemerkung_text=@Bemerkungtext where ID=" + TicketsID.ToString(), Parameter.ToArray());
             }
 
-            return User.HtmlText;
+            return Verlauf.HtmlText;
         }
     }
 
