@@ -37,12 +37,12 @@ namespace TelviMex.Core
             {
                 try
                 {
-                    var x = new XmlSerializer(typeof(clEinstellungenTicketbericht));
+                    var serializer = new XmlSerializer(typeof(clEinstellungenTicketbericht));
                     var fs = new FileStream(Einstellungen, FileMode.Open);
                     var xfs = XmlReader.Create(fs);
-                    var i = (clEinstellungenTicketbericht)x.Deserialize(xfs);
+                    var result = (clEinstellungenTicketbericht)serializer.Deserialize(xfs);
                     fs.Close();
-                    return i;
+                    return result;
                 }
                 catch (Exception ex)
                 {
@@ -58,10 +58,10 @@ namespace TelviMex.Core
 
         public void Save()
         {
-            var x = new XmlSerializer(typeof(clEinstellungenTicketbericht));
+            var serializer = new XmlSerializer(typeof(clEinstellungenTicketbericht));
             Directory.CreateDirectory(Path.GetDirectoryName(Einstellungen));
             TextWriter tw = new StreamWriter(Einstellungen);
-            x.Serialize(tw, this);
+            serializer.Serialize(tw, this);
             tw.Close();
         }
 
