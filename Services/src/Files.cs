@@ -49,13 +49,13 @@ namespace Services
             {
                 return new QueryResponse<int>(false, ResponseType.Warning, "Es wurde keine Datei übergeben.");
             }
-            var test = GetFileName(section.ContentDisposition);
+            var encodedFileName = GetFileName(section.ContentDisposition);
             // ticketid and workstepId must be present and numeric, or int.Parse throws.
             var ticketId = int.Parse((string)httpContext.Request.Query["ticketid"]);
             var workstepId = int.Parse((string)httpContext.Request.Query["workstepId"]);
             // The client sends the file name Base64-encoded in UTF-8, which keeps non-ASCII names
             // intact inside the header.
-            var filename = Encoding.UTF8.GetString(Convert.FromBase64String(test));
+            var filename = Encoding.UTF8.GetString(Convert.FromBase64String(encodedFileName));
 
             var buffer = new byte[1024 * 8];
             var bytesRead = 0;
@@ -157,20 +157,20 @@ namespace Services
 
             var parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@id", id));
-            QueryResponse<DataTable> np = await this.Sql.Select("select Identifikation from Ticket_Anhaenge where id = @id", parameters);
-            if (!np.Success)
+            QueryResponse<DataTable> attachmentResult = await this.Sql.Select("select Identifikation from Ticket_Anhaenge where id = @id", parameters);
+            if (!attachmentResult.Success)
             {
-                return new QueryResponse<object>(false, Models.Response.ResponseType.Error, np.Message);
+                return new QueryResponse<object>(false, Models.Response.ResponseType.Error, attachmentResult.Message);
             }
 
-            if (np.Data.Rows.Count == 0)
+            if (attachmentResult.Data.Rows.Count == 0)
             {
                 return new QueryResponse<object>(false, Models.Response.ResponseType.NoContent, "Die ausgewählte Datei konnte nicht gefunden werden");
             }
 
             // The path is read before the row is removed, because afterwards it can no longer be
             // looked up.
-            string path = (string)np.Data.Rows[0]["Identifikation"];
+            string path = (string)attachmentResult.Data.Rows[0]["Identifikation"];
             if (!await this.Sql.UpdateOrDelete("Delete from Ticket_Anhaenge where id = @id", paramList))
             {
                 return new QueryResponse<object>(false, Models.Response.ResponseType.Error, "Beim Löschen der Datei ist leider ein Fehler aufgetreten. Bitter versuchen Sie es erneut.");
@@ -189,18 +189,18 @@ namespace Services
             parameters.Add(new SqlParameter("@id", id));
             parameters.Add(new SqlParameter("@customerId", customerId));
             // A customer gets only the files of the released tickets of the contact person's address, as the customer access policy allows them.
-            QueryResponse<DataTable> np = await this.Sql.Select("Select Identifikation, Beschreibung from Ticket_Anhaenge where id = @id" + (customerId == 0 ? "" : " and Ticket_ID in (select t.ID from ticket t join ansprechpartner ap on ap.adresse = t.Adresse where ap.ID = @customerId and t.Sichtbar = 1 and t.OnlineFreigabe = 1)"), parameters);
-            if (!np.Success)
+            QueryResponse<DataTable> attachmentResult = await this.Sql.Select("Select Identifikation, Beschreibung from Ticket_Anhaenge where id = @id" + (customerId == 0 ? "" : " and Ticket_ID in (select t.ID from ticket t join ansprechpartner ap on ap.adresse = t.Adresse where ap.ID = @customerId and t.Sichtbar = 1 and t.OnlineFreigabe = 1)"), parameters);
+            if (!attachmentResult.Success)
             {
-                return new QueryResponse<Dictionary<string, FileStream>>(false, Models.Response.ResponseType.Error, np.Message);
+                return new QueryResponse<Dictionary<string, FileStream>>(false, Models.Response.ResponseType.Error, attachmentResult.Message);
             }
-            else if (np.Data.Rows.Count == 0)
+            else if (attachmentResult.Data.Rows.Count == 0)
             {
                 return new QueryResponse<Dictionary<string, FileStream>>(false, Models.Response.ResponseType.NoContent, $"Datei konnte nicht gefunden werden (Datenbank)");
             }
 
-            string path = replacePathByAppsettings((string)np.Data.Rows[0]["Identifikation"]);
-            string description = (string)np.Data.Rows[0]["Beschreibung"];
+            string path = replacePathByAppsettings((string)attachmentResult.Data.Rows[0]["Identifikation"]);
+            string description = (string)attachmentResult.Data.Rows[0]["Beschreibung"];
             if (!File.Exists(path))
             {
                 return new QueryResponse<Dictionary<string, FileStream>>(false, Models.Response.ResponseType.NoContent, $"Datei konnte nicht gefunden werden ({path})");
