@@ -46,9 +46,9 @@ namespace Services
         /// so only a plain identifier is accepted: a letter or underscore, then letters, digits or
         /// underscores. "Status_ID" passes, "a b" and "x;--" fail, and null or empty fail too.
         /// </summary>
-        private static bool IsValidColumnName(string columne)
+        private static bool IsValidColumnName(string columnName)
         {
-            return !string.IsNullOrEmpty(columne) && Regex.IsMatch(columne, "^[A-Za-z_][A-Za-z0-9_]*$");
+            return !string.IsNullOrEmpty(columnName) && Regex.IsMatch(columnName, "^[A-Za-z_][A-Za-z0-9_]*$");
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace Services
         /// The value is bound as a parameter, but the column name is checked and then placed into
         /// the statement text.
         /// </summary>
-        public async Task<QueryResponse<object>> updateSingleWorkspaceField(string columne, WorkstepSaveRequest state, object value)
+        public async Task<QueryResponse<object>> updateSingleWorkspaceField(string columnName, WorkstepSaveRequest state, object value)
         {
-            if (!IsValidColumnName(columne))
+            if (!IsValidColumnName(columnName))
             {
                 return new QueryResponse<object>(false, ResponseType.error, $"Beim Speichern ist leider ein Fehler aufgetreten");
             }
@@ -97,9 +97,9 @@ namespace Services
             // Setting the column Berechnen also sets Berechnen_prozent to 0 when the value is 0
             // and to 100 otherwise. The cast requires value to be a boxed int in that case, or an
             // InvalidCastException is thrown.
-            string calcString = columne == "Berechnen" ? $", Berechnen_prozent = {((int)value == 0 ? 0 : 100)}" : "";
+            string calcString = columnName == "Berechnen" ? $", Berechnen_prozent = {((int)value == 0 ? 0 : 100)}" : "";
 
-            if (!await Sql.UpdateOrDelete($"update tickets set {columne} = @newState {calcString} where id = @workstepId", paramList))
+            if (!await Sql.UpdateOrDelete($"update tickets set {columnName} = @newState {calcString} where id = @workstepId", paramList))
             {
                 return new QueryResponse<object>(false, ResponseType.error, $"Beim Speichern ist leider ein Fehler aufgetreten");
             }
@@ -119,9 +119,9 @@ namespace Services
         /// text, while the value is a parameter. The ticket's lastUpdate is refreshed after a
         /// successful write.
         /// </summary>
-        public async Task<QueryResponse<object>> updateSingleTicketFiled(string columne, object newState, int ticketId)
+        public async Task<QueryResponse<object>> updateSingleTicketFiled(string columnName, object newState, int ticketId)
         {
-            if (!IsValidColumnName(columne))
+            if (!IsValidColumnName(columnName))
             {
                 return new QueryResponse<object>(false, ResponseType.error, $"Beim Speichern ist leider ein Fehler aufgetreten");
             }
@@ -130,7 +130,7 @@ namespace Services
             paramList.Add(new SqlParameter("@newState", newState));
             paramList.Add(new SqlParameter("@ticketId", ticketId));
 
-            if (!await Sql.UpdateOrDelete($"update ticket set {columne} = @newState where id = @ticketId", paramList))
+            if (!await Sql.UpdateOrDelete($"update ticket set {columnName} = @newState where id = @ticketId", paramList))
             {
                 return new QueryResponse<object>(false, ResponseType.error, $"Beim Speichern ist leider ein Fehler aufgetreten");
             }
@@ -157,13 +157,13 @@ namespace Services
             paramList.Add(new SqlParameter("@observer", ca.IsObserver));
             // IsEmployee chooses which column holds the id, Mitarbeiter or Gruppe. Both values are
             // fixed strings, so splicing them into the statement is limited to these two names.
-            string isEmployee = ca.IsEmployee ? "Mitarbeiter" : "Gruppe";
+            string editorColumn = ca.IsEmployee ? "Mitarbeiter" : "Gruppe";
             
             if (ca.IsAdd)
             {
                 // Insert returns -1 on failure. No duplicate check is made here, so adding the
                 // same editor twice inserts a second row.
-                if (await Sql.Insert($"insert into ticket_bearbeiter(Ticket, Tickets, {isEmployee}, Beobachter) values(@ticketId, @workstepId, @id, @observer)", paramList) == -1)
+                if (await Sql.Insert($"insert into ticket_bearbeiter(Ticket, Tickets, {editorColumn}, Beobachter) values(@ticketId, @workstepId, @id, @observer)", paramList) == -1)
                 {
                     return new QueryResponse<object>(false, ResponseType.error, $"Beim Hinzufügen eines neuen Bearbeiters ist leider ein Fehler aufgetreten.");
                 }
@@ -193,7 +193,7 @@ namespace Services
             {
                 // Removal matches on the work step and the id only. It deletes every matching row,
                 // whether it was an observer row or not.
-                if(!await Sql.UpdateOrDelete($"delete from ticket_bearbeiter where Tickets = @workstepId and {isEmployee} = @id", paramList))
+                if(!await Sql.UpdateOrDelete($"delete from ticket_bearbeiter where Tickets = @workstepId and {editorColumn} = @id", paramList))
                 {
                     return new QueryResponse<object>(false, ResponseType.error, $"Beim Löschen eines bestehenden Mitarbeiters ist leider ein Fehler aufgetreten");
                 }
