@@ -274,22 +274,22 @@ namespace Services
                 }
             }
 
-            var overview = new cl_SYRINEXMail_Inhalt();
+            var mailContent = new cl_SYRINEXMail_Inhalt();
             // Recipient lists are joined with ';', the separator the mail content object expects.
-            overview.Empfaenger = string.Join(";", email.To);
-            overview.CC = string.Join(";", email.Cc);
-            overview.BCC = string.Join(";", email.Bcc);
-            overview.Bezeichnung = email.Subject;
-            overview.MitarbeiterID = Helper.getIdFromJWT();
-            overview.HTMLInhalt = email.Html;
-            overview.PlainText = email.PlainText;
-            overview.Anhaenge = filePaths.ToArray();
-            overview.HatAnhaenge = true;
+            mailContent.Empfaenger = string.Join(";", email.To);
+            mailContent.CC = string.Join(";", email.Cc);
+            mailContent.BCC = string.Join(";", email.Bcc);
+            mailContent.Bezeichnung = email.Subject;
+            mailContent.MitarbeiterID = Helper.getIdFromJWT();
+            mailContent.HTMLInhalt = email.Html;
+            mailContent.PlainText = email.PlainText;
+            mailContent.Anhaenge = filePaths.ToArray();
+            mailContent.HatAnhaenge = true;
 
             clSYRINEXMail clMail = new clSYRINEXMail();
             try
             {
-                var response = clMail.SendMail(postfach, overview);
+                var response = clMail.SendMail(postfach, mailContent);
                 // The sender reports success only through the exact text "Gesendet"; any other
                 // text is passed to the caller as the error message.
                 if (response == "Gesendet")
