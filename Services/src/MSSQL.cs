@@ -51,22 +51,22 @@ namespace Services
             }
             catch (Exception ex)
             {
-                var sql2 = sql;
+                var loggedSql = sql;
                 foreach (var para in parameters)
                 {
                     // Values are substituted by plain text replacement only for the log, so a name
                     // that prefixes another name garbles the logged statement.
-                    sql2 = sql2.Replace(para.ParameterName, Convert.ToString(para.Value));
+                    loggedSql = loggedSql.Replace(para.ParameterName, Convert.ToString(para.Value));
                 }
 
                 if (Logger != null)
                 {
-                    Logger.LogError(sql2);
+                    Logger.LogError(loggedSql);
                     Logger.LogError(ex.Message, ex);
                 }
                 else
                 {
-                    Console.WriteLine(sql2);
+                    Console.WriteLine(loggedSql);
                     Console.WriteLine(ex.Message);
                 }
 

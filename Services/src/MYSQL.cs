@@ -66,20 +66,20 @@ namespace Services
                 // The logged text has parameter values substituted by plain string replacement. A
                 // name that is a prefix of another (for example @id and @idx) corrupts the longer
                 // one, so the logged SQL is only approximate.
-                var sql2 = sql;
+                var loggedSql = sql;
                 foreach (var para in parameters)
                 {
-                    sql2 = sql2.Replace(para.ParameterName, Convert.ToString(para.Value));
+                    loggedSql = loggedSql.Replace(para.ParameterName, Convert.ToString(para.Value));
                 }
 
                 if (Logger != null)
                 {
-                    Logger.LogError(sql2);
+                    Logger.LogError(loggedSql);
                     Logger.LogError(ex.Message, ex);
                 }
                 else
                 {
-                    Console.WriteLine(sql2);
+                    Console.WriteLine(loggedSql);
                     Console.WriteLine(ex.Message);
                 }
 
