@@ -481,7 +481,7 @@ namespace Services
             return await addFromManager(managerId, "ansprechpartner", "Zaehler", pramNames, managerKeys, insertSQL);
         }
 
-        private async Task<int> addFromManager(int managerId, string tableName, string primaryKey, string[] keys, string[] values, string insertSQL)
+        private async Task<int> addFromManager(int managerId, string tableName, string primaryKey, string[] paramNames, string[] columnNames, string insertSQL)
         {
             List<SqlParameter> paramList = new List<SqlParameter>();
             paramList.Add(new SqlParameter("@managerid", managerId));
@@ -506,13 +506,13 @@ namespace Services
 
             if (queryResponse.Data.Rows.Count > 0)
             {
-                DataRow row = queryResponse.Data.Rows[0] as DataRow;
+                DataRow row = queryResponse.Data.Rows[0];
 
                 List<SqlParameter> insertParams = new List<SqlParameter>();
                 insertParams.Add(new SqlParameter("@managerId", managerId));
-                for (int i = 0; i < keys.Length; i++)
+                for (int i = 0; i < paramNames.Length; i++)
                 {
-                    insertParams.Add(new SqlParameter(keys[i], row[values[i]]));
+                    insertParams.Add(new SqlParameter(paramNames[i], row[columnNames[i]]));
                 }
 
                 int resultID = await Sql.Insert(insertSQL, insertParams);
