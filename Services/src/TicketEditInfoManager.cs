@@ -301,14 +301,14 @@ namespace Services
 
             List<EmployeeGroupe> employeeGroupes = new();
 
-            var TEMP_groups = await Sql.Select("select ID, Bezeichnung from gruppen where Bezeichnung like @searchText", new()
+            var groupsResult = await Sql.Select("select ID, Bezeichnung from gruppen where Bezeichnung like @searchText", new()
             {
                 new ("@searchText", "%" + searchText + "%")
             });
 
-            if (!TEMP_groups.Success) return new(false, ResponseType.InternalServerError, TEMP_groups.Message);
+            if (!groupsResult.Success) return new(false, ResponseType.InternalServerError, groupsResult.Message);
 
-            foreach (DataRow row in TEMP_groups.Data.Rows)
+            foreach (DataRow row in groupsResult.Data.Rows)
             {
                 employeeGroupes.Add(new((int)row["ID"], (string)row["Bezeichnung"]));
             }
@@ -336,16 +336,16 @@ namespace Services
                     row.DBValue<string>("Telefax"),
                     row.DBValue<string>("Handy")
                 );
-                var tempGr = await Sql.Select("Select Gruppe from gruppen_mitarbeiter where Mitarbeiter = @employeeId", new List<SqlParameter>()
+                var employeeGroupsResult = await Sql.Select("Select Gruppe from gruppen_mitarbeiter where Mitarbeiter = @employeeId", new List<SqlParameter>()
                 {
                     new ("@employeeId", employee.id)
                 });
 
                 List<int> groups = new();
 
-                if (!tempGr.Success) return new(false, ResponseType.InternalServerError, tempGr.Message);
+                if (!employeeGroupsResult.Success) return new(false, ResponseType.InternalServerError, employeeGroupsResult.Message);
 
-                foreach (DataRow dataRow in tempGr.Data.Rows)
+                foreach (DataRow dataRow in employeeGroupsResult.Data.Rows)
                 {
                     groups.Add(dataRow.DBValue<int>("Gruppe",0));
                 }
@@ -553,14 +553,14 @@ namespace Services
             rights.First(d => d.Name == "Auswertungscenter öffnen").Erlaubt = permissions.Contains("see_dashboard");
         }
 
-        private async Task<bool> SetGroupsToUser(int[] groups, int employee)
+        private async Task<bool> SetGroupsToUser(int[] groups, int employeeId)
         {
             foreach(int group in groups)
             {
                 var parameters = new List<SqlParameter>()
                 {
                     new SqlParameter("@groupId", group),
-                    new SqlParameter("@employeeId",employee),
+                    new SqlParameter("@employeeId",employeeId),
                 };
 
                 if (await Sql.Insert("Insert into gruppen_mitarbeiter (Gruppe, Mitarbeiter) Values (@groupId, @employeeId)", parameters) == -1)
