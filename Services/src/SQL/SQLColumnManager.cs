@@ -50,32 +50,32 @@ namespace Services.SQL
                 {
                     SQLString += string.Format("IF NOT EXISTS (SELECT * FROM sys.tables WHERE name = '{0}') BEGIN CREATE TABLE {1} ( ID INT IDENTITY(1,1) PRIMARY KEY ); END; ", table.name, table.name);
                 }
-                var NewLine = "";
+                var newColumnsSQL = "";
                 foreach (var column in table.columns)
                 {
                     if (!isMSSQL)
                     {
                         // MySQL collects all columns into one ALTER TABLE, so each clause ends
                         // with a comma that is trimmed off below.
-                        NewLine += string.Format("ADD COLUMN IF NOT EXISTS {0} {1},", column.name, column.type_mysql);
+                        newColumnsSQL += string.Format("ADD COLUMN IF NOT EXISTS {0} {1},", column.name, column.type_mysql);
                     }
                     else
                     {
                         // SQL Server has no ADD COLUMN IF NOT EXISTS, so each column gets its own
                         // existence check and ALTER statement.
-                        NewLine += string.Format("IF NOT EXISTS (SELECT 1 FROM information_schema.columns WHERE table_name='{0}' AND column_name='{1}') ", table.name, column.name)
+                        newColumnsSQL += string.Format("IF NOT EXISTS (SELECT 1 FROM information_schema.columns WHERE table_name='{0}' AND column_name='{1}') ", table.name, column.name)
                             + string.Format("BEGIN ALTER TABLE {0} ADD {1} {2}; END; ", table.name, column.name, column.type_mssql);
                     }
                 }
-                if (NewLine != "")
+                if (newColumnsSQL != "")
                 {
                     if (isMSSQL)
                     {
-                        SQLString += NewLine;
+                        SQLString += newColumnsSQL;
                     }
                     else
                     {
-                        SQLString += string.Format("ALTER TABLE {0} {1};", table.name, NewLine.TrimEnd(','));
+                        SQLString += string.Format("ALTER TABLE {0} {1};", table.name, newColumnsSQL.TrimEnd(','));
                     }
                 }
                 // One batch per table runs even when the table has no columns, so the table itself
