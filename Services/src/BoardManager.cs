@@ -147,10 +147,10 @@ public class BoardManager
             {
                 ticketIds.Add(row.DBValue<int>("ID", 0));
                 int StatusID = row.DBValue<int>("Status", 0);
-                var it = Boards.Find(b => { return b.Id == StatusID; });
-                if (it.Id > 0)
+                var board = Boards.Find(b => { return b.Id == StatusID; });
+                if (board.Id > 0)
                 {
-                    it.Tickets.Add(new BoardTicket(
+                    board.Tickets.Add(new BoardTicket(
                         ID: row.DBValue<int>("ID", 0),
                         Status: row.DBValue<int>("Status", 0),
                         Closed: row.DBValue<int, short>("Abgeschlossen", !isMSSQL, 0) == 1,
