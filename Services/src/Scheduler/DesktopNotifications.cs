@@ -93,10 +93,10 @@ namespace Services.Scheduler
                 // A failed query sends nothing and is not logged.
                 if(respTickets.Success)
                 {
-                    List<DesktopNotification> contextData = new List<DesktopNotification>();
+                    List<DesktopNotification> notifications = new List<DesktopNotification>();
                     foreach(DataRow row in respTickets.Data.Rows)
                     {
-                        contextData.Add(new DesktopNotification()
+                        notifications.Add(new DesktopNotification()
                         {
                             Id = row.DBValue("ID", 0),
                             UserId = row.DBValue("Mitarbeiter", 0),
@@ -110,7 +110,7 @@ namespace Services.Scheduler
 
                     // One log entry yields one row per assigned staff member; grouping by log ID
                     // sends one notification to all of them together.
-                    var groupedNotifications = contextData
+                    var groupedNotifications = notifications
                         .GroupBy(n => n.Id);
 
                     foreach (var group in groupedNotifications)
