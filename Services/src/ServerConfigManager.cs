@@ -35,7 +35,7 @@ namespace Services
         {
             try
             {
-                // _settings is never assigned in the shown code, so every method depends on it
+                // _settings is never assigned in this class, so every method depends on it
                 // being set before use.
                 _settings.loadSettings();
             }
