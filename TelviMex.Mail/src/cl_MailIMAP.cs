@@ -115,7 +115,7 @@ namespace TelviMex.Mail
                 imap = new Imap();
                 imap.ServerCertificateValidate += Validate;
 
-                if (anmeldung.Posteingang.Server.ToLower().ToLower().Contains("office365") == true)
+                if (anmeldung.Posteingang.Server.ToLower().Contains("office365") == true)
                 {
                     clOAUTH_Microsoft oAUTH = new clOAUTH_Microsoft();
                     // The OAuth login returns a mailbox whose password field holds the access
@@ -207,14 +207,14 @@ namespace TelviMex.Mail
                             }
                             else
                             {
-                                mails = (List<long>)imap.Search().Where(Expression.SentSince(Startdatum));
+                                mails = imap.Search().Where(Expression.SentSince(Startdatum));
                             }
                         }
                         else
                         {
                             // Range.From includes the starting UID, so lastUID itself is removed
                             // next. Example: last 1000 gives 1000..n, and 1001..n is returned.
-                            mails = (List<long>)imap.Search().Where(Expression.UID(Limilabs.Client.IMAP.Range.From(lastUID))); // hole alle uids ab meiner letzte UID und mehr genau UID 1001bis3001
+                            mails = imap.Search().Where(Expression.UID(Limilabs.Client.IMAP.Range.From(lastUID))); // hole alle uids ab meiner letzte UID und mehr genau UID 1001bis3001
 
                             mails.Remove(lastUID); // UID 1000 aus dieser Liste löschen
                         }
@@ -264,7 +264,7 @@ namespace TelviMex.Mail
 
                         // A parse error in UID throws out of the loop, and the whole call returns
                         // null.
-                        ResultList.Add(MailtoSYRINEXMail(email, uid.ToString()));
+                        ResultList.Add(MailtoSYRINEXMail(email, uid));
 
                     }
                 }
