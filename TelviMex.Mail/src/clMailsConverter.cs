@@ -146,11 +146,11 @@ namespace TelviMex.Mail
             if (Mail.Visuals != null)
                 foreach (var visual in Mail.Visuals)
                 {
-                    MimeData x = builder.AddVisual(visual);
+                    MimeData visualData = builder.AddVisual(visual);
                     // The content ID is the file name of the path. For example,
                     // "/tmp/img/logo.png" gives "logo.png", which HTML cid references must match.
                     string filename = Path.GetFileName(visual);
-                    x.ContentId = filename;
+                    visualData.ContentId = filename;
                 }
 
 
@@ -181,14 +181,14 @@ namespace TelviMex.Mail
                     {
                         var builder = new MailBuilder();
                         var email = builder.CreateFromEmlFile(Pfad);
-                        foreach (MimeData i in email.ExtractAttachmentsFromInnerMessages())
+                        foreach (MimeData anhang in email.ExtractAttachmentsFromInnerMessages())
                         {
                             // An attached message is matched by subject against the requested name
                             // without its extension. For example, "Angebot.eml" matches the
                             // subject "Angebot". The name must contain a dot, or Remove throws.
-                            if (i is IMailContainer)
+                            if (anhang is IMailContainer)
                             {
-                                var msg = ((IMailContainer)(i)).Message;
+                                var msg = ((IMailContainer)(anhang)).Message;
                                 var d = Dateiname.Remove(Dateiname.LastIndexOf("."));
                                 if ((msg.Subject ?? "") == (d ?? ""))
                                 {
@@ -198,8 +198,8 @@ namespace TelviMex.Mail
                                     Pfad2 = Path.Combine(Pfad2, Dateiname);
 
                                     var stream = new MemoryStream();
-                                    i.Save(stream);
-                                    return i.Data;
+                                    anhang.Save(stream);
+                                    return anhang.Data;
                                 }
                             }
                             else
@@ -207,9 +207,9 @@ namespace TelviMex.Mail
                                 // Ordinary attachments are compared after dropping every
                                 // non-ASCII-alphanumeric character, so case-sensitive letters and
                                 // digits are all that must match.
-                                if (CleanString((i.FileName ?? "")) == CleanString(Dateiname ?? ""))
+                                if (CleanString((anhang.FileName ?? "")) == CleanString(Dateiname ?? ""))
                                 {
-                                    return i.Data;
+                                    return anhang.Data;
                                 }
                             }
 
