@@ -102,24 +102,24 @@ namespace TelviMex.Mail
             MailInhalt.HTMLInhalt = buildMailBody(unterticket, HMTLTemplate, as_txt:false);
 
             // Tickets die mitgesendet werden sollen
-            DataTable dt2 = db.Ticket.SQLausführen("Select * from Ticket_Anhaenge where Tickets_ID=" + unterticket.ToString() + " and Mail_EntryID is null and Bezeichnung IN ('Datei','Formular') and SendWithNextEmail=1", false);
+            DataTable dtAnhaenge = db.Ticket.SQLausführen("Select * from Ticket_Anhaenge where Tickets_ID=" + unterticket.ToString() + " and Mail_EntryID is null and Bezeichnung IN ('Datei','Formular') and SendWithNextEmail=1", false);
             // Only files not yet sent with a mail (Mail_EntryID is null), of type Datei or
             // Formular, and flagged for the next mail. AnhängeNie suppresses them all.
             var verfuegbareAnhaenge = new System.Collections.Generic.List<string>();
             var nichtVerfuegbareAnhaenge = new System.Collections.Generic.List<string>();
 
-            if (dt2.Rows.Count > 0 & !AnhängeNie)
+            if (dtAnhaenge.Rows.Count > 0 & !AnhängeNie)
             {
                 if (AnhängeImmer)
                 {
-                    for (int i = 0, loopTo = dt2.Rows.Count - 1; i <= loopTo; i++)
+                    for (int i = 0, loopTo = dtAnhaenge.Rows.Count - 1; i <= loopTo; i++)
                     {
-                        string filePath = Conversions.ToString(dt2.Rows[i]["Identifikation"]);
+                        string filePath = Conversions.ToString(dtAnhaenge.Rows[i]["Identifikation"]);
                         // Identifikation is treated as a file path. Missing files are reported in
                         // AnhaengeNichtVerfuegbar instead of failing the mail.
                         if (File.Exists(filePath))
                         {
-                            verfuegbareAnhaenge.Add(Conversions.ToString(dt2.Rows[i]["Identifikation"]));
+                            verfuegbareAnhaenge.Add(Conversions.ToString(dtAnhaenge.Rows[i]["Identifikation"]));
                         }
                         else
                         {
@@ -129,12 +129,12 @@ namespace TelviMex.Mail
                 }
                 else
                 {
-                    for (int i = 0, loopTo1 = dt2.Rows.Count - 1; i <= loopTo1; i++)
+                    for (int i = 0, loopTo1 = dtAnhaenge.Rows.Count - 1; i <= loopTo1; i++)
                     {
-                        string filePath = Conversions.ToString(dt2.Rows[i]["Identifikation"]);
+                        string filePath = Conversions.ToString(dtAnhaenge.Rows[i]["Identifikation"]);
                         if (File.Exists(filePath))
                         {
-                            verfuegbareAnhaenge.Add(Conversions.ToString(dt2.Rows[i]["Identifikation"]));
+                            verfuegbareAnhaenge.Add(Conversions.ToString(dtAnhaenge.Rows[i]["Identifikation"]));
                         }
                         else
                         {
@@ -308,9 +308,9 @@ namespace TelviMex.Mail
                     // Collects every sub-ticket of the parent ticket, highest ID first. Each
                     // history is followed by a line break and all of them are inserted as one HTML
                     // block.
-                    DataTable dt3 = dbTicket.SQLausführen("Select ID from Tickets " + "where TicketID= " + dt.Rows[0]["TicketID"] + " Order By ID Desc", false);
+                    DataTable dtUntertickets = dbTicket.SQLausführen("Select ID from Tickets " + "where TicketID= " + dt.Rows[0]["TicketID"] + " Order By ID Desc", false);
                     RichEditDocumentServer rtbGroup = new RichEditDocumentServer();
-                    foreach (System.Data.DataRow r in dt3.Rows)
+                    foreach (System.Data.DataRow r in dtUntertickets.Rows)
                     {
                         var _Text = new cl_TicketTexteFunktionen().AllesNeuAufBauen(Conversions.ToInteger(r["ID"]), true, _header, false, "", false, 0);
                         rtbGroup.Document.AppendHtmlText(_Text);
@@ -326,16 +326,16 @@ namespace TelviMex.Mail
             // Builds "Vorname Name". If Vorname is null, the result starts with a space.
             if (!(dt.Rows[0]["Bearbeiter"] == DBNull.Value) & !string.IsNullOrEmpty(dt.Rows[0]["Bearbeiter"].ToString()))
             {
-                DataTable dt2 = dbTicket.SQLausführen("Select Vorname,Name from mitarbeiter where ID=" + dt.Rows[0]["Bearbeiter"], false);
+                DataTable dtMitarbeiter = dbTicket.SQLausführen("Select Vorname,Name from mitarbeiter where ID=" + dt.Rows[0]["Bearbeiter"], false);
                 // Expects the employee row to exist. Rows[0] throws if Bearbeiter refers to no
                 // employee.
-                if (dt2.Rows[0][0] != DBNull.Value)
+                if (dtMitarbeiter.Rows[0][0] != DBNull.Value)
                 {
-                    MitarbeiterName = dt2.Rows[0][0].ToString();
+                    MitarbeiterName = dtMitarbeiter.Rows[0][0].ToString();
                 }
-                if (dt2.Rows[0][1] != DBNull.Value)
+                if (dtMitarbeiter.Rows[0][1] != DBNull.Value)
                 {
-                    MitarbeiterName = MitarbeiterName + " " + dt2.Rows[0][1].ToString();
+                    MitarbeiterName = MitarbeiterName + " " + dtMitarbeiter.Rows[0][1].ToString();
                 }
             }
             rtbVorlagenDoc.ReplaceAll("[Mitarbeiter_Name]", MitarbeiterName, SearchOptions.None);
