@@ -46,13 +46,13 @@ namespace TelviMex.Mail.OAUTH
 
                     var scopes = new string[] { "offline_access", "email", "https://outlook.office.com/IMAP.AccessAsUser.All", "https://outlook.office.com/POP.AccessAsUser.All", "https://outlook.office.com/SMTP.Send" };
 
-                    var x = app.GetAccountsAsync().GetAwaiter();
-                    x.GetResult();
+                    var accountsAwaiter = app.GetAccountsAsync().GetAwaiter();
+                    accountsAwaiter.GetResult();
 
-                    x = app.GetAccountsAsync().GetAwaiter();
+                    accountsAwaiter = app.GetAccountsAsync().GetAwaiter();
                     // Only the first cached account is used; a cache holding several accounts
                     // signs in as whichever MSAL lists first.
-                    IAccount? account = x.GetResult().FirstOrDefault();
+                    IAccount? account = accountsAwaiter.GetResult().FirstOrDefault();
 
                     try
                     {
@@ -146,7 +146,6 @@ namespace TelviMex.Mail.OAUTH
 
                 var scopes = new string[] { "email", "offline_access", "https://outlook.office.com/IMAP.AccessAsUser.All", "https://outlook.office.com/POP.AccessAsUser.All", "https://outlook.office.com/SMTP.Send" };
                 var authToken = await app.AcquireTokenInteractive(scopes).ExecuteAsync();
-                var x = authToken.Account.GetType();
 
 
                 // The access token takes the place of the password in the XOAUTH2 SASL exchange.

@@ -171,7 +171,6 @@ namespace TelviMex.Mail
                 // Acquire authentication result interactively
                 var authToken = await publicClientApp.AcquireTokenInteractive(scopes).ExecuteAsync();
 
-                var t = (authToken.Account).GetType();
 
                 // Create SASL OAuth2 mechanism using the access token
                 var oauth2 = new MailKit.Security.SaslMechanismOAuth2(authToken.Account.Username, authToken.AccessToken);
