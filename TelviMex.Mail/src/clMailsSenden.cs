@@ -27,10 +27,10 @@ namespace TelviMex.Mail
                 string text = Mail.HTMLInhalt;
                 // The converter takes the HTML content by ref; its exported html then replaces it,
                 // and the collected images become Visuals.
-                var DRC = new clRTFMail2HTML(ref text, bildliste);
+                var rtfMail2Html = new clRTFMail2HTML(ref text, bildliste);
                 Mail.HTMLInhalt = text;
-                DRC.Export();
-                Mail.HTMLInhalt = DRC.html;
+                rtfMail2Html.Export();
+                Mail.HTMLInhalt = rtfMail2Html.html;
                 Mail.Visuals = bildliste.ToArray();
             }
 
