@@ -11,7 +11,7 @@ namespace TelviMex.Mail
 
         clPostfachManager PostfachManager = new clPostfachManager();
         clMailsEmpfangen MailsEmpfangen;
-        clMailsSenden MailsSeden = new clMailsSenden();
+        clMailsSenden MailsSenden = new clMailsSenden();
 
         public clSYRINEXMail()
         {
@@ -80,7 +80,7 @@ namespace TelviMex.Mail
         }
         public TelviMex.Core.Models.clTemplateTicket MailZuTicket(ref TelviMex.Core.Models.clTemplateTicket Ticket, cl_SYRINEXMail_Inhalt Mail, cl_Mail_Postfach Postfach = null)
         {
-            var mz = new clMailzuTicket(); ;
+            var mz = new clMailzuTicket();
             return mz.MailZuTicket(ref Ticket, Mail, Postfach);
         }
         public int MailZuTicket(TelviMex.Core.Models.clTemplateTicket Ticket)
@@ -102,12 +102,12 @@ namespace TelviMex.Mail
 
         public string SendMail(cl_Mail_Postfach Anmeldung, cl_SYRINEXMail_Inhalt Mail)
         {
-            return MailsSeden.SendMail(Anmeldung, Mail);
+            return MailsSenden.SendMail(Anmeldung, Mail);
         }
 
         public void SendMailFromServer(cl_Mail_Postfach Anmeldung)
         {
-            MailsSeden.SendMailFromServer(Anmeldung);
+            MailsSenden.SendMailFromServer(Anmeldung);
         }
 
         public string TestPostfaecher(cl_Mail_Postfach Postfach)
