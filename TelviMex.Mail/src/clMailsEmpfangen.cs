@@ -86,7 +86,7 @@ namespace TelviMex.Mail
                     for (int i = 0, loopTo = tmpDataTable.Rows.Count - 1; i <= loopTo; i++)
                         UIDStrings.Remove(tmpDataTable.Rows[i][0].ToString());
                     this.WorkEvents?.Invoke(Anmeldung.Bezeichnung + " - Neue E-Mails:" + UIDStrings.Count.ToString());
-                    var Arr = new List<iSYRINEXMailReceiver.MailimportList>();
+                    var Importliste = new List<iSYRINEXMailReceiver.MailimportList>();
                     foreach (string s in UIDStrings)
                     {
                         // Each remaining UID is checked again one by one, so rows added in the
@@ -94,10 +94,10 @@ namespace TelviMex.Mail
                         tmpDataTable = db.Ticket.SQLausführen(string.Format("Select UID from emails where Postfach={0} and UID =@UID", Anmeldung.ID), new SqlParameter() { ParameterName = "UID", Value = s ?? "" });
                         if (tmpDataTable.Rows.Count == 0)
                         {
-                            Arr.Add(new iSYRINEXMailReceiver.MailimportList() { UID = s });
+                            Importliste.Add(new iSYRINEXMailReceiver.MailimportList() { UID = s });
                             // Mails are imported in batches of 11: the batch is flushed as soon as
                             // it holds more than 10 UIDs.
-                            if (Arr.Count > 10)
+                            if (Importliste.Count > 10)
                             {
                                 // The shutdown flag is checked before each batch so that a pending
                                 // exit never starts a new server fetch.
@@ -106,22 +106,22 @@ namespace TelviMex.Mail
                                     return;
                                 }
 
-                                ImportMails(Anmeldung, Arr.ToArray());
-                                Arr.Clear();
+                                ImportMails(Anmeldung, Importliste.ToArray());
+                                Importliste.Clear();
                             }
                         }
                     }
 
                     // Imports the last partial batch, which holds from 1 to 10 UIDs.
-                    if (Arr.Count > 0)
+                    if (Importliste.Count > 0)
                     {
                         if (mDatenbankPublic.SchnellBeenden == true)
                         {
                             return;
                         }
 
-                        ImportMails(Anmeldung, Arr.ToArray());
-                        Arr.Clear();
+                        ImportMails(Anmeldung, Importliste.ToArray());
+                        Importliste.Clear();
                     }
                 }
                 else
