@@ -192,10 +192,10 @@ namespace TelviMex.Mail
                                 var d = Dateiname.Remove(Dateiname.LastIndexOf("."));
                                 if ((msg.Subject ?? "") == (d ?? ""))
                                 {
-                                    var Pfad2 = Path.Combine(Path.GetTempPath(), "TelviMex");
-                                    if (!Directory.Exists(Pfad2))
-                                        Directory.CreateDirectory(Pfad2);
-                                    Pfad2 = Path.Combine(Pfad2, Dateiname);
+                                    var TempPfad = Path.Combine(Path.GetTempPath(), "TelviMex");
+                                    if (!Directory.Exists(TempPfad))
+                                        Directory.CreateDirectory(TempPfad);
+                                    TempPfad = Path.Combine(TempPfad, Dateiname);
 
                                     var stream = new MemoryStream();
                                     anhang.Save(stream);
