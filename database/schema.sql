@@ -357,7 +357,7 @@ CREATE TABLE IF NOT EXISTS App_Boards_Status_View (
     Active TINYINT(1)
 );
 
--- Desktop core (007 TelviMex.Core) only: states' definitions, opened-ticket locks, company data,
+-- Desktop core (TelviMex.Core) only: states' definitions, opened-ticket locks, company data,
 -- connections, phone calls, chat; TicketTexte is the old name its text list and the mail relay
 -- still read (RtfText: the entry's HTML).
 CREATE TABLE IF NOT EXISTS Ticket_StatusDefinition (
@@ -418,7 +418,7 @@ CREATE TABLE IF NOT EXISTS Chat (
 
 CREATE OR REPLACE VIEW TicketTexte AS SELECT tt.*, tt.HTMLText AS RtfText FROM TicketTexteHTML tt;
 
--- E-mail (002 TelviMex.Mail): mailboxes with their incoming (Eingang_) and outgoing (Ausgang_)
+-- E-mail (TelviMex.Mail): mailboxes with their incoming (Eingang_) and outgoing (Ausgang_)
 -- server logins (Protokoll 0: IMAP, 1: POP3; Mitarbeiter NULL: a mailbox for everyone; Regeln: the
 -- rules as XML), the employees and groups its imported tickets go to, its folders and their filters;
 -- the mail templates (in the order of Nr); Emails: the mails imported (UID on the server, Postfach, Ordner) and sent.
@@ -498,7 +498,7 @@ CREATE TABLE IF NOT EXISTS Emails (
     AdresseID INT
 );
 
--- Blocklist of the mail import (002 BlocklistManager): a sender address or "@domain", or an address whose
+-- Blocklist of the mail import (TelviMex.Mail BlocklistManager): a sender address or "@domain", or an address whose
 -- e-mail and contact persons' e-mails are blocked.
 CREATE TABLE IF NOT EXISTS Blacklist (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -507,7 +507,7 @@ CREATE TABLE IF NOT EXISTS Blacklist (
     AdresseID INT
 );
 
--- Scheduling (003 TelviMex.Basic): v1 (SchedulingHelper, raw SQL) and v2 (DatabaseScheduler, SqlKata, filled by the
+-- Scheduling (TelviMex.Basic): v1 (SchedulingHelper, raw SQL) and v2 (DatabaseScheduler, SqlKata, filled by the
 -- Office 365 calendar sync) share the table appointments, each with its own columns; v2 adds recurrence patterns
 -- and attendees.
 CREATE TABLE IF NOT EXISTS appointments (

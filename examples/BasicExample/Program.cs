@@ -1,4 +1,4 @@
-// The basic library (003 TelviMex.Basic) and the licence library (001 ObdaLia): settings, rights, ticket number,
+// The basic library (TelviMex.Basic) and the licence library (ObdaLia): settings, rights, ticket number,
 // scheduling v1 and v2 on MariaDB, the Office 365 calendar sync against stubs/RemoteServices, the licence calls.
 using System.Net.Http.Json;
 using MySqlConnector;

@@ -1,4 +1,4 @@
-// The desktop core (007 TelviMex.Core) as a library on MariaDB: settings, then one call of each job.
+// The desktop core (TelviMex.Core) as a library on MariaDB: settings, then one call of each job.
 using MySqlConnector;
 using TelviMex.Basic;
 using TelviMex.Core;

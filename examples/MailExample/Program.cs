@@ -1,4 +1,4 @@
-// The mail library (002 TelviMex.Mail) on the ticket database and the mail servers of database/start-smtp.sh and
+// The mail library (TelviMex.Mail) on the ticket database and the mail servers of database/start-smtp.sh and
 // database/start-dovecot.sh: import into tickets over IMAP and POP3, ticket to mail, blocklist, mail files, relay queue.
 using System.Data.SqlClient;
 using MailKit.Net.Smtp;

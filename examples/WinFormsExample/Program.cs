@@ -1,4 +1,4 @@
-// The WinForms controls of 008 in a window each: "chat" (frmOpenAI), "silent" TEXT (frmOpenAI's one-shot mode,
+// The WinForms controls of TelviMex in a window each: "chat" (frmOpenAI), "silent" TEXT (frmOpenAI's one-shot mode,
 // prints the answer), "text" (uc_TexteEingabe), "boards" (mod_Boards). Settings from the environment: OPENAI_ENDPOINT,
 // TICKETAPP_HOST, TICKETAPP_USER, TICKETAPP_PASSWORD.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Devart dotConnect for MySQL (not on NuGet): the members 004 MYSQL.cs calls, handing on to MySqlConnector.
+// Stand-in for Devart dotConnect for MySQL (not on NuGet): the members Services MYSQL.cs calls, handing on to MySqlConnector.
 namespace Devart.Data.MySql
 {
     public class MySqlParameterCollection

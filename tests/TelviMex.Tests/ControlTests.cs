@@ -1,4 +1,4 @@
-// The WinForms controls of 008 under Mono (needs DISPLAY, e.g. Xvfb) and the OpenAI stand-in (OPENAI_ENDPOINT).
+// The WinForms controls of TelviMex under Mono (needs DISPLAY, e.g. Xvfb) and the OpenAI stand-in (OPENAI_ENDPOINT).
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.Sockets;
