@@ -8,7 +8,7 @@ using Models.Response;
 using Services;
 using Swashbuckle.AspNetCore.Annotations;
 
-namespace TicketsystemAPI.Controllers.TicketsystemAPI.Controllers;
+namespace TicketsystemAPI.Controllers;
 
 
 [Route("api/ticket/email")]
