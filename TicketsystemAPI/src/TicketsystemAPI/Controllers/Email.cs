@@ -44,8 +44,8 @@ public class Email : ControllerBase
     [HttpGet("templates")]
     public async Task<IActionResult> getTemplates()
     {
-        QueryResponse<List<MailTemplate>> mailboxes = await this.EmailManager.GetMailTemplates();
-        return mailboxes.handleQueryResponse();
+        QueryResponse<List<MailTemplate>> templates = await this.EmailManager.GetMailTemplates();
+        return templates.handleQueryResponse();
     }
 
 
