@@ -97,7 +97,7 @@ namespace TicketsystemAPI.Controllers
             config.OpenAiActive = PublicSettings.Instance.OpenAI.Aktiviert;
 
             //Kunden-Login
-            config.CustomerMailSend = AppSettingsHelper.ReadAppSetting<CustomerLoginMailSendState>("CustomerLogin:SendMail", (CustomerLoginMailSendState)1);
+            config.CustomerMailSend = AppSettingsHelper.ReadAppSetting<CustomerLoginMailSendState>("CustomerLogin:SendMail", CustomerLoginMailSendState.OFF);
             // Standalone installs need only the licensed feature; other installs also need
             // CustomerLogin:withLogin, which reads as false when missing.
             config.hasCustomerLogin = config.isStandalone ? License.isFeatureActive(Features.CustomerLogin) : (Configuration.GetValue<bool>("CustomerLogin:withLogin") && License.isFeatureActive(Features.CustomerLogin));
