@@ -158,22 +158,22 @@ namespace TicketsystemAPI
             if (Configuration.GetValue<string>("LicenseKey") != "" ||
                 Configuration.GetValue<bool>("Standalone:isStandalone"))
             {
-                services.AddAuthentication(ApplicationBuilder =>
+                services.AddAuthentication(options =>
                  {
-                     ApplicationBuilder.DefaultAuthenticateScheme = JwtBearerDefaults.AuthenticationScheme;
-                     ApplicationBuilder.DefaultChallengeScheme = JwtBearerDefaults.AuthenticationScheme;
+                     options.DefaultAuthenticateScheme = JwtBearerDefaults.AuthenticationScheme;
+                     options.DefaultChallengeScheme = JwtBearerDefaults.AuthenticationScheme;
                  }
-                 ).AddJwtBearer(ApplicationBuilder =>
+                 ).AddJwtBearer(options =>
              {
                  // The raw secret string is turned into ASCII bytes to form the signing key, so it
                  // must be the same text that signs the tokens.
                  var key = Encoding.ASCII.GetBytes(jwtSecret);
 
-                 ApplicationBuilder.RequireHttpsMetadata = false;
-                 ApplicationBuilder.SaveToken = true;
+                 options.RequireHttpsMetadata = false;
+                 options.SaveToken = true;
                  // Only the signature and lifetime are checked; issuer and audience are not, and
                  // with a zero clock skew a token stops working exactly at its expiry time.
-                 ApplicationBuilder.TokenValidationParameters = new TokenValidationParameters
+                 options.TokenValidationParameters = new TokenValidationParameters
                  {
                      ValidateIssuerSigningKey = true,
                      IssuerSigningKey = new SymmetricSecurityKey(key),
@@ -181,7 +181,7 @@ namespace TicketsystemAPI
                      ValidateAudience = false,
                      ClockSkew = TimeSpan.Zero,
                  };
-                 ApplicationBuilder.Events = new JwtBearerEvents
+                 options.Events = new JwtBearerEvents
                  {
                      OnMessageReceived = context =>
                      {
