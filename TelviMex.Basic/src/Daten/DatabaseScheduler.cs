@@ -27,9 +27,9 @@ namespace TelviMex.Basic.Daten
 		}
 		public async Task<int> CheckOffice365AppointmentExistsAsync(string outlook365EventId)
 		{
-			var x = await db.Ticket.GetQueryFactory().Query("appointments").Select("ID").Where("Outlook365EventId", outlook365EventId).FirstOrDefaultAsync<int?>();
+			var id = await db.Ticket.GetQueryFactory().Query("appointments").Select("ID").Where("Outlook365EventId", outlook365EventId).FirstOrDefaultAsync<int?>();
 			// -1 means no appointment carries this event id.
-			return x ?? -1;
+			return id ?? -1;
 		}
 		public async Task DeleteOffice365AppointmentAsync(string outlook365EventId)
 		{
