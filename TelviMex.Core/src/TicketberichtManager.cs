@@ -135,6 +135,10 @@ namespace TelviMex.Core
                 loBericht.Adresse = (clTemplateAdresse)SYRINEXHelper.FillClass(loBericht.Adresse, loTableAdresse, 0);
             }
 
+            // The interval a duration is rounded up to: none, or one below 1 minute, counts as 1.
+            string loZeitIntervall = "Case when COALESCE(tz.CustomInterval,ta.Intervall,1) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall,1) end";
+            string loTelefonIntervall = "Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end";
+
             string loSqlGetAllTimes = "Select\r\n" +
                 "t.TicketNr as TicketNr,\r\n" +
                 "t.ID as TicketID,\r\n" +
@@ -145,7 +149,7 @@ namespace TelviMex.Core
                 "CONCAT(t.Bezeichnung,' ', ts.Bezeichnung) as Bezeichnung, tz.Datum_von,  tz.Datum_bis, \r\n" +
                 "CEILING(\r\n" +
                 "CEILING (DATEDIFF (SECOND ,tz.Datum_von,tz.Datum_bis) / 60.0) / \r\n" +
-                "Case when COALESCE(tz.CustomInterval,ta.Intervall,1) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall,1) end) * Case when COALESCE(tz.CustomInterval,ta.Intervall,1) < 1 then 1 else COALESCE(tz.CustomInterval,ta.Intervall,1) end\r\n" +
+                loZeitIntervall + ") * " + loZeitIntervall + "\r\n" +
                 "as DauerMinuten\r\n" +
                 "from ticket_zeiten tz\r\n" +
                 "Left Outer Join Tickets ts on tz.Tickets_ID = ts.ID\r\n" +
@@ -163,7 +167,7 @@ namespace TelviMex.Core
                 "tl.Datum_von, tl.Datum_bis,\r\n" +
                 "CEILING(\r\n" +
                 "CEILING(DATEDIFF (SECOND ,tl.Datum_von,tl.Datum_bis) / 60.0) / \r\n" +
-                "Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end) * Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end\r\n" +
+                loTelefonIntervall + ") * " + loTelefonIntervall + "\r\n" +
                 "as DauerMinuten\r\n" +
                 "from Telefon_log tl \r\n" +
                 "Left Outer join tickets ts on tl.Tickets_ID = ts.ID \r\n" +
@@ -172,7 +176,7 @@ namespace TelviMex.Core
                 "where COALESCE(tl.Ticket_ID,0) < 1 and tl.Datum_von > @Start and tl.Datum_von < @Ende and tl.Adresse = @Adresse\r\n" +
                 "and CEILING(\r\n" +
                 "CEILING (DATEDIFF (SECOND ,tl.Datum_von,tl.Datum_bis) / 60.0) / \r\n" +
-                "Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end) * Case when COALESCE(ta.Intervall,1) < 1 then 1 else COALESCE(ta.Intervall,1) end >= 1";
+                loTelefonIntervall + ") * " + loTelefonIntervall + " >= 1";
 
             // For "my", DATEDIFF is renamed to timestampdiff. The arguments keep the DATEDIFF
             // order of unit, start, end.
