@@ -350,9 +350,7 @@ namespace TelviMex.Core
                     }
                     start++;
                 }
-                befehl = befehl.Replace("top " + anzahl, "");
-                befehl = befehl.Replace("Top " + anzahl, "");
-                befehl = befehl.Replace("TOP " + anzahl, "");
+                befehl = befehl.Replace("top " + anzahl, "", StringComparison.OrdinalIgnoreCase);
                 befehl = befehl + " LIMIT " + anzahl;
             }
 
