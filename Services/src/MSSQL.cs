@@ -62,7 +62,7 @@ namespace Services
                 if (Logger != null)
                 {
                     Logger.LogError(loggedSql);
-                    Logger.LogError(ex.Message, ex);
+                    Logger.LogError(ex, ex.Message);
                 }
                 else
                 {
